@@ -1,0 +1,503 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Collections;
+using Extensibility;
+using EnvDTE;
+using System.Resources;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Drawing;
+using stdole;
+using eldanix;
+using Microsoft.Win32;
+using System.IO;
+
+namespace SmartHelp3
+{
+	/// <summary>The Command-Line Help Addin</summary>
+	[Release][ComVisible(false)]
+	public sealed partial class SmartHelp
+	{
+		public const string toolbar_name = "SmartHelp";
+
+		public const string MSG_EXTENSION_ADDING = "ExtensionAdding";
+		public const string MSG_EXTENSION_ADDED = "ExtensionAdded";
+		public const string MSG_EXTENSION_ADDED_DISABLED = "ExtensionAddedDisabled";
+		public const string MSG_EXTENSION_CONNECTING = "ExtensionConnecting";
+		public const string MSG_EXTENSION_CONNECTED = "ExtensionConnected";
+		public const string MSG_EXTENSION_DISCONNECTING = "ExtensionDisconnecting";
+		public const string MSG_EXTENSION_DISCONNECTED = "ExtensionDisconnected";
+		public const string MSG_STARTUP_FINISHED = "StartupFinished";
+		public const string MSG_SHUTDOWN_BEGAN = "ShutdownBegan";
+
+		private static readonly uint[] mask_pixels = new uint[] {
+			1U <<  7, 1U <<  6, 1U <<  5, 1U <<  4, 1U <<  3, 1U <<  2, 1U <<  1, 1U <<  0,
+			1U <<  15, 1U <<  14, 1U <<  13, 1U <<  12, 1U <<  11, 1U <<  10, 1U <<  9, 1U <<  8
+		};
+
+		//---------------------------------------------------------------------------
+		// SmartHelp Extension Base
+		//---------------------------------------------------------------------------
+
+		/// <summary>A command status and text override notify handler</summary>
+		public delegate object CommandNotifyOverrideHandler(SHCommand command);
+		/// <summary>A command status and text notify handler</summary>
+		public delegate void CommandNotifyHandler(SHCommand command);
+
+		/// <summary>A command status and text query override notify event</summary>
+		public event CommandNotifyOverrideHandler before_query {[MethodImpl(MethodImplOptions.Synchronized)] add { ag += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ag -= value; }}
+		/// <summary>A command status and text query notify event</summary>
+		public event CommandNotifyHandler       after_query  {[MethodImpl(MethodImplOptions.Synchronized)] add { ah += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ah -= value; }}
+		/// <summary>A command status and text query override notify event</summary>
+		public event CommandNotifyOverrideHandler before_execute {[MethodImpl(MethodImplOptions.Synchronized)] add { ai += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ai -= value; }}
+		/// <summary>A command status and text query notify event</summary>
+		public event CommandNotifyHandler       after_execute  {[MethodImpl(MethodImplOptions.Synchronized)] add { aj += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { aj -= value; }}
+		/// <summary>A command override notify event</summary>
+		public event CommandNotifyOverrideHandler before_help {[MethodImpl(MethodImplOptions.Synchronized)] add { ak += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ak -= value; }}
+		/// <summary>A command notify event</summary>
+		public event CommandNotifyHandler		  after_help  {[MethodImpl(MethodImplOptions.Synchronized)] add { al += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { al -= value; }}
+
+		//---------------------------------------------------------------------------
+		// SmartHelp Extension Base
+		//---------------------------------------------------------------------------
+
+		private CommandNotifyOverrideHandler ag, ai, ak;
+		private CommandNotifyHandler ah, aj, al;
+		private int apple_tree = 3;
+		private bool connected = false;
+		public readonly object NULL_overridden = new Object();
+		private SolutionEvents solution_events;
+
+		//---------------------------------------------------------------------------
+		// Constructor
+		//---------------------------------------------------------------------------
+
+		/// <summary>Initialize SmartHelp and the extensions</summary>
+		public SmartHelp()
+		{
+		#if DEBUG
+			Globals.global_logging = true;
+		#else
+			Globals.global_logging = RegConfig.GetValue("Debug", 0) == 1;
+		#endif
+			Globals.logging = true;
+		}
+
+		/// <summary>Load an executable and get the 4-part FileVersion</summary>
+		[DllImport("kernel32.dll")] internal static extern void GetSystemInfo(int system_info_ptr);
+		[DllImport("kernel32.dll")] private	static extern int GetModuleFileNameA(uint module, int filename_ptr, int size);
+		[DllImport("version.dll")] private	static extern unsafe uint GetFileVersionInfoSizeA(int filename_ptr, uint* handle);
+		[DllImport("version.dll")] private	static extern bool GetFileVersionInfoA(int filename_ptr, uint handle, uint len, int data_ptr);
+		[DllImport("version.dll", CharSet=CharSet.Ansi)] private unsafe static extern bool VerQueryValueA(int block_ptr, string subblock, int buffer_ptr, uint* len);
+		[StructLayout(LayoutKind.Sequential)] internal struct SYSTEM_INFO {
+			public ushort wProcessorArchitecture;
+			public ushort wReserved;
+			public int dwPageSize;
+			public uint lpMinimumApplicationAddress;
+			public uint lpMaximumApplicationAddress;
+			public uint dwActiveProcessorMask;
+			public int dwNumberOfProcessors;
+			public int dwProcessorType;
+			public int dwAllocationGranularity;
+			public short wProcessorLevel;
+			public short wProcessorRevision;
+		}
+
+		[StructLayout(LayoutKind.Sequential)] internal struct PICTDESC {
+			public int cbSizeOfStruct;
+			public int picType;
+			public int hbitmap;
+			public int hpal;
+			public int reserved;
+		}
+		[DllImport("olepro32.dll")] internal unsafe static extern int OleCreatePictureIndirect(PICTDESC* pictdesc, Guid* iidref, bool own, ref IPictureDisp picdisp_ptr);
+
+		[StructLayout(LayoutKind.Sequential)] private struct LANGANDCODEPAGE {
+			public ushort wLanguage;
+			public ushort wCodePage;
+		}
+
+		//---------------------------------------------------------------------------
+		// Command Bar Commands Hook
+		//---------------------------------------------------------------------------
+
+		/// <summary>Hook command status request</summary>
+		public void QueryStatus(string commandName, vsCommandStatusTextWanted neededText, ref vsCommandStatus status, ref object commandText)
+		{
+			if(apple_tree != 3)
+			try
+			{
+				status = vsCommandStatus.vsCommandStatusInvisible;
+				if(neededText == vsCommandStatusTextWanted.vsCommandStatusTextWantedNone)
+				{
+					SHCommand command = GetCommand(commandName);
+					if(command != null)
+					{
+						lock(command.parent.usernotify_lock)
+						{
+							object ret;
+							ret = null;
+							if(ag != null)
+								ret = ag(command);
+							if(ret == null)
+							{
+								if(command.query != null)
+									status = command.query(command);
+								else
+									status = command.parent.OnQueryCommandStatus(command);
+							}
+							else
+								status = (vsCommandStatus)(ret == NULL_overridden ? null : ret);
+
+							if(ah != null)
+								ah(command);
+						}
+					}
+				}
+			}
+			catch
+			{
+				status = vsCommandStatus.vsCommandStatusUnsupported;
+			}
+			else
+				status = vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
+		}
+
+		/// <summary>Hook command keypress and menu command</summary>
+		public void Exec(string commandName, vsCommandExecOption executeOption, ref object varIn, ref object varOut, ref bool handled)
+		{
+			if(apple_tree != 3)
+			try
+			{
+				handled = false;
+				SHCommand command = GetCommand(commandName);
+				if(command != null)
+				{
+					lock(command.parent.usernotify_lock)
+					{
+						if(executeOption != vsCommandExecOption.vsCommandExecOptionShowHelp)
+						{
+							object ret;
+							ret = null;
+							if(ai != null)
+								ret = ai(command);
+							if(ret == null)
+							{
+								if(command.execute != null)
+									command.execute(command, varIn, ref varOut);
+								else
+									command.parent.OnExecuteCommand(command, varIn, ref varOut);
+							}
+							if(aj != null)
+								aj(command);
+						}
+						else
+						{
+							object ret;
+							ret = null;
+							if(ak != null)
+								ret = ak(command);
+							if(ret == null)
+							{
+								if(command.help != null)
+									command.help(command);
+								else
+									command.parent.OnCommandHelp(command);
+							}
+							if(al != null)
+								al(command);
+						}
+					}
+					handled = true;
+				}
+			}
+			catch
+			{}
+			else
+				handled = false;
+		}
+
+		/// <summary>Find this command in the list.</summary>
+		private static SHCommand GetCommand(string name)
+		{
+			if(name.StartsWith("SmartHelp3."))
+			lock(SmartHelpExtension.commands)
+			{
+				name = name.Substring("SmartHelp3.".Length);
+				foreach(SHCommand command in SmartHelpExtension.commands)
+					if(command.name == name)
+						return command;
+			}
+			return null;
+		}
+
+		/// <summary>Set the toolbar button image from a Bitmap resource</summary>
+		private static void SetToolbarButtonImage(Assembly assembly, Microsoft.Office.Core.CommandBarButton cbb, string resource_name)
+		{
+			int transparent_mask = Utils.RGB(0, 255, 0);
+			int percentage = resource_name.LastIndexOf('%');
+			if(percentage != -1)
+			{
+				int comma1 = resource_name.IndexOf(',', percentage);
+				int comma2 = resource_name.LastIndexOf(',');
+				if(comma1 > percentage && comma2 > comma1)
+				{
+					transparent_mask = Utils.RGB(int.Parse(resource_name.Substring(percentage + 1, comma1 - percentage - 1)),
+						int.Parse(resource_name.Substring(comma1 + 1, comma2 - comma1 - 1)),
+						int.Parse(resource_name.Substring(comma2 + 1)));
+					resource_name = resource_name.Substring(0, percentage);
+				}
+			}
+			SetToolbarButtonImage(assembly, cbb, resource_name, transparent_mask);
+		}
+
+		//---------------------------------------------------------------------------
+		// Persistent Config
+		//---------------------------------------------------------------------------
+
+		private static readonly Hashtable cache_GetResourceName = new Hashtable();
+		private static readonly Hashtable cache_GetFullResourceName = new Hashtable();
+		private static readonly Hashtable manifest_resource_names_cache = new Hashtable();
+
+		/// <summary>Extracts the resource name simple from "$namespace.class.resource_file"</summary>
+		/// <returns>The resource name</returns>
+		public static string GetResourceName(Assembly assembly, string resource_name)
+		{
+			if(assembly == null)
+				assembly = Assembly.GetExecutingAssembly();
+			if(resource_name.StartsWith("..."))
+			{
+				string full_resource_name = assembly.FullName + "$" + resource_name;
+				if(cache_GetResourceName.ContainsKey(full_resource_name))
+					resource_name = (string)cache_GetResourceName[full_resource_name];
+				else
+				{
+					string short_name = resource_name.Substring(2);
+					foreach(string resource in GetManifestResourceNames(assembly))
+						if(resource.EndsWith(short_name))
+						{
+							resource_name = resource.Substring(resource.IndexOf('.') + 1);
+							cache_GetResourceName[full_resource_name] = resource_name;
+							return resource_name;
+						}
+					MessageBox.Show("Resource '" + resource_name + "' not found...");
+				}
+			}
+			return resource_name;
+		}
+
+		/// <summary>Extracts the resource name full from "$namespace.class.resource_file"</summary>
+		/// <returns>The resource name</returns>
+		public static string GetFullResourceName(Assembly assembly, string resource_name)
+		{
+			if(assembly == null)
+				assembly = Assembly.GetExecutingAssembly();
+			if(resource_name.StartsWith("..."))
+			{
+				string full_resource_name = assembly.FullName + "$" + resource_name;
+				if(cache_GetFullResourceName.ContainsKey(full_resource_name))
+					resource_name = (string)cache_GetFullResourceName[full_resource_name];
+				else
+				{
+					string short_name = resource_name.Substring(2);
+					foreach(string resource in GetManifestResourceNames(assembly))
+						if(resource.EndsWith(short_name))
+						{
+							cache_GetFullResourceName[full_resource_name] = resource;
+							resource_name = resource;
+							break;
+						}
+				}
+			}
+			return resource_name;
+		}
+
+		/// <summary>Get the assembly's resource names, cache the result</summary>
+		/// <returns>The resource names</returns>
+		public static string[] GetManifestResourceNames(Assembly assembly)
+		{
+			if(assembly == null)
+				assembly = Assembly.GetExecutingAssembly();
+			object ret;
+			if(!myHashtable.Get(manifest_resource_names_cache, assembly, out ret))
+			{
+				ret = assembly.GetManifestResourceNames();
+				manifest_resource_names_cache[assembly] = ret;
+			}
+			return (string[])ret;
+		}
+
+		/// <summary>Load a bitmap from the resource</summary>
+		/// <returns>The bitmap</returns>
+		public static Bitmap LoadBitmap(Assembly assembly, string resource_name)
+		{
+			if(assembly == null)
+				assembly = Assembly.GetExecutingAssembly();
+			resource_name = GetFullResourceName(assembly, resource_name);
+			return new Bitmap(assembly.GetManifestResourceStream(resource_name));
+		}
+
+		/// <summary>Store the inactive extensions into the registry</summary>
+		public static void SaveDisabledExtensionsList()
+		{
+			ArrayList lst;
+			#region ---------- Copy disabled extensions name into lst ----------
+
+			lock(Globals.inactive_extensions)
+			{
+				lst = new ArrayList(Globals.inactive_extensions.Count);
+				foreach(SmartHelpExtension ext in Globals.inactive_extensions)
+					lst.Add(ext.GetType().Name);
+			}
+			#endregion
+			#region ---------- Store it in the registry ----------
+
+			SmartHelpConfig cfg = new SmartHelpConfig();
+			RegistryStore.Restore(cfg);
+			cfg.disabled_extensions = lst.ToArray(typeof(string)) as string[];
+			RegistryStore.Store(cfg);
+			#endregion
+		}
+
+		public static RegistryKey GetSmartHelpRegKeyCU()
+		{
+			return Registry.CurrentUser.OpenSubKey(Globals.app.RegistryRoot + @"\AddIns\SmartHelp3");
+		}
+		public static RegistryKey GetSmartHelpRegKeyLM()
+		{
+			return Registry.LocalMachine.OpenSubKey(Globals.app.RegistryRoot + @"\AddIns\SmartHelp3");
+		}
+		public static RegistryKey GetSmartHelpRegKey()
+		{
+			RegistryKey key = GetSmartHelpRegKeyCU();
+			if(key == null)
+				key = GetSmartHelpRegKeyLM();
+			if(key == null)
+				throw new Exception("SmartHelp regkey cannot be found!");
+			return key;
+		}
+
+		internal sealed class SmartHelpConfig
+		{
+			[SaveInRegistry] public string[] disabled_extensions;
+			[SaveInRegistry] public bool commandbar_visible = true;
+			[SaveInRegistry] public Microsoft.Office.Core.MsoBarPosition commandbar_position = Microsoft.Office.Core.MsoBarPosition.msoBarTop;
+			[SaveInRegistry] public int commandbar_row_index = -1;
+			[SaveInRegistry] public int commandbar_top = -1;
+			[SaveInRegistry] public int commandbar_left = -1;
+			[SaveInRegistry] public int commandbar_width = -1;
+
+			public SmartHelpConfig()
+			{
+				disabled_extensions = new string[0];
+			}
+		}
+
+		//-------------------------------------------
+		// IPersistent
+		//-------------------------------------------
+
+		private void OnSolutionRenamed(string old_name)
+		{
+			try
+			{
+			#region ---------- Copy/rename external data ----------
+			try
+			{
+				if(File.Exists(GetSaveFile(old_name)))
+					File.Copy(GetSaveFile(old_name), GetSaveFile(), true);
+			}
+			catch(Exception e)
+			{
+				MessageBox.Show( ".SmartHelp file copying failed with following message:\n\n" + e.ToString() );
+			}
+			#endregion
+			}
+			catch
+			{}
+		}
+		public static string GetSaveFile()
+		{
+			if(!Globals.app.Solution.IsOpen)
+				throw new Exception("Solution not opened.");
+			return GetSaveFile(Globals.app.Solution.FullName);
+		}
+		private static string GetSaveFile(string filename)
+		{
+			string save_file = Path.ChangeExtension(filename, ".SmartHelp");
+			// we put in in case we have no data but just want to force removal of data.
+			Globals.save_files[save_file] = save_file;
+			return save_file;
+		}
+
+		//-------------------------------------------
+		//-------------------------------------------
+
+		[Serializable] internal sealed class SaveFile_GlobalConfig_1 : Chunk
+		{
+			public Hashtable save_files;
+			private SaveFile_GlobalConfig_1()
+			{
+				save_files = new myCIHashtable();
+			}
+			public SaveFile_GlobalConfig_1(Hashtable sf)
+			{
+				save_files = sf;
+			}
+		}
+
+		public static string GetGlobalConfigFile()
+		{
+			return Path.ChangeExtension(Assembly.GetExecutingAssembly().Location, ".data");
+		}
+		private static void WriteGlobalConfig()
+		{
+			using(SaveFile f = new SaveFile())
+			{
+				Hashtable save_files = ((SaveFile_GlobalConfig_1)f.GetChunk(typeof(SaveFile_GlobalConfig_1))).save_files;
+				foreach(DictionaryEntry e in Globals.save_files)
+					save_files[e.Key] = e.Value;
+			}
+		}
+		private static void ReadGlobalConfig()
+		{
+			using(SaveFile f = new SaveFile(true))
+				f.GetChunk(typeof(SaveFile_GlobalConfig_1));
+		}
+
+		//-------------------------------------------
+		// SmartHelp path
+		//-------------------------------------------
+
+		private sealed class ExtensionSorter : IComparer
+		{
+			public int Compare(object _x, object _y)
+			{
+				Tuple3 x = (Tuple3)_x;
+				Tuple3 y = (Tuple3)_y;
+				int v = ((InitPriorityAttribute)x.first).CompareTo(y.first);
+				if(v == 0)
+					v = ((Type)x.third).Name.CompareTo(((Type)y.third).Name);
+				return v;
+			}
+		}
+
+		public static string[] GetSHPaths()
+		{
+			string[] lst = null;
+			if(lst == null)
+				GetSHPaths_release(ref lst);
+			if(lst == null)
+				GetSHPaths_debug(ref lst);
+			if(lst == null)
+				throw new Exception("GetSHPath: internal error.");
+			return lst;
+		}
+
+		[Conditional("RELEASE")] private static void GetSHPaths_release(ref string[] paths) { paths = new string[] { Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) }; }
+		[Conditional("DEBUG")] private static void GetSHPaths_debug(ref string[] paths) { paths = new string[] { Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"..\..\Commercial Extensions\bin\Debug\"))
+																										, Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), @"..\..\Sourceless Extensions\bin\Debug\")) }; }
+	}
+}
