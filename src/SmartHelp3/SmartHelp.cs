@@ -69,6 +69,7 @@ namespace SmartHelp3
 		private bool connected = false;
 		public readonly object NULL_overridden = new Object();
 		private SolutionEvents solution_events;
+		private Microsoft.VisualStudio.CommandBars.CommandBar command_bar;
 
 		//---------------------------------------------------------------------------
 		// Constructor
@@ -234,7 +235,7 @@ namespace SmartHelp3
 		}
 
 		/// <summary>Set the toolbar button image from a Bitmap resource</summary>
-		private static void SetToolbarButtonImage(Assembly assembly, Microsoft.Office.Core.CommandBarButton cbb, string resource_name)
+		private static void SetToolbarButtonImage(Assembly assembly, Microsoft.VisualStudio.CommandBars.CommandBarButton cbb, string resource_name)
 		{
 			int transparent_mask = Utils.RGB(0, 255, 0);
 			int percentage = resource_name.LastIndexOf('%');
@@ -251,6 +252,317 @@ namespace SmartHelp3
 				}
 			}
 			SetToolbarButtonImage(assembly, cbb, resource_name, transparent_mask);
+		}
+
+		/// <summary>Set the toolbar button image and its mask from a 16x16 Bitmap resource</summary>
+		private static unsafe void SetToolbarButtonImage(Assembly assembly, Microsoft.VisualStudio.CommandBars.CommandBarButton cbb, string resource_name, int transparent_mask)
+		{
+			using(Bitmap bmp = LoadBitmap(assembly, resource_name))
+			using(Bitmap mask = new Bitmap(16, 16, System.Drawing.Imaging.PixelFormat.Format1bppIndexed))
+			{
+				// White mask pixels are transparent: a set bit picks palette entry 1, white.
+				System.Drawing.Imaging.BitmapData data = mask.LockBits(new Rectangle(0, 0, 16, 16), System.Drawing.Imaging.ImageLockMode.WriteOnly, mask.PixelFormat);
+				try
+				{
+					for(int y = 0; y < 16; y++)
+					{
+						uint row = 0;
+						for(int x = 0; x < 16; x++)
+							if(x < bmp.Width && y < bmp.Height && Utils.RGB(bmp.GetPixel(x, y)) == transparent_mask)
+								row |= mask_pixels[x];
+						*(ushort*)((byte*)data.Scan0 + y * data.Stride) = (ushort)row;
+					}
+				}
+				finally
+				{
+					mask.UnlockBits(data);
+				}
+				cbb.Picture = (StdPicture)CreatePicture(bmp);
+				cbb.Mask = (StdPicture)CreatePicture(mask);
+			}
+		}
+
+		/// <summary>An OLE picture that owns a copy of the bitmap</summary>
+		private static unsafe IPictureDisp CreatePicture(Bitmap bmp)
+		{
+			PICTDESC pd = new PICTDESC();
+			pd.cbSizeOfStruct = sizeof(PICTDESC);
+			pd.picType = 1; // PICTYPE_BITMAP
+			pd.hbitmap = bmp.GetHbitmap().ToInt32();
+			Guid iid = typeof(IPictureDisp).GUID;
+			IPictureDisp pic = null;
+			Marshal.ThrowExceptionForHR(OleCreatePictureIndirect(&pd, &iid, true, ref pic));
+			return pic;
+		}
+
+		//---------------------------------------------------------------------------
+		// Connection
+		//---------------------------------------------------------------------------
+
+		/// <summary>Load the extensions, register their commands, build the command bar and connect them</summary>
+		public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
+		{
+			// SmartHelp stays inactive in a command line build (apple_tree stays 3).
+			if(connected || connectMode == ext_ConnectMode.ext_cm_CommandLine)
+				return;
+			connected = true;
+
+			InitializeRegistry.Init();
+			ReadGlobalConfig();
+			SmartHelpConfig cfg = new SmartHelpConfig();
+			RegistryStore.Restore(cfg);
+
+			#region ---------- Find the extensions ----------
+
+			ArrayList types = new ArrayList();
+			ArrayList assemblies = new ArrayList();
+			assemblies.Add(Assembly.GetExecutingAssembly());
+			foreach(string path in GetSHPaths())
+				if(Directory.Exists(path))
+					foreach(string file in Directory.GetFiles(path, "*.dll"))
+						try
+						{
+							if(string.Compare(Path.GetFullPath(file), Assembly.GetExecutingAssembly().Location, true) == 0)
+								continue;
+							Assembly assembly = Assembly.LoadFrom(file);
+							foreach(AssemblyName name in assembly.GetReferencedAssemblies())
+								if(name.Name == Assembly.GetExecutingAssembly().GetName().Name)
+								{
+									assemblies.Add(assembly);
+									break;
+								}
+						}
+						catch {}
+			float version = float.Parse(Globals.PRODUCT_VERSION, System.Globalization.CultureInfo.InvariantCulture);
+			foreach(Assembly assembly in assemblies)
+			{
+				Type[] assembly_types;
+				try
+				{
+					assembly_types = assembly.GetTypes();
+				}
+				catch(ReflectionTypeLoadException e)
+				{
+					assembly_types = e.Types;
+				}
+				MinimalSmartHelpVersionSupportedAttribute assembly_min = (MinimalSmartHelpVersionSupportedAttribute)Attribute.GetCustomAttribute(assembly, typeof(MinimalSmartHelpVersionSupportedAttribute));
+				if(assembly_min != null && assembly_min.ver > version)
+					continue;
+				foreach(Type type in assembly_types)
+				{
+					if(type == null || type.IsAbstract || !type.IsSubclassOf(typeof(SmartHelpExtension)))
+						continue;
+					if(Attribute.IsDefined(type, typeof(DisableExtensionAttribute)))
+						continue;
+					MinimalSmartHelpVersionSupportedAttribute min = (MinimalSmartHelpVersionSupportedAttribute)Attribute.GetCustomAttribute(type, typeof(MinimalSmartHelpVersionSupportedAttribute));
+					if(min != null && min.ver > version)
+						continue;
+					types.Add(new Tuple3(InitPriorityAttribute.GetMe(type), assembly, type));
+				}
+			}
+			types.Sort(new ExtensionSorter());
+			#endregion
+			#region ---------- Create them ----------
+
+			ArrayList disabled = new ArrayList(cfg.disabled_extensions);
+			ArrayList created = new ArrayList();
+			foreach(Tuple3 t in types)
+			{
+				Type type = (Type)t.third;
+				SmartHelpExtension ext;
+				try
+				{
+					SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_ADDING, type);
+					ext = (SmartHelpExtension)Activator.CreateInstance(type, true);
+				}
+				catch
+				{
+					lock(Globals.failed_extensions)
+						Globals.failed_extensions.Add(type);
+					continue;
+				}
+				created.Add(ext);
+				if(disabled.Contains(type.Name) && !Attribute.IsDefined(type, typeof(NotDisableableAttribute)))
+				{
+					lock(Globals.inactive_extensions)
+						Globals.inactive_extensions.Add(ext);
+					SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_ADDED_DISABLED, new Tuple2(type, ext));
+				}
+				else
+				{
+					lock(Globals.extensions)
+						Globals.extensions.Add(ext);
+					SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_ADDED, new Tuple2(type, ext));
+				}
+			}
+			#endregion
+			#region ---------- Register the commands ----------
+
+			ArrayList buttons = new ArrayList();
+			foreach(SmartHelpExtension ext in created)
+			{
+				SHCommand[] commands;
+				try
+				{
+					commands = ext.GetCommands();
+				}
+				catch
+				{
+					continue;
+				}
+				ButtonGroup group = (ButtonGroup)Attribute.GetCustomAttribute(ext.GetType(), typeof(ButtonGroup));
+				if(group == null)
+					group = OnOffButtonGroupAttribute.@default;
+				foreach(SHCommand command in commands)
+				{
+					command.parent = ext;
+					lock(SmartHelpExtension.commands)
+						SmartHelpExtension.commands.Add(command);
+					Command vs_command;
+					try
+					{
+						vs_command = Globals.app.Commands.Item(Globals.command_prefix + command.name, -1);
+					}
+					catch
+					{
+						object[] context_guids = new object[] {};
+						vs_command = Globals.app.Commands.AddNamedCommand(Globals.addin, command.name, command.button, command.tooltip, true, 0, ref context_guids,
+							(int)(vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled));
+					}
+					if(command.resource != null)
+						buttons.Add(new Tuple3(group.group, command, vs_command));
+				}
+			}
+			#endregion
+			#region ---------- Build the command bar ----------
+
+			try
+			{
+				try
+				{
+					Globals.app.Commands.RemoveCommandBar(((Microsoft.VisualStudio.CommandBars.CommandBars)Globals.app.CommandBars)[toolbar_name]);
+				}
+				catch {}
+				command_bar = (Microsoft.VisualStudio.CommandBars.CommandBar)Globals.app.Commands.AddCommandBar(toolbar_name, vsCommandBarType.vsCommandBarTypeToolbar, null, 1);
+				// A stable sort: the groups in order, each keeps its extensions' order.
+				for(int i = 1; i < buttons.Count; i++)
+					for(int j = i; j > 0 && (int)((Tuple3)buttons[j - 1]).first > (int)((Tuple3)buttons[j]).first; j--)
+					{
+						object swap = buttons[j];
+						buttons[j] = buttons[j - 1];
+						buttons[j - 1] = swap;
+					}
+				int last_group = int.MinValue;
+				foreach(Tuple3 b in buttons)
+				{
+					SHCommand command = (SHCommand)b.second;
+					Microsoft.VisualStudio.CommandBars.CommandBarButton cbb = (Microsoft.VisualStudio.CommandBars.CommandBarButton)((Command)b.third).AddControl(command_bar, command_bar.Controls.Count + 1);
+					if(last_group != int.MinValue && (int)b.first != last_group)
+						cbb.BeginGroup = true;
+					last_group = (int)b.first;
+					try
+					{
+						SetToolbarButtonImage(command.assembly, cbb, command.resource);
+					}
+					catch {}
+				}
+				command_bar.Position = cfg.commandbar_position;
+				if(cfg.commandbar_row_index != -1)
+					command_bar.RowIndex = cfg.commandbar_row_index;
+				if(cfg.commandbar_top != -1)
+					command_bar.Top = cfg.commandbar_top;
+				if(cfg.commandbar_left != -1)
+					command_bar.Left = cfg.commandbar_left;
+				if(cfg.commandbar_width != -1)
+					command_bar.Width = cfg.commandbar_width;
+				command_bar.Visible = cfg.commandbar_visible;
+			}
+			catch {}
+			#endregion
+			#region ---------- Connect the active extensions ----------
+
+			foreach(SmartHelpExtension ext in (ArrayList)Globals.extensions.Clone())
+				try
+				{
+					SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_CONNECTING, ext);
+					ext.OnConnection(connectMode);
+					SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_CONNECTED, ext);
+				}
+				catch
+				{
+					// As the enabled setter does: disconnect it and make it inactive.
+					lock(Globals.extensions)
+						Globals.extensions.Remove(ext);
+					try
+					{
+						SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_DISCONNECTING, ext);
+						ext.OnDisconnection(ext_DisconnectMode.ext_dm_UserClosed);
+						SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_DISCONNECTED, ext);
+					}
+					catch {}
+					lock(Globals.inactive_extensions)
+						Globals.inactive_extensions.Add(ext);
+				}
+			#endregion
+
+			solution_events = Globals.app.Events.SolutionEvents;
+			solution_events.Renamed += new _dispSolutionEvents_RenamedEventHandler(OnSolutionRenamed);
+			apple_tree = 0;
+			SmartHelpExtension.BroadcastUserNotificationSt(MSG_STARTUP_FINISHED);
+		}
+
+		/// <summary>Disconnect the extensions and store the command bar</summary>
+		public void OnDisconnection(ext_DisconnectMode disconnectMode, ref Array custom)
+		{
+			if(!connected)
+				return;
+			apple_tree = 3;
+			SmartHelpExtension.BroadcastUserNotificationSt(MSG_SHUTDOWN_BEGAN);
+			if(solution_events != null)
+				solution_events.Renamed -= new _dispSolutionEvents_RenamedEventHandler(OnSolutionRenamed);
+			solution_events = null;
+
+			// In reverse order, so the Options extension, which stores the settings of each one
+			// disconnecting, goes last.
+			ArrayList active = (ArrayList)Globals.extensions.Clone();
+			for(int i = active.Count - 1; i >= 0; i--)
+			{
+				SmartHelpExtension ext = (SmartHelpExtension)active[i];
+				lock(Globals.extensions)
+					Globals.extensions.Remove(ext);
+				try
+				{
+					SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_DISCONNECTING, ext);
+					ext.OnDisconnection(disconnectMode);
+					SmartHelpExtension.BroadcastUserNotificationSt(MSG_EXTENSION_DISCONNECTED, ext);
+				}
+				catch {}
+			}
+			lock(Globals.inactive_extensions)
+				Globals.inactive_extensions.Clear();
+			lock(Globals.failed_extensions)
+				Globals.failed_extensions.Clear();
+			lock(SmartHelpExtension.commands)
+				SmartHelpExtension.commands.Clear();
+
+			if(command_bar != null)
+				try
+				{
+					SmartHelpConfig cfg = new SmartHelpConfig();
+					RegistryStore.Restore(cfg);
+					cfg.commandbar_visible = command_bar.Visible;
+					cfg.commandbar_position = command_bar.Position;
+					cfg.commandbar_row_index = command_bar.RowIndex;
+					cfg.commandbar_top = command_bar.Top;
+					cfg.commandbar_left = command_bar.Left;
+					cfg.commandbar_width = command_bar.Width;
+					RegistryStore.Store(cfg);
+					Globals.app.Commands.RemoveCommandBar(command_bar);
+				}
+				catch {}
+			command_bar = null;
+			WriteGlobalConfig();
+			connected = false;
 		}
 
 		//---------------------------------------------------------------------------
@@ -383,7 +695,7 @@ namespace SmartHelp3
 		{
 			[SaveInRegistry] public string[] disabled_extensions;
 			[SaveInRegistry] public bool commandbar_visible = true;
-			[SaveInRegistry] public Microsoft.Office.Core.MsoBarPosition commandbar_position = Microsoft.Office.Core.MsoBarPosition.msoBarTop;
+			[SaveInRegistry] public Microsoft.VisualStudio.CommandBars.MsoBarPosition commandbar_position = Microsoft.VisualStudio.CommandBars.MsoBarPosition.msoBarTop;
 			[SaveInRegistry] public int commandbar_row_index = -1;
 			[SaveInRegistry] public int commandbar_top = -1;
 			[SaveInRegistry] public int commandbar_left = -1;

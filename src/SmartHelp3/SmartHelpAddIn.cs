@@ -4,9 +4,8 @@ using System.Runtime.InteropServices;
 using eldanix;
 using Extensibility;
 using EnvDTE;
-using Microsoft.Office.Core;
+using Microsoft.VisualStudio.CommandBars;
 
-using SmartHelp3.SpecialExtensions.EditExtension;
 using SmartHelp3.SpecialExtensions.OptionsExtension;
 
 namespace SmartHelp3

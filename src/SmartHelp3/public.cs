@@ -25,14 +25,14 @@ namespace SmartHelp3 {
 		///   Creates a new ExtensionKeys object, with the entire group
 		/// initially enabled.
 		/// </summary>
-		public ExtensionKeys(KeyBindings[] bindings) : this(true, bindings) {}
+		public ExtensionKeys(params KeyBindings[] bindings) : this(true, bindings) {}
 
 		/// <summary>
 		///   Creates a new ExtensionKeys object.
 		/// </summary>
 		/// <param name="initially_enabled">Specifies whether this whole group of keys is initially enabled.</param>
 		/// <param name="bindings">The bindings in this group of keys.</param>
-		public ExtensionKeys(bool initially_enabled, KeyBindings[] bindings) {
+		public ExtensionKeys(bool initially_enabled, params KeyBindings[] bindings) {
 			this.initially_enabled = initially_enabled;
 			this.bindings = bindings;
 		}

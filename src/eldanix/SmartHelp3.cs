@@ -182,6 +182,11 @@ namespace eldanix
 			this.hwnd = hwnd;
 		}
 
+		public HWND(IntPtr hwnd)
+		{
+			this.hwnd = hwnd.ToInt32();
+		}
+
 		public static implicit operator int(HWND hwnd)
 		{
 			return hwnd.hwnd;
@@ -190,6 +195,15 @@ namespace eldanix
 		public static implicit operator HWND(int val)
 		{
 			return new HWND(val);
+		}
+
+		/// <summary>
+		/// A handle converts to true when it is not zero, so it can stand beside bools in &amp;&amp;
+		/// and ||.
+		/// </summary>
+		public static implicit operator bool(HWND hwnd)
+		{
+			return !hwnd.empty;
 		}
 
 		public override bool Equals(object obj)
@@ -836,6 +850,15 @@ namespace eldanix
 		public static implicit operator IntPtr(LPARAM lparam)
 		{
 			return new IntPtr((int) lparam);
+		}
+
+		/// <summary>
+		/// For an lparam that carries a pointer, so that it casts straight to the pointer type,
+		/// e.g. (MSG*) lparam.
+		/// </summary>
+		public static unsafe explicit operator void*(LPARAM lparam)
+		{
+			return (void*) lparam.lparam;
 		}
 
 		/// <summary>

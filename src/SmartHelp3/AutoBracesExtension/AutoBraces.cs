@@ -3,9 +3,6 @@ using System.Collections;
 using System.Text;
 
 using eldanix;
-using STRUCTURES;
-using API = eldanix.API;
-using OPTION = STRUCTURES.SmartHelp.OPTION;
 using EnvDTE;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
@@ -73,9 +70,9 @@ namespace SmartHelp3.AutoBracesExtension
 				// These checks tell the user why the status-bar view cannot be seen; they run only
 				// while the feature is on, Visual Assist is absent and the animation is not turned
 				// off.
-				if (!(bool) Globals.app.DTE.Properties["Environment", "General"].Item("ShowStatusBar").Value)
+				if (!(bool) Globals.app.DTE.get_Properties("Environment", "General").Item("ShowStatusBar").Value)
 					return "You have selected a status-bar view of the current AutoBraces buffer state, but you won't be able to see it since VS.NET' status-bar is disabled. If you'd like to resolve this, select 'Options...' from the Tools menu, go to the 'Environment/General' page and check the 'Show status bar' checkbox.";
-				if (!(bool) Globals.app.DTE.Properties["Environment", "General"].Item("Animations").Value)
+				if (!(bool) Globals.app.DTE.get_Properties("Environment", "General").Item("Animations").Value)
 					return "You have selected a status-bar view of the current AutoBraces buffer state, but you won't be able to see it since VS.NET' status-bar animations are disabled. If you'd like to resolve this, select 'Options...' from the Tools menu, go to the 'Environment/General' page and check the 'Animate environment tools' checkbox. You can also consider moving a slider just below the checkbox fully to the right to stop having such a lethargic appearance of yours auto-hide dialogs."; 
 				break;
 			case "KeyBinder$GetKeyBindings":

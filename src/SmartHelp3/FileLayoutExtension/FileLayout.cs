@@ -25,7 +25,7 @@ namespace SmartHelp3.FileLayoutExtension
 		protected internal override Options[] GetOptions() { return new Options[] { new FileLayoutPage(this) }; }
 		protected internal override SHCommand[] GetCommands() { return new SHCommand[] {
 			new SHOnOffCommand("SHFileLayout", "...FileLayout.bmp", "FileLayout", "Show/hide FileLayout tool window"),
-			new SHCommand("SHShowFileLayout", null, "Show FileLayout", "Shows FileLayout tool window"),
+			new SHCommand("SHShowFileLayout", (string)null, "Show FileLayout", "Shows FileLayout tool window"),
 			new SHCommand("SHGotoMember", "...GotoMember.bmp", "Go to Member", "Shows a FileLayout popup to quickly jump to a class member")
 		}; }
 

@@ -259,7 +259,7 @@ namespace SmartHelp3.FileLayoutExtension
 			w32md.WndProcHandler(ref m);
 		}
 
-		[Win32Msg(Windows.WM_KEYDOWN)]
+		[Win32Msg(eldanix.Windows.WM_KEYDOWN)]
 		void OnKeyDown(WPARAM wparam)
 		{
 			// Virtual key 13 is Enter; it navigates to the selected node just as a mouse click

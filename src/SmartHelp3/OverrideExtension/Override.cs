@@ -7,6 +7,7 @@ using Extensibility;
 using EnvDTE;
 using eldanix;
 using stdole;
+using Font = System.Drawing.Font;
 
 namespace SmartHelp3.OverrideExtension
 {

@@ -214,7 +214,7 @@ namespace SmartHelp3.OverrideExtension
 							bool cpp = (func.Language == "{B5E9BD34-6D3E-4B5D-925E-8A43B79820B4}");
 							// The body line is indented one tab width past the column where the
 							// function starts.
-							int indent = ep.DisplayColumn + ((short)Globals.app.Properties["TextEditor", "PlainText"].Item("TabSize").Value);
+							int indent = ep.DisplayColumn + ((short)Globals.app.get_Properties("TextEditor", "PlainText").Item("TabSize").Value);
 							ep.WordRight();
 							ep.Insert(cpp == true ? "override " : "virtual ");
 

@@ -7,6 +7,7 @@ using System.Collections.Specialized;
 using System.Threading;  
 using System.Runtime.InteropServices;
 using EnvDTE;
+using Thread = System.Threading.Thread;
 using Microsoft.Win32;
 using eldanix;
 
@@ -50,10 +51,10 @@ namespace SmartHelp3.SmallCommandsExtension {
 				new SHCommand("SHSortLines",		"...SortLines.bmp",		"Sort lines",		"Sort selected lines"),
 				new SHCommand("SHReverseLines",		"...ReverseLines.bmp",		"Reverse lines",	"Reverse selected lines"),
 				new SHCommand("SHFlipHeader",		"...FlipHeader.bmp",		"Flip header",		"Flip between a source and a header file"),
-				new SHCommand("SHMaximizeVSNET",	null,				"Maximize VS.NET",	"Maximize VS.NET's main window"),
+				new SHCommand("SHMaximizeVSNET",	(string)null,				"Maximize VS.NET",	"Maximize VS.NET's main window"),
 				new SHCommand("SHToggleHelp",		"...ToggleHelp.bmp",		"Toggle help",		"Toggle between a help and a document view"),
-				new SHCommand("SHGarbageCollect",	null,				"Garbage collect",	"Collect garbage in VS.NET's managed heaps"),
-				new SHCommand("SHRefreshVSNET",		null,				"Refresh VS.NET",	"Unswap VS.NET's memory"),
+				new SHCommand("SHGarbageCollect",	(string)null,				"Garbage collect",	"Collect garbage in VS.NET's managed heaps"),
+				new SHCommand("SHRefreshVSNET",		(string)null,				"Refresh VS.NET",	"Unswap VS.NET's memory"),
 				new SHCommand("SHOneTimeInclude",	"...OneTimeInclude.bmp",	"OneTimeInclude",	"Make header includeable only once by wrapping in the #if-#endif pair"),
 				new SHCommand("SHGrapple",		"...Grapple.bmp",		"Grapple",		"Expand selection to the next parentheses level"),
 				new SHCommand("SHInsertGUID",		"...InsertGUID.bmp",		"Insert GUID",		"Insert GUID into the current text file"),

@@ -263,7 +263,7 @@ namespace SmartHelp3.SmartExceptionsExtension
 				wildcarded_name = eb.pattern;
 				dont_log = eb.dont_log;
 				capture_vars = eb.capture_vars;
-				state = eb.type == SmartExceptions.ExceptionBlock.EType.Break ? STATE.BREAK : STATE.CONTINUE;
+				state = eb.type == SmartExceptions.ExceptionBlock.TYPE.BREAK ? STATE.BREAK : STATE.CONTINUE;
 
 				scope = SCOPE.SELECTION;
 				scope_selection = eb.ToString();

@@ -37,7 +37,7 @@ namespace SmartHelp3.SpyOnTopExtension {
 			thread = null;
 		}
 
-		protected internal override Options[] GetOptions() { return new Options[] { new SpyOnTopPage(this) }; }
+		protected internal override SmartHelp3.Options[] GetOptions() { return new SmartHelp3.Options[] { new SpyOnTopPage(this) }; }
 
 		protected internal override SHCommand[] GetCommands() {
 			return new SHCommand[] {
@@ -92,7 +92,7 @@ namespace SmartHelp3.SpyOnTopExtension {
 	}
 
 	[OptionsIcon("...SpyOnTopPage.bmp")]
-	class SpyOnTopPage : SmartHelp3.SpecialExtensions.OptionsExtension.Options {
+	class SpyOnTopPage : SmartHelp3.Options {
 		/// <summary>
 		/// Bound by name to SpyOnTop.initial_topmostness. Both names must stay in step.
 		/// </summary>

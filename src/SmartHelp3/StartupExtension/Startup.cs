@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Windows.Forms;
 using EnvDTE;
+using Thread = System.Threading.Thread;
 using Microsoft.Win32;
 using eldanix; 
 

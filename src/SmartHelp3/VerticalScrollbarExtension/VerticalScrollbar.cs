@@ -7,6 +7,7 @@ namespace SmartHelp3.VerticalScrollbarExtension
     using Extensibility;
     using eldanix;
     using EnvDTE;
+    using Thread = System.Threading.Thread;
     using SmartHelpExtension = SmartHelp3.SmartHelpExtension;
 
     [DisableExtension]

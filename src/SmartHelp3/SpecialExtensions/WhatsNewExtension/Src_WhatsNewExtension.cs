@@ -57,7 +57,7 @@ namespace SmartHelp3.SpecialExtensions.WhatsNewExtension {
 
 	[SpecialOptionPage]
 	[OptionsIcon("...WhatsNew.bmp")]
-	sealed class WhatsNewPage : Options {
+	sealed class WhatsNewPage : SmartHelp3.Options {
 		internal ListBox2 list;
 		private System.ComponentModel.Container components = null;
 		public WhatsNewPage(SmartHelpExtension ext) : base(ext) { InitializeComponent(); }

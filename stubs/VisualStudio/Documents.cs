@@ -1,0 +1,195 @@
+// Stand-in for Visual Studio's open documents (EnvDTE.Documents and EnvDTE.Document): not Visual
+// Studio, a plain replacement so the add-in runs. A document is a file read from disk; its text
+// is what the host's editor pane shows and edits, and Save writes it back.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using EnvDTE;
+
+namespace VisualStudio
+{
+	[StandIn(typeof(EnvDTE.Documents))]
+	public sealed class Documents
+	{
+		readonly Dte dte;
+		readonly List<Document> list = new List<Document>();
+		Document active;
+
+		/// <summary>For the host: a document was opened, closed or activated.</summary>
+		public event EventHandler Changed;
+
+		internal Documents(Dte dte)
+		{
+			this.dte = dte;
+		}
+
+		/// <summary>For the host: the open documents in the order they were opened.</summary>
+		public IList<Document> List { get { lock (list) return list.ToArray(); } }
+
+		/// <summary>The last activated document still open, or null.</summary>
+		public Document Active { get { return active; } }
+
+		public int Count { get { lock (list) return list.Count; } }
+
+		/// <summary>By 1-based position, or by name or full path (case-insensitive).</summary>
+		public Document Item(object index)
+		{
+			lock (list)
+			{
+				if (index is int && (int)index >= 1 && (int)index <= list.Count)
+					return list[(int)index - 1];
+				if (index is string)
+					foreach (Document d in list)
+						if (string.Equals(d.Name, (string)index, StringComparison.OrdinalIgnoreCase) || string.Equals(d.FullName, (string)index, StringComparison.OrdinalIgnoreCase))
+							return d;
+			}
+			throw new ArgumentException("No document " + index + ".", "index");
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			ArrayList proxies = new ArrayList();
+			foreach (Document d in List)
+				proxies.Add(Proxy.Wrap(d));
+			return proxies.GetEnumerator();
+		}
+
+		/// <summary>
+		/// For the host (File.OpenFile, File > Open): opens the file from disk, or returns it when
+		/// it is open already. Raises DocumentOpened. It does not activate it.
+		/// </summary>
+		public Document Open(string path)
+		{
+			string full = Path.GetFullPath(path);
+			lock (list)
+				foreach (Document d in list)
+					if (string.Equals(d.FullName, full, StringComparison.OrdinalIgnoreCase))
+						return d;
+			Document doc = new Document(this, full, File.ReadAllText(full));
+			lock (list)
+				list.Add(doc);
+			dte.Events.RaiseDocumentOpened(doc);
+			OnChanged();
+			return doc;
+		}
+
+		internal void Activate(Document d)
+		{
+			active = d;
+			OnChanged();
+		}
+
+		internal void Close(Document d)
+		{
+			dte.Events.RaiseDocumentClosing(d);
+			lock (list)
+			{
+				list.Remove(d);
+				if (active == d)
+					active = list.Count > 0 ? list[list.Count - 1] : null;
+			}
+			OnChanged();
+		}
+
+		void OnChanged()
+		{
+			EventHandler h = Changed;
+			if (h != null)
+				h(this, EventArgs.Empty);
+		}
+	}
+
+	[StandIn(typeof(EnvDTE.Document))]
+	public sealed class Document
+	{
+		readonly Documents owner;
+		string text;
+
+		internal Document(Documents owner, string full_name, string text)
+		{
+			this.owner = owner;
+			FullName = full_name;
+			this.text = text;
+			Saved = true;
+			ReadOnly = (File.GetAttributes(full_name) & FileAttributes.ReadOnly) != 0;
+			Window = new Window("Document", Name, this);
+		}
+
+		public string FullName { get; private set; }
+		public string Name { get { return System.IO.Path.GetFileName(FullName); } }
+		/// <summary>The folder, ending in a separator.</summary>
+		public string Path { get { return System.IO.Path.GetDirectoryName(FullName) + System.IO.Path.DirectorySeparatorChar; } }
+		/// <summary>EnvDTE.Constants.vsDocumentKindText.</summary>
+		public string Kind { get { return "{8E7B96A8-E33D-11D0-A6D5-00C04FB67F6A}"; } }
+		/// <summary>The editor's read-only state (from the file's attribute when opened).</summary>
+		public bool ReadOnly { get; set; }
+		public bool Saved { get; set; }
+		/// <summary>The document's window (Kind "Document").</summary>
+		public Window Window { get; private set; }
+		public Window ActiveWindow { get { return Window; } }
+
+		/// <summary>The language as Visual Studio names it, from the file's extension.</summary>
+		public string Language
+		{
+			get
+			{
+				switch (System.IO.Path.GetExtension(FullName).ToLowerInvariant())
+				{
+				case ".c": case ".cpp": case ".cxx": case ".h": case ".hpp":
+					return "C/C++";
+				case ".cs":
+					return "CSharp";
+				case ".vb":
+					return "Basic";
+				case ".htm": case ".html": case ".xml":
+					return "HTML/XML";
+				default:
+					return "PlainText";
+				}
+			}
+		}
+
+		/// <summary>For the host: the editor's text. Setting it makes the document unsaved.</summary>
+		public string Text
+		{
+			get { return text; }
+			set
+			{
+				if (text == value)
+					return;
+				text = value;
+				Saved = false;
+			}
+		}
+
+		/// <summary>Writes the text to FileName, or to the document's own file when it is empty.</summary>
+		public vsSaveStatus Save(string FileName)
+		{
+			if (string.IsNullOrEmpty(FileName))
+				FileName = FullName;
+			File.WriteAllText(FileName, text);
+			if (string.Equals(System.IO.Path.GetFullPath(FileName), FullName, StringComparison.OrdinalIgnoreCase))
+				Saved = true;
+			return vsSaveStatus.vsSaveSucceeded;
+		}
+
+		/// <summary>Closes the document; vsSaveChangesYes saves it first (Prompt is taken as No).</summary>
+		public void Close(vsSaveChanges Save)
+		{
+			if (Save == vsSaveChanges.vsSaveChangesYes && !Saved)
+				this.Save("");
+			owner.Close(this);
+		}
+
+		public void Activate()
+		{
+			owner.Activate(this);
+		}
+
+		public override string ToString()
+		{
+			return Name;
+		}
+	}
+}

@@ -1,0 +1,209 @@
+// Stand-in for Visual Studio's DTE (the application object an add-in gets) and the small objects
+// reached from it (AddIn, Window, StatusBar, UndoContext): not Visual Studio, a plain replacement
+// so the add-in runs.
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using EnvDTE;
+
+namespace VisualStudio
+{
+	[StandIn(typeof(EnvDTE._DTE), typeof(EnvDTE.DTE))]
+	public sealed class Dte
+	{
+		public Dte()
+		{
+			Commands = new Commands(this);
+			CommandBars = new CommandBars();
+			Events = new Events();
+			Solution = new Solution(this);
+			Documents = new Documents(this);
+			StatusBar = new StatusBar();
+			UndoContext = new UndoContext();
+			MainWindow = new Window("Tool", "Microsoft Development Environment", null);
+		}
+
+		public Commands Commands { get; private set; }
+		/// <summary>DTE.CommandBars is typed object; the add-in casts it to CommandBars.</summary>
+		public CommandBars CommandBars { get; private set; }
+		public Events Events { get; private set; }
+		public Solution Solution { get; private set; }
+		public Documents Documents { get; private set; }
+		public StatusBar StatusBar { get; private set; }
+		public UndoContext UndoContext { get; private set; }
+		public Window MainWindow { get; private set; }
+
+		public Dte DTE { get { return this; } }
+		public string RegistryRoot { get { return @"Software\Microsoft\VisualStudio\7.1"; } }
+		public string Version { get { return "7.10"; } }
+		public vsIDEMode Mode { get { return vsIDEMode.vsIDEModeDesign; } }
+
+		/// <summary>The host program's path (devenv.exe in Visual Studio).</summary>
+		public string FullName
+		{
+			get
+			{
+				Assembly a = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+				return a.Location;
+			}
+		}
+
+		public Document ActiveDocument { get { return Documents.Active; } }
+
+		/// <summary>The active document's window, else the main window.</summary>
+		public Window ActiveWindow
+		{
+			get
+			{
+				Document d = ActiveDocument;
+				return d != null ? d.Window : MainWindow;
+			}
+		}
+
+		public void ExecuteCommand(string CommandName, string CommandArgs)
+		{
+			Commands.Execute(CommandName, CommandArgs);
+		}
+	}
+
+	/// <summary>The add-in as Visual Studio knows it: the object handed to OnConnection.</summary>
+	[StandIn(typeof(EnvDTE.AddIn))]
+	public sealed class AddIn
+	{
+		public AddIn(Dte dte, string progId, object addin)
+		{
+			DTE = dte;
+			ProgID = progId;
+			Object = addin;
+			Guid = "{" + System.Guid.NewGuid().ToString().ToUpper() + "}";
+		}
+
+		public Dte DTE { get; private set; }
+		public string ProgID { get; private set; }
+		public string Name { get { return ProgID; } }
+		public string Guid { get; private set; }
+		/// <summary>The add-in's Connect object.</summary>
+		public object Object { get; set; }
+		public bool Connected { get; set; }
+	}
+
+	/// <summary>The main window, or a document's window.</summary>
+	[StandIn(typeof(EnvDTE.Window))]
+	public sealed class Window
+	{
+		vsWindowState state = vsWindowState.vsWindowStateNormal;
+		Form form;
+		IntPtr hwnd;
+
+		public Window(string kind, string caption, Document document)
+		{
+			Kind = kind;
+			Caption = caption;
+			Document = document;
+		}
+
+		public string Kind { get; private set; }
+		public string Caption { get; set; }
+		public Document Document { get; private set; }
+		/// <summary>The host's form showing this window, if there is one.</summary>
+		public Form Form
+		{
+			get { return form; }
+			set
+			{
+				form = value;
+				hwnd = value != null && value.IsHandleCreated ? value.Handle : IntPtr.Zero;
+				if (value != null)
+				{
+					value.HandleCreated += delegate { hwnd = value.Handle; };
+					value.HandleDestroyed += delegate { hwnd = IntPtr.Zero; };
+				}
+			}
+		}
+
+		/// <summary>The form's window handle (IntPtr.Zero without one).</summary>
+		public IntPtr HWnd { get { return hwnd; } }
+
+		public vsWindowState WindowState
+		{
+			get
+			{
+				Form f = form;
+				if (f == null)
+					return state;
+				switch (OnForm(() => f.WindowState))
+				{
+				case FormWindowState.Maximized: return vsWindowState.vsWindowStateMaximize;
+				case FormWindowState.Minimized: return vsWindowState.vsWindowStateMinimize;
+				default: return vsWindowState.vsWindowStateNormal;
+				}
+			}
+			set
+			{
+				state = value;
+				Form f = form;
+				if (f == null)
+					return;
+				FormWindowState s = value == vsWindowState.vsWindowStateMaximize ? FormWindowState.Maximized
+					: value == vsWindowState.vsWindowStateMinimize ? FormWindowState.Minimized : FormWindowState.Normal;
+				OnForm(() => f.WindowState = s);
+			}
+		}
+
+		/// <summary>Runs on the form's thread.</summary>
+		T OnForm<T>(Func<T> f)
+		{
+			return form.IsHandleCreated && form.InvokeRequired ? (T)form.Invoke(f) : f();
+		}
+
+		public void Activate()
+		{
+			if (Document != null)
+				Document.Activate();
+		}
+	}
+
+	[StandIn(typeof(EnvDTE.StatusBar))]
+	public sealed class StatusBar
+	{
+		string text = "";
+
+		/// <summary>For the host: the text changed (raised on the thread that set it).</summary>
+		public event EventHandler Changed;
+
+		public string Text
+		{
+			get { return text; }
+			set
+			{
+				text = value ?? "";
+				EventHandler h = Changed;
+				if (h != null)
+					h(this, EventArgs.Empty);
+			}
+		}
+	}
+
+	[StandIn(typeof(EnvDTE.UndoContext))]
+	public sealed class UndoContext
+	{
+		public bool IsOpen { get; private set; }
+		public string Name { get; private set; }
+
+		public void Open(string Name, bool Strict)
+		{
+			if (IsOpen)
+				throw new InvalidOperationException("An undo context is already open.");
+			this.Name = Name;
+			IsOpen = true;
+		}
+
+		public void Close()
+		{
+			if (!IsOpen)
+				throw new InvalidOperationException("No undo context is open.");
+			IsOpen = false;
+			Name = null;
+		}
+	}
+}

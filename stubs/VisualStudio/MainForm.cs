@@ -1,0 +1,316 @@
+// Stand-in for Visual Studio's main window: not Visual Studio, a plain replacement so the add-in
+// runs. It shows the command bars as toolbars (one button per CommandBarButton, by caption), a
+// Commands menu of every command the add-in registered, a File menu, an editor pane with a tab
+// per document, and the status bar. QueryStatus decides each command's Enabled and Checked
+// state whenever the application is idle or a command ran.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using EnvDTE;
+
+namespace VisualStudio
+{
+	public sealed class MainForm : Form
+	{
+		readonly Dte dte;
+		readonly Host host;
+		readonly MenuStrip menu = new MenuStrip();
+		readonly ToolStripMenuItem commands_menu = new ToolStripMenuItem("&Commands");
+		readonly Panel toolbars = new Panel();
+		readonly TabControl tabs = new TabControl();
+		readonly StatusStrip status = new StatusStrip();
+		readonly ToolStripStatusLabel status_text = new ToolStripStatusLabel();
+		bool syncing;
+
+		public MainForm(Dte dte, Host host)
+		{
+			this.dte = dte;
+			this.host = host;
+			Text = "Microsoft Development Environment [design]";
+			Size = new Size(900, 600);
+			dte.MainWindow.Form = this;
+
+			ToolStripMenuItem file = new ToolStripMenuItem("&File");
+			file.DropDownItems.Add("&Open file...", null, delegate { OpenFile(); });
+			file.DropDownItems.Add("&Close file", null, delegate { CloseFile(); });
+			file.DropDownItems.Add(new ToolStripSeparator());
+			file.DropDownItems.Add("Open &solution...", null, delegate { OpenSolution(); });
+			file.DropDownItems.Add("Close so&lution", null, delegate { Report(delegate { dte.Solution.Close(false); }); });
+			file.DropDownItems.Add(new ToolStripSeparator());
+			file.DropDownItems.Add("E&xit", null, delegate { Close(); });
+			commands_menu.DropDownOpening += delegate { UpdateStates(); };
+			menu.Items.Add(file);
+			menu.Items.Add(commands_menu);
+
+			toolbars.Dock = DockStyle.Top;
+			toolbars.AutoSize = true;
+			tabs.Dock = DockStyle.Fill;
+			tabs.SelectedIndexChanged += delegate
+			{
+				if (!syncing && tabs.SelectedTab != null)
+					((Document)tabs.SelectedTab.Tag).Activate();
+			};
+			status.Items.Add(status_text);
+			status_text.Spring = true;
+			status_text.TextAlign = ContentAlignment.MiddleLeft;
+
+			Controls.Add(tabs);
+			Controls.Add(toolbars);
+			Controls.Add(menu);
+			Controls.Add(status);
+			MainMenuStrip = menu;
+
+			dte.Commands.Changed += delegate { Post(BuildCommandsMenu); };
+			dte.CommandBars.Changed += delegate { Post(BuildToolbars); };
+			dte.Documents.Changed += delegate { Post(SyncDocuments); };
+			dte.StatusBar.Changed += delegate { Post(delegate { status_text.Text = dte.StatusBar.Text; }); };
+			dte.Solution.Changed += delegate { Post(UpdateTitle); };
+			Application.Idle += OnIdle;
+			BuildCommandsMenu();
+			BuildToolbars();
+		}
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			Application.Idle -= OnIdle;
+			base.OnFormClosed(e);
+		}
+
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			base.OnFormClosing(e);
+			if (!e.Cancel && host != null)
+				Report(host.DisconnectAddIn);
+		}
+
+		/// <summary>Runs on the window's thread (now, when it is that thread or the window has no handle yet).</summary>
+		void Post(Action a)
+		{
+			if (IsHandleCreated && InvokeRequired)
+				BeginInvoke(a);
+			else
+				a();
+		}
+
+		void OnIdle(object sender, EventArgs e)
+		{
+			UpdateStates();
+		}
+
+		/// <summary>A command from a button or the Commands menu: QueryStatus, then Exec.</summary>
+		void RunCommand(Command c)
+		{
+			Report(delegate { c.Run(null); });
+			UpdateStates();
+		}
+
+		void Report(Action a)
+		{
+			try
+			{
+				a();
+			}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine("VisualStudio: " + e);
+				status_text.Text = e.Message;
+			}
+		}
+
+		void BuildCommandsMenu()
+		{
+			commands_menu.DropDownItems.Clear();
+			foreach (Command c in dte.Commands.List)
+			{
+				if (c.AddIn == null)
+					continue;
+				Command command = c;
+				ToolStripMenuItem item = new ToolStripMenuItem(c.Name, null, delegate { RunCommand(command); });
+				item.ToolTipText = c.Tooltip;
+				item.Tag = c;
+				commands_menu.DropDownItems.Add(item);
+			}
+		}
+
+		void BuildToolbars()
+		{
+			toolbars.SuspendLayout();
+			foreach (Control old in toolbars.Controls)
+				old.Dispose();
+			toolbars.Controls.Clear();
+			foreach (CommandBar bar in dte.CommandBars.List)
+			{
+				if (!bar.Visible || bar.Type != vsCommandBarType.vsCommandBarTypeToolbar)
+					continue;
+				ToolStrip strip = new ToolStrip();
+				strip.Dock = DockStyle.Top;
+				strip.Items.Add(new ToolStripLabel(bar.Name + ":"));
+				foreach (CommandBarButton b in bar.Controls.List)
+				{
+					if (b.BeginGroup)
+						strip.Items.Add(new ToolStripSeparator());
+					Command command = b.Command;
+					ToolStripButton button = new ToolStripButton(b.Caption, null, delegate { RunCommand(command); });
+					button.DisplayStyle = ToolStripItemDisplayStyle.Text;
+					button.ToolTipText = b.TooltipText;
+					button.Tag = command;
+					strip.Items.Add(button);
+				}
+				toolbars.Controls.Add(strip);
+			}
+			toolbars.ResumeLayout();
+			UpdateStates();
+		}
+
+		/// <summary>Enabled and Checked (latched) of every button and menu item, from QueryStatus.</summary>
+		void UpdateStates()
+		{
+			Dictionary<Command, vsCommandStatus> statuses = new Dictionary<Command, vsCommandStatus>();
+			foreach (Control c in toolbars.Controls)
+				foreach (ToolStripItem item in ((ToolStrip)c).Items)
+					if (item.Tag is Command)
+						SetState(item, StatusOf((Command)item.Tag, statuses));
+			foreach (ToolStripItem item in commands_menu.DropDownItems)
+				if (item.Tag is Command)
+					SetState(item, StatusOf((Command)item.Tag, statuses));
+			Document active = dte.Documents.Active;
+			if (tabs.SelectedTab != null && tabs.SelectedTab.Tag == active)
+			{
+				TextBox box = (TextBox)tabs.SelectedTab.Controls[0];
+				syncing = true;
+				if (box.Text != active.Text)
+					box.Text = active.Text;
+				syncing = false;
+				if (box.ReadOnly != active.ReadOnly)
+					box.ReadOnly = active.ReadOnly;
+				string caption = active.Name + (active.Saved ? "" : " *");
+				if (tabs.SelectedTab.Text != caption)
+					tabs.SelectedTab.Text = caption;
+			}
+		}
+
+		static vsCommandStatus StatusOf(Command c, Dictionary<Command, vsCommandStatus> statuses)
+		{
+			vsCommandStatus s;
+			if (!statuses.TryGetValue(c, out s))
+				statuses[c] = s = c.Status;
+			return s;
+		}
+
+		static void SetState(ToolStripItem item, vsCommandStatus s)
+		{
+			bool enabled = (s & vsCommandStatus.vsCommandStatusEnabled) != 0;
+			bool latched = (s & vsCommandStatus.vsCommandStatusLatched) != 0;
+			if (item.Enabled != enabled)
+				item.Enabled = enabled;
+			ToolStripButton button = item as ToolStripButton;
+			if (button != null && button.Checked != latched)
+				button.Checked = latched;
+			ToolStripMenuItem menu_item = item as ToolStripMenuItem;
+			if (menu_item != null && menu_item.Checked != latched)
+				menu_item.Checked = latched;
+		}
+
+		/// <summary>One tab per open document; the active document's tab selected.</summary>
+		void SyncDocuments()
+		{
+			syncing = true;
+			try
+			{
+				IList<Document> docs = dte.Documents.List;
+				for (int i = tabs.TabPages.Count - 1; i >= 0; i--)
+					if (!docs.Contains((Document)tabs.TabPages[i].Tag))
+						tabs.TabPages.RemoveAt(i);
+				foreach (Document d in docs)
+				{
+					bool shown = false;
+					foreach (TabPage p in tabs.TabPages)
+						shown |= p.Tag == d;
+					if (!shown)
+						tabs.TabPages.Add(NewTab(d));
+				}
+				foreach (TabPage p in tabs.TabPages)
+					if (p.Tag == dte.Documents.Active)
+						tabs.SelectedTab = p;
+			}
+			finally
+			{
+				syncing = false;
+			}
+			UpdateTitle();
+		}
+
+		TabPage NewTab(Document d)
+		{
+			TabPage page = new TabPage(d.Name);
+			page.Tag = d;
+			page.ToolTipText = d.FullName;
+			TextBox box = new TextBox();
+			box.Multiline = true;
+			box.AcceptsTab = true;
+			box.AcceptsReturn = true;
+			box.WordWrap = false;
+			box.ScrollBars = ScrollBars.Both;
+			box.Font = new Font(FontFamily.GenericMonospace, 10);
+			box.Dock = DockStyle.Fill;
+			box.Text = d.Text;
+			box.ReadOnly = d.ReadOnly;
+			box.TextChanged += delegate
+			{
+				if (!syncing)
+					d.Text = box.Text;
+			};
+			page.Controls.Add(box);
+			return page;
+		}
+
+		void UpdateTitle()
+		{
+			string title = "Microsoft Development Environment [design]";
+			if (dte.Solution.IsOpen)
+				title = System.IO.Path.GetFileNameWithoutExtension(dte.Solution.FullName) + " - " + title;
+			if (dte.Documents.Active != null)
+				title += " - " + dte.Documents.Active.Name;
+			Text = title;
+		}
+
+		void OpenFile()
+		{
+			using (OpenFileDialog dialog = new OpenFileDialog())
+			{
+				dialog.Title = "Open File";
+				if (dialog.ShowDialog(this) == DialogResult.OK)
+					Report(delegate { dte.Documents.Open(dialog.FileName).Activate(); });
+			}
+		}
+
+		void CloseFile()
+		{
+			Document d = dte.Documents.Active;
+			if (d == null)
+				return;
+			vsSaveChanges save = vsSaveChanges.vsSaveChangesNo;
+			if (!d.Saved)
+			{
+				DialogResult r = MessageBox.Show(this, "Save changes to " + d.Name + "?", Text, MessageBoxButtons.YesNoCancel);
+				if (r == DialogResult.Cancel)
+					return;
+				if (r == DialogResult.Yes)
+					save = vsSaveChanges.vsSaveChangesYes;
+			}
+			Report(delegate { d.Close(save); });
+		}
+
+		void OpenSolution()
+		{
+			using (OpenFileDialog dialog = new OpenFileDialog())
+			{
+				dialog.Title = "Open Solution";
+				dialog.Filter = "Solution files (*.sln)|*.sln|All files (*.*)|*.*";
+				if (dialog.ShowDialog(this) == DialogResult.OK)
+					Report(delegate { dte.Solution.Open(dialog.FileName); });
+			}
+		}
+	}
+}
