@@ -30,7 +30,7 @@ namespace VisualStudio
 		}
 
 		/// <summary>For the host: the commands, built-in ones first.</summary>
-		public IList<Command> List { get { return list.AsReadOnly(); } }
+		public IList<Command> List { get { lock (list) return list.ToArray(); } }
 
 		public int Count { get { lock (list) return list.Count; } }
 

@@ -21,14 +21,16 @@ namespace VisualStudio
 		readonly TabControl tabs = new TabControl();
 		readonly StatusStrip status = new StatusStrip();
 		readonly ToolStripStatusLabel status_text = new ToolStripStatusLabel();
+		readonly Timer timer = new Timer();
 		bool syncing;
+		DateTime last_update;
 
 		public MainForm(Dte dte, Host host)
 		{
 			this.dte = dte;
 			this.host = host;
 			Text = "Microsoft Development Environment [design]";
-			Size = new Size(900, 600);
+			Size = new Size(1100, 650);
 			dte.MainWindow.Form = this;
 
 			ToolStripMenuItem file = new ToolStripMenuItem("&File");
@@ -64,16 +66,28 @@ namespace VisualStudio
 			dte.Commands.Changed += delegate { Post(BuildCommandsMenu); };
 			dte.CommandBars.Changed += delegate { Post(BuildToolbars); };
 			dte.Documents.Changed += delegate { Post(SyncDocuments); };
-			dte.StatusBar.Changed += delegate { Post(delegate { status_text.Text = dte.StatusBar.Text; }); };
+			dte.StatusBar.Changed += delegate { Post(ShowStatusText); };
 			dte.Solution.Changed += delegate { Post(UpdateTitle); };
 			Application.Idle += OnIdle;
+			// Mono raises Idle many times a second: the add-in is asked at most every 200 ms then,
+			// and the timer makes sure a change from one of its threads shows without input.
+			timer.Interval = 500;
+			timer.Tick += OnIdle;
+			timer.Start();
 			BuildCommandsMenu();
 			BuildToolbars();
+			ShowStatusText();
+		}
+
+		void ShowStatusText()
+		{
+			status_text.Text = dte.StatusBar.Text.Length != 0 ? dte.StatusBar.Text : "Ready";
 		}
 
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
 			Application.Idle -= OnIdle;
+			timer.Dispose();
 			base.OnFormClosed(e);
 		}
 
@@ -95,7 +109,8 @@ namespace VisualStudio
 
 		void OnIdle(object sender, EventArgs e)
 		{
-			UpdateStates();
+			if ((DateTime.UtcNow - last_update).TotalMilliseconds >= 200)
+				UpdateStates();
 		}
 
 		/// <summary>A command from a button or the Commands menu: QueryStatus, then Exec.</summary>
@@ -145,7 +160,8 @@ namespace VisualStudio
 					continue;
 				ToolStrip strip = new ToolStrip();
 				strip.Dock = DockStyle.Top;
-				strip.Items.Add(new ToolStripLabel(bar.Name + ":"));
+				strip.LayoutStyle = ToolStripLayoutStyle.Flow;
+				strip.Text = bar.Name;
 				foreach (CommandBarButton b in bar.Controls.List)
 				{
 					if (b.BeginGroup)
@@ -166,6 +182,7 @@ namespace VisualStudio
 		/// <summary>Enabled and Checked (latched) of every button and menu item, from QueryStatus.</summary>
 		void UpdateStates()
 		{
+			last_update = DateTime.UtcNow;
 			Dictionary<Command, vsCommandStatus> statuses = new Dictionary<Command, vsCommandStatus>();
 			foreach (Control c in toolbars.Controls)
 				foreach (ToolStripItem item in ((ToolStrip)c).Items)

@@ -15,23 +15,19 @@ namespace VisualStudio
 		{
 			Application.EnableVisualStyles();
 			Dte dte = new Dte();
-			Host host = null;
-#if !NO_ADDIN
-			host = new Host(dte, new SmartHelp3.Connect(), "SmartHelp3");
-#endif
+			Host host = new Host(dte, new SmartHelp3.Connect(), "SmartHelp3");
 			MainForm form = new MainForm(dte, host);
 			form.CreateControl();
-			if (host != null)
-				try
-				{
-					host.ConnectAddIn();
-				}
-				catch (Exception e)
-				{
-					// Visual Studio reports an add-in that fails to load and goes on without it.
-					Console.Error.WriteLine("VisualStudio: the add-in " + host.AddIn.ProgID + " failed to load: " + e);
-					dte.StatusBar.Text = "The add-in " + host.AddIn.ProgID + " failed to load: " + e.Message;
-				}
+			try
+			{
+				host.ConnectAddIn();
+			}
+			catch (Exception e)
+			{
+				// Visual Studio reports an add-in that fails to load and goes on without it.
+				Console.Error.WriteLine("VisualStudio: the add-in " + host.AddIn.ProgID + " failed to load: " + e);
+				dte.StatusBar.Text = "The add-in " + host.AddIn.ProgID + " failed to load: " + e.Message;
+			}
 			foreach (string file in args)
 				try
 				{
