@@ -47,6 +47,23 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 		{
 		}
 
+		protected internal override void OnConnection(Extensibility.ext_ConnectMode connect_mode)
+		{
+			solution_events = Globals.app.Events.SolutionEvents;
+			solution_events.Opened += new EnvDTE._dispSolutionEvents_OpenedEventHandler(OnSolutionOpened);
+			solution_events.BeforeClosing += new EnvDTE._dispSolutionEvents_BeforeClosingEventHandler(OnSolutionBeforeClosing);
+		}
+
+		protected internal override void OnDisconnection(Extensibility.ext_DisconnectMode remove_mode)
+		{
+			if(solution_events != null)
+			{
+				solution_events.Opened -= new EnvDTE._dispSolutionEvents_OpenedEventHandler(OnSolutionOpened);
+				solution_events.BeforeClosing -= new EnvDTE._dispSolutionEvents_BeforeClosingEventHandler(OnSolutionBeforeClosing);
+			}
+			solution_events = null;
+		}
+
 		
 
 		/// <summary>

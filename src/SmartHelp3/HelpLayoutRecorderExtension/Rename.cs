@@ -54,6 +54,7 @@ namespace SmartHelp3.HelpLayoutRecorderExtension {
 			// 
 			// ok
 			// 
+			this.ok.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.ok.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.ok.Location = new System.Drawing.Point(110, 42);
 			this.ok.Name = "ok";
