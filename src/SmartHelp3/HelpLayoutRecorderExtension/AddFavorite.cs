@@ -307,6 +307,7 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 			// 
 			// timer
 			// 
+			this.timer.Enabled = true;
 			this.timer.Interval = 200;
 			this.timer.Tick += new System.EventHandler(this.timer_Tick);
 			// 
