@@ -120,6 +120,30 @@ namespace SmartHelp3
 			public ushort wCodePage;
 		}
 
+		/// <summary>The path of a loaded executable (module 0: this process' own) and its FileVersion, null when it has none</summary>
+		internal static unsafe string GetFileVersion(uint module, out string filename)
+		{
+			byte* name = stackalloc byte[260];
+			filename = new string((sbyte*)name, 0, GetModuleFileNameA(module, (int)name, 260));
+			uint handle;
+			uint size = GetFileVersionInfoSizeA((int)name, &handle);
+			if(size == 0)
+				return null;
+			byte[] data = new byte[size];
+			fixed(byte* block = data)
+			{
+				int value;
+				uint length;
+				// The first language and code page the file lists names its string table.
+				if(!GetFileVersionInfoA((int)name, handle, size, (int)block) || !VerQueryValueA((int)block, @"\VarFileInfo\Translation", (int)&value, &length) || length < sizeof(LANGANDCODEPAGE))
+					return null;
+				LANGANDCODEPAGE* translation = (LANGANDCODEPAGE*)value;
+				if(!VerQueryValueA((int)block, string.Format(@"\StringFileInfo\{0:x4}{1:x4}\FileVersion", translation->wLanguage, translation->wCodePage), (int)&value, &length))
+					return null;
+				return new string((sbyte*)value);
+			}
+		}
+
 		//---------------------------------------------------------------------------
 		// Command Bar Commands Hook
 		//---------------------------------------------------------------------------
@@ -675,11 +699,11 @@ namespace SmartHelp3
 
 		public static RegistryKey GetSmartHelpRegKeyCU()
 		{
-			return Registry.CurrentUser.OpenSubKey(Globals.app.RegistryRoot + @"\AddIns\SmartHelp3");
+			return Registry.CurrentUser.OpenSubKey(Globals.app.RegistryRoot + @"\AddIns\SmartHelp3", true);
 		}
 		public static RegistryKey GetSmartHelpRegKeyLM()
 		{
-			return Registry.LocalMachine.OpenSubKey(Globals.app.RegistryRoot + @"\AddIns\SmartHelp3");
+			return Registry.LocalMachine.OpenSubKey(Globals.app.RegistryRoot + @"\AddIns\SmartHelp3", true);
 		}
 		public static RegistryKey GetSmartHelpRegKey()
 		{

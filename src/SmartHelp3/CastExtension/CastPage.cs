@@ -7,7 +7,7 @@ namespace SmartHelp3.CastExtension
 	internal class CastPage : Options
 	{
 		private System.Windows.Forms.Label label1;
-		[MapTarget("always_available")]
+		[MapTo("always_available")]
 		private System.Windows.Forms.CheckBox always_available;
 		private System.Windows.Forms.ListView casts;
 		private System.Windows.Forms.Button add;

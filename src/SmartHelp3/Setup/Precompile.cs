@@ -173,10 +173,21 @@ namespace SmartHelp3.Setup
 			catch {}
 		}
 
+		/// <summary>
+		/// Shows the "Precompile assembly" window while the tools run; Commit aborts the thread
+		/// when they are done, which closes it.
+		/// </summary>
 		static void Precompile_thread()
 		{
-			while(true)
-				Thread.Sleep(300);
+			using(PrecompileDialog dlg = new PrecompileDialog())
+			{
+				dlg.Show();
+				while(true)
+				{
+					Application.DoEvents();
+					Thread.Sleep(300);
+				}
+			}
 		}
 
 	} // installer

@@ -40,6 +40,9 @@ namespace SmartHelp3.Setup
 			{
 				thread_finished = false;
 				Thread t = new Thread(new ThreadStart(UninstallReason_thread));
+				// The dialog hosts the IE browser, an ActiveX control, which needs a single-threaded
+				// apartment; the installer's own thread is not one.
+				t.SetApartmentState(ApartmentState.STA);
 				t.Start();
 				while (!thread_finished)
 					Thread.Sleep(50);

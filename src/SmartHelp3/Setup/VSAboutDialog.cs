@@ -34,8 +34,8 @@ namespace SmartHelp3.Setup
 			base.Commit(saved_state);
 			try
 			{
-				SmartHelp3.SpecialExtensions.VSAboutDialog.Setup(Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\7.0\AddIns\SmartHelp3"));
-				SmartHelp3.SpecialExtensions.VSAboutDialog.Setup(Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\VisualStudio\7.0\AddIns\SmartHelp3"));
+				SmartHelp3.SpecialExtensions.VSAboutDialog.Setup(Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VisualStudio\7.0\AddIns\SmartHelp3", true));
+				SmartHelp3.SpecialExtensions.VSAboutDialog.Setup(Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\VisualStudio\7.0\AddIns\SmartHelp3", true));
 			}
 			catch {}
 		}

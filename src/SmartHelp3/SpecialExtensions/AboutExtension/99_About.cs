@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using eldanix;
 using System.Resources;
+using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace SmartHelp3.SpecialExtensions.AboutExtension
 {
@@ -42,6 +45,31 @@ namespace SmartHelp3.SpecialExtensions.AboutExtension
 			
 			foreach (string version in GetVersions())
 				versions.Items.Add(version);
+		}
+
+		/// <summary>
+		/// Versions, paths and miscellaneous informations, one per line: the page shows them and the
+		/// bug and uninstall reports start with them. The uninstaller calls it outside Visual
+		/// Studio, so nothing here asks Globals.app: the host is the executable this process runs.
+		/// </summary>
+		internal static unsafe string[] GetVersions()
+		{
+			ArrayList list = new ArrayList();
+			list.Add(Globals.PRODUCT_FULLNAME);
+			list.Add("SmartHelp path: " + Assembly.GetExecutingAssembly().Location);
+			list.Add(".NET Framework: " + Environment.Version + " (" + RuntimeEnvironment.GetRuntimeDirectory() + ")");
+			list.Add("Operating system: " + Environment.OSVersion);
+
+			string host;
+			string version = SmartHelp.GetFileVersion(0, out host);
+			list.Add("Host: " + host + " " + version);
+
+			SmartHelp.SYSTEM_INFO info;
+			SmartHelp.GetSystemInfo((int)&info);
+			list.Add("Processors: " + info.dwNumberOfProcessors + " (type " + info.dwProcessorType
+				+ ", level " + info.wProcessorLevel + ", revision " + info.wProcessorRevision.ToString("x4") + ")");
+
+			return (string[])list.ToArray(typeof(string));
 		}
 
 		protected override void Dispose(bool disposing)

@@ -130,6 +130,11 @@ namespace SmartHelp3.SpecialExtensions.KeyBinderExtension
 
 		internal protected override void Cleanup(bool canceled)
 		{
+			// Init restores the saved state only when the page is first shown; a page never shown
+			// holds none of it, and flushing it would store empty keys over the saved ones.
+			if(keybindgroups == null)
+				return;
+
 			FlushState();
 
 			// AutoScrollPosition reads back as a negative Y, for example -150 when scrolled down

@@ -53,8 +53,11 @@ namespace SmartHelp3.SpecialExtensions.OptionsExtension
 			switch(name)
 			{
 			// Settings are restored before OptionsRestore is posted, so the extension sees the
-			// loaded values; the SkipRegistryStore attribute opts an extension out.
+			// loaded values; the SkipRegistryStore attribute opts an extension out. A disabled
+			// extension is restored too: its page shows its settings, and enabling it later must
+			// not store its defaults over them when it disconnects.
 			case "ExtensionAdded":
+			case "ExtensionAddedDisabled":
 				{
 					// The param must be a Tuple2 whose second item is the extension; anything else
 					// throws.
