@@ -36,7 +36,17 @@ namespace VisualStudio
 		public Dte DTE { get { return this; } }
 		public string RegistryRoot { get { return @"Software\Microsoft\VisualStudio\7.1"; } }
 		public string Version { get { return "7.10"; } }
-		public vsIDEMode Mode { get { return vsIDEMode.vsIDEModeDesign; } }
+		public vsIDEMode Mode { get; private set; } = vsIDEMode.vsIDEModeDesign;
+
+		/// <summary>For the host: debugging starts or ends; raises DTEEvents.ModeChanged with the last mode.</summary>
+		public void ChangeMode(vsIDEMode mode)
+		{
+			vsIDEMode last = Mode;
+			if (last == mode)
+				return;
+			Mode = mode;
+			Events.DTEEvents.RaiseModeChanged(last);
+		}
 
 		/// <summary>The host program's path (devenv.exe in Visual Studio).</summary>
 		public string FullName

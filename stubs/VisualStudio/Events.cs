@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio's automation events (EnvDTE.Events, SolutionEvents, DocumentEvents):
 // not Visual Studio, a plain replacement so the add-in runs. The events are plain C# events,
 // raised by the stand-in's Solution and Documents when they really open and close.
+// DTEEvents: startup complete (raised by the start) and mode changed (by Dte.ChangeMode).
 using System;
 using System.Collections.Generic;
 using EnvDTE;
@@ -16,9 +17,11 @@ namespace VisualStudio
 		public Events()
 		{
 			SolutionEvents = new SolutionEvents();
+			DTEEvents = new DTEEvents();
 		}
 
 		public SolutionEvents SolutionEvents { get; private set; }
+		public DTEEvents DTEEvents { get; private set; }
 
 		/// <summary>Events of one document, or of all when Document is null.</summary>
 		public DocumentEvents get_DocumentEvents(Document Document)
@@ -88,6 +91,16 @@ namespace VisualStudio
 		internal void RaiseBeforeClosing() { Events.Raise(BeforeClosing); }
 		internal void RaiseAfterClosing() { Events.Raise(AfterClosing); }
 		internal void RaiseRenamed(string old_name) { Events.Raise(Renamed, old_name); }
+	}
+
+	[StandIn(typeof(EnvDTE.DTEEvents), typeof(_dispDTEEvents_Event))]
+	public sealed class DTEEvents
+	{
+		public event _dispDTEEvents_OnStartupCompleteEventHandler OnStartupComplete;
+		public event _dispDTEEvents_ModeChangedEventHandler ModeChanged;
+
+		internal void RaiseOnStartupComplete() { Events.Raise(OnStartupComplete); }
+		internal void RaiseModeChanged(vsIDEMode last_mode) { Events.Raise(ModeChanged, last_mode); }
 	}
 
 	[StandIn(typeof(EnvDTE.DocumentEvents), typeof(_dispDocumentEvents_Event))]

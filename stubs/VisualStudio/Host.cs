@@ -40,13 +40,14 @@ namespace VisualStudio
 			return h;
 		}
 
-		/// <summary>OnConnection(DTE, ext_cm_Startup, AddIn) and OnStartupComplete.</summary>
+		/// <summary>OnConnection(DTE, ext_cm_Startup, AddIn), DTEEvents.OnStartupComplete and OnStartupComplete.</summary>
 		public void ConnectAddIn()
 		{
 			Array custom = new object[0];
 			Connect.OnConnection(DTE, ext_ConnectMode.ext_cm_Startup, Proxy.Wrap(AddIn), ref custom);
 			connected = true;
 			AddIn.Connected = true;
+			Dte.Events.DTEEvents.RaiseOnStartupComplete();
 			Connect.OnStartupComplete(ref custom);
 		}
 

@@ -3,6 +3,7 @@
 // Commands menu of every command the add-in registered, a File menu, an editor pane with a tab
 // per document, and the status bar. QueryStatus decides each command's Enabled and Checked
 // state whenever the application is idle or a command ran.
+// A Debug menu starts and stops debugging (the DTE's Mode).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -44,6 +45,10 @@ namespace VisualStudio
 			commands_menu.DropDownOpening += delegate { UpdateStates(); };
 			menu.Items.Add(file);
 			menu.Items.Add(commands_menu);
+			ToolStripMenuItem debug = new ToolStripMenuItem("&Debug");
+			debug.DropDownItems.Add("&Start", null, delegate { Report(delegate { dte.ChangeMode(vsIDEMode.vsIDEModeDebug); }); });
+			debug.DropDownItems.Add("Stop &Debugging", null, delegate { Report(delegate { dte.ChangeMode(vsIDEMode.vsIDEModeDesign); }); });
+			menu.Items.Add(debug);
 
 			toolbars.Dock = DockStyle.Top;
 			toolbars.AutoSize = true;

@@ -1,8 +1,12 @@
 // Stand-in for Visual Studio's solution (EnvDTE.Solution): not Visual Studio, a plain replacement
 // so the add-in runs. A solution is a .sln file on disk; opening, closing and renaming it raise
 // the SolutionEvents.
+// Its projects (EnvDTE.Projects, EnvDTE.Project): the project files the .sln names, read from disk.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using EnvDTE;
 
 namespace VisualStudio
@@ -16,7 +20,10 @@ namespace VisualStudio
 		internal Solution(Dte dte)
 		{
 			this.dte = dte;
+			Projects = new Projects();
 		}
+
+		public Projects Projects { get; private set; }
 
 		public bool IsOpen { get { return full_name.Length != 0; } }
 		/// <summary>The .sln file's full path, "" when no solution is open.</summary>
@@ -34,6 +41,7 @@ namespace VisualStudio
 			if (IsOpen)
 				Close(false);
 			full_name = full;
+			Projects.Load(full);
 			dte.Events.SolutionEvents.RaiseOpened();
 			OnChanged();
 		}
@@ -45,6 +53,7 @@ namespace VisualStudio
 				return;
 			dte.Events.SolutionEvents.RaiseBeforeClosing();
 			full_name = "";
+			Projects.Load(null);
 			dte.Events.SolutionEvents.RaiseAfterClosing();
 			OnChanged();
 		}
@@ -68,6 +77,76 @@ namespace VisualStudio
 			EventHandler h = Changed;
 			if (h != null)
 				h(this, EventArgs.Empty);
+		}
+	}
+
+	[StandIn(typeof(EnvDTE.Projects))]
+	public sealed class Projects
+	{
+		// Project("{type}") = "Name", "relative\path.vcproj", "{guid}"
+		static readonly Regex project_line = new Regex(@"^Project\(""[^""]*""\)\s*=\s*""([^""]*)""\s*,\s*""([^""]*)""");
+		readonly List<Project> list = new List<Project>();
+
+		/// <summary>For the host: the open solution's projects.</summary>
+		public IList<Project> List { get { lock (list) return list.ToArray(); } }
+
+		/// <summary>The projects the solution file names whose files exist (none for null).</summary>
+		internal void Load(string solution)
+		{
+			List<Project> loaded = new List<Project>();
+			if (solution != null)
+				foreach (string line in File.ReadAllLines(solution))
+				{
+					Match m = project_line.Match(line.Trim());
+					if (!m.Success)
+						continue;
+					string path = Path.Combine(Path.GetDirectoryName(solution), m.Groups[2].Value.Replace('\\', Path.DirectorySeparatorChar));
+					if (File.Exists(path))
+						loaded.Add(new Project(m.Groups[1].Value, Path.GetFullPath(path)));
+				}
+			lock (list)
+			{
+				list.Clear();
+				list.AddRange(loaded);
+			}
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			ArrayList proxies = new ArrayList();
+			foreach (Project p in List)
+				proxies.Add(Proxy.Wrap(p));
+			return proxies.GetEnumerator();
+		}
+	}
+
+	/// <summary>A project file read from disk; Save writes it back.</summary>
+	[StandIn(typeof(EnvDTE.Project))]
+	public sealed class Project
+	{
+		readonly string text;
+
+		internal Project(string name, string full_name)
+		{
+			Name = name;
+			FullName = full_name;
+			text = File.ReadAllText(full_name);
+			Saved = true;
+		}
+
+		public string Name { get; private set; }
+		public string FullName { get; private set; }
+		/// <summary>False once the host changes the project (a setting, an added file).</summary>
+		public bool Saved { get; set; }
+
+		/// <summary>Writes the project to FileName, or to its own file when it is empty.</summary>
+		public void Save(string FileName)
+		{
+			if (string.IsNullOrEmpty(FileName))
+				FileName = FullName;
+			File.WriteAllText(FileName, text);
+			if (string.Equals(Path.GetFullPath(FileName), FullName, StringComparison.OrdinalIgnoreCase))
+				Saved = true;
 		}
 	}
 }

@@ -37,6 +37,24 @@ namespace SmartHelp3.AutoSaveExtension
 			dont_save_temporaries = true;
 		}
 
+		protected internal override void OnConnection(Extensibility.ext_ConnectMode connect_mode)
+		{
+			solution_events = Globals.app.Events.SolutionEvents;
+			solution_events.Opened += new EnvDTE._dispSolutionEvents_OpenedEventHandler(OnSolutionOpened);
+			solution_events.BeforeClosing += new EnvDTE._dispSolutionEvents_BeforeClosingEventHandler(OnSolutionBeforeClosing);
+			// Turned on while a solution is open, it starts saving at once.
+			if(Globals.app.Solution.IsOpen)
+				OnSolutionOpened();
+		}
+
+		protected internal override void OnDisconnection(Extensibility.ext_DisconnectMode remove_mode)
+		{
+			solution_events.Opened -= new EnvDTE._dispSolutionEvents_OpenedEventHandler(OnSolutionOpened);
+			solution_events.BeforeClosing -= new EnvDTE._dispSolutionEvents_BeforeClosingEventHandler(OnSolutionBeforeClosing);
+			solution_events = null;
+			OnSolutionBeforeClosing();
+		}
+
 		protected internal override SHCommand[] GetCommands()
 		{
 			return new SHCommand[]

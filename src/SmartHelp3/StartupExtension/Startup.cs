@@ -39,6 +39,34 @@ namespace SmartHelp3.StartupExtension
     private Startup ()
     {
     }
+
+    protected internal override void OnConnection (ext_ConnectMode connect_mode)
+    {
+      solution_events = Globals.app.Events.SolutionEvents;
+      solution_events.Opened += new _dispSolutionEvents_OpenedEventHandler (OnSolutionOpened);
+      solution_events.AfterClosing += new _dispSolutionEvents_AfterClosingEventHandler (OnSolutionAfterClosing);
+      dte_events = Globals.app.Events.DTEEvents;
+      dte_events.OnStartupComplete += new _dispDTEEvents_OnStartupCompleteEventHandler (OnStartupComplete);
+      dte_events.ModeChanged += new _dispDTEEvents_ModeChangedEventHandler (OnModeChanged);
+
+      // A thread told to stop by OnDisconnection ends within one try_period.
+      if (thread != null) thread.Join (try_period);
+      exit_thread = false;
+      thread = new Thread (new ThreadStart (StartupThread));
+      thread.Name = "SmartHelpExtension_Startup";
+      thread.Start ();
+    }
+
+    protected internal override void OnDisconnection (ext_DisconnectMode remove_mode)
+    {
+      solution_events.Opened -= new _dispSolutionEvents_OpenedEventHandler (OnSolutionOpened);
+      solution_events.AfterClosing -= new _dispSolutionEvents_AfterClosingEventHandler (OnSolutionAfterClosing);
+      dte_events.OnStartupComplete -= new _dispDTEEvents_OnStartupCompleteEventHandler (OnStartupComplete);
+      dte_events.ModeChanged -= new _dispDTEEvents_ModeChangedEventHandler (OnModeChanged);
+      solution_events = null;
+      dte_events = null;
+      exit_thread = true;
+    }
    
     protected override object OnUserNotify (
       string name, SmartHelpExtension source, object param)
@@ -129,12 +157,11 @@ namespace SmartHelp3.StartupExtension
     }
     
     /// <summary>
-    /// Runs forever, polling every try_period ms; it stops only when exit_thread is set and some
-    /// command is ready to run, so with nothing pending the flag is not seen.
+    /// Polls every try_period ms until exit_thread is set.
     /// </summary>
     private void StartupThread ()
     {
-      while (true)
+      while (!exit_thread)
       {
 	Command cmd;
 	lock (commands_lock) 

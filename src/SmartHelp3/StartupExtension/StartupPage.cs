@@ -41,6 +41,30 @@ namespace SmartHelp3.StartupExtension {
 		private System.Windows.Forms.ToolTip tooltip; 
 		private System.ComponentModel.IContainer components;
 
+		public StartupPage(SmartHelpExtension ext): base(ext) {
+			InitializeComponent();
+			cmds = new ArrayList();
+			InitCommands();
+			commands.ListViewItemSorter = sorter;
+			// The column order and widths and the sort column as the user left them.
+			RegistryStore.Restore(this);
+			RegistryStore.Restore(sorter);
+			if (columns!=null)
+				for (int i=0; i<columns.Length; i++) {
+					commands.Columns[i].DisplayIndex = columns[i].index;
+					commands.Columns[i].Width = columns[i].width;
+				}
+			UpdateGUI();
+		}
+
+		protected internal override void Cleanup(bool canceled) {
+			columns = new ColumnData[commands.Columns.Count];
+			for (int i=0; i<columns.Length; i++)
+				columns[i] = new ColumnData(commands.Columns[i].DisplayIndex, commands.Columns[i].Width);
+			RegistryStore.Store(this);
+			RegistryStore.Store(sorter);
+		}
+
 		protected override void Dispose(bool disposing) {
 			if (disposing && components!=null) components.Dispose();
 			base.Dispose(disposing);
