@@ -51,6 +51,13 @@ namespace eldanix
 		[DllImport("kernel32.dll")]
 		public static extern uint GetCurrentProcessId();
 
+		/// <summary>
+		/// Changes the protection of the pages holding the range; gives the previous protection of
+		/// the first page.
+		/// </summary>
+		[DllImport("kernel32.dll")]
+		public static unsafe extern bool VirtualProtect(void* address, int size, uint new_protect, out uint old_protect);
+
 		#endregion
 		#region Messages
 
@@ -152,6 +159,32 @@ namespace eldanix
 		[DllImport("user32.dll")]
 		public static extern bool SetWindowPos(int hwnd, int insert_after, int x, int y, int cx, int cy, uint flags);
 
+		[DllImport("user32.dll")]
+		public static extern bool GetWindowRect(int hwnd, out RECT rect);
+
+		[DllImport("user32.dll")]
+		public static extern bool GetClientRect(int hwnd, out RECT rect);
+
+		/// <summary>
+		/// Converts count points (a RECT is two) from the client coordinates of from to those of
+		/// to; 0 stands for the screen.
+		/// </summary>
+		[DllImport("user32.dll")]
+		public static extern int MapWindowPoints(int from, int to, ref RECT rect, int count);
+
+		/// <summary>
+		/// Returns a handle for DeferWindowPos, which returns the handle to use next (0 on
+		/// failure); EndDeferWindowPos moves all the windows at once.
+		/// </summary>
+		[DllImport("user32.dll")]
+		public static extern int BeginDeferWindowPos(int count);
+
+		[DllImport("user32.dll")]
+		public static extern int DeferWindowPos(int hdwp, int hwnd, int insert_after, int x, int y, int cx, int cy, uint flags);
+
+		[DllImport("user32.dll")]
+		public static extern bool EndDeferWindowPos(int hdwp);
+
 		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		public static extern int GetWindowLong(int hwnd, int index);
 
@@ -197,6 +230,9 @@ namespace eldanix
 		[DllImport("user32.dll")]
 		public static extern int GetSysColor(int index);
 
+		[DllImport("user32.dll")]
+		public static extern int GetSystemMetrics(int index);
+
 		#endregion
 		#region shell32
 
@@ -227,15 +263,22 @@ namespace eldanix
 		public const int GWL_EXSTYLE = -20;
 		public const int WS_EX_TOPMOST = 0x00000008;
 
+		public const int HWND_TOP = 0;
 		public const int HWND_TOPMOST = -1;
 		public const int HWND_NOTOPMOST = -2;
 
 		public const uint SWP_NOSIZE = 0x0001;
 		public const uint SWP_NOMOVE = 0x0002;
+		public const uint SWP_NOZORDER = 0x0004;
 		public const uint SWP_NOACTIVATE = 0x0010;
 		public const uint SWP_SHOWWINDOW = 0x0040;
 
 		public const int SW_MAXIMIZE = 3;
+
+		public const int SM_CXVSCROLL = 2;
+
+		// winnt.h
+		public const uint PAGE_EXECUTE_READWRITE = 0x40;
 
 		// commctrl.h: hotkey control
 		public const uint HKM_SETHOTKEY = 0x0401;

@@ -89,6 +89,73 @@ namespace SmartHelp3.AutoBracesExtension
 		EnvDTE.DocumentEvents document_events;
 		EnvDTE.TextEditorEvents text_editor_events;
 		myArrayList command_events = new myArrayList();
+
+		protected internal override void OnConnection(Extensibility.ext_ConnectMode connect_mode)
+		{
+			// The editor commands that stand for the actions; each event gets the guid and id of
+			// its command, so the guid and id BeforeExecute reports find it.
+			string[] names = { "Edit.Delete", "Edit.DeleteBackwards", "Edit.CharLeft", "Edit.CharRight", "Edit.WordPrevious", "Edit.WordNext",
+								 "Edit.LineUp", "Edit.LineDown", "Edit.LineStart", "Edit.LineEnd", "Edit.PageUp", "Edit.PageDown", "Edit.DocumentStart", "Edit.DocumentEnd", "Edit.Undo" };
+			Action[] actions = { Action.DELETE, Action.DELETE_BACKWARD, Action.CHAR_LEFT, Action.CHAR_RIGHT, Action.WORD_LEFT, Action.WORD_RIGHT,
+								   Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT };
+			Command[] commands = new Command[names.Length];
+			for (int i = 0; i < names.Length; i++)
+				commands[i] = Globals.app.Commands.Item(names[i], -1);
+			for (int i = 0; i < names.Length; i++)
+			{
+				Event event_ = new Event(names[i]);
+				event_.guid = commands[i].Guid;
+				event_.id = commands[i].ID;
+				events[event_] = actions[i];
+			}
+			// Registered by name, the events are put under their guid and id now.
+			Event.id_guid_index.Rehash();
+			foreach (Command command in commands)
+			{
+				CommandEvents command_event = Globals.app.Events.get_CommandEvents(command.Guid, command.ID);
+				command_event.BeforeExecute += new _dispCommandEvents_BeforeExecuteEventHandler(OnBeforeExecute);
+				command_events.Add(command_event);
+			}
+			document_events = Globals.app.Events.get_DocumentEvents(null);
+			document_events.DocumentClosing += new _dispDocumentEvents_DocumentClosingEventHandler(OnDocumentClosing);
+			text_editor_events = Globals.app.Events.get_TextEditorEvents(null);
+			text_editor_events.LineChanged += new _dispTextEditorEvents_LineChangedEventHandler(OnLineChanged);
+
+			// The braces are typed as WM_CHAR messages this thread's editor takes from its queue.
+			chain = new Chain(new PatchFunction(MessageHook), 3);
+			hook = eldanix.Win32.SetWindowsHookEx(eldanix.Win32.WH_GETMESSAGE, (int) chain.HookFn, 0, eldanix.Win32.GetCurrentThreadId());
+		}
+
+		protected internal override void OnDisconnection(Extensibility.ext_DisconnectMode remove_mode)
+		{
+			// Unhooked before the chain goes, so no message reaches a dismantled chain.
+			if (hook != 0)
+			{
+				eldanix.Win32.UnhookWindowsHookEx(hook);
+				hook = 0;
+			}
+			if (chain != null)
+			{
+				chain.Dismantle();
+				chain = null;
+			}
+			if (text_editor_events != null)
+			{
+				text_editor_events.LineChanged -= new _dispTextEditorEvents_LineChangedEventHandler(OnLineChanged);
+				text_editor_events = null;
+			}
+			if (document_events != null)
+			{
+				document_events.DocumentClosing -= new _dispDocumentEvents_DocumentClosingEventHandler(OnDocumentClosing);
+				document_events = null;
+			}
+			foreach (CommandEvents command_event in command_events)
+				command_event.BeforeExecute -= new _dispCommandEvents_BeforeExecuteEventHandler(OnBeforeExecute);
+			command_events.Clear();
+			events.Clear();
+			Event.id_guid_index.Clear();
+		}
+
 		void OnBeforeExecute(string guid, int id, object custom_in, object custom_out, ref bool cancel)
 		{
 			if (VisualAssist_detected)

@@ -9,6 +9,7 @@ namespace SmartHelp3.WholeLineSelectExtension
     using EnvDTE;
     using SmartHelpExtension = SmartHelp3.SmartHelpExtension;
     using SmallCommands = SmartHelp3.SmallCommandsExtension.SmallCommands;
+    using Globals = SmartHelp3.Globals;
 
     [Done]
     [InitPriority(InitPriorityAttribute.RELATIVE.AFTER, typeof(SmallCommands))]
@@ -34,6 +35,19 @@ namespace SmartHelp3.WholeLineSelectExtension
             // windows created on this thread.
             chain = new APIPatcher.Chain(MouseHook, 3);
             hook = Win32.SetWindowsHookEx((int)Hook.MOUSE, (int)chain.HookFn, 0, Win32.GetCurrentThreadId());
+        }
+
+        protected internal override void OnDisconnection(ext_DisconnectMode remove_mode)
+        {
+            // Unhooked before the chain goes, so no message reaches a dismantled chain.
+            if (hook != 0) {
+                Win32.UnhookWindowsHookEx(hook);
+                hook = 0;
+            }
+            if (chain != null) {
+                chain.Dismantle();
+                chain = null;
+            }
         }
 
         protected internal override Options[] GetOptions()
