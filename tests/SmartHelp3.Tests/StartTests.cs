@@ -20,7 +20,9 @@ namespace SmartHelp3.Tests
 				Assert.Contains("SmartHelp3.SHOptions", names);
 				Assert.Contains("SmartHelp3.SHAutoSave", names);
 				Assert.All(names, n => Assert.StartsWith("SmartHelp3.SH", n));
-				Assert.Empty(Globals.failed_extensions.ToArray());
+				// AutoBraces makes its status bar animations with AxHost.GetIPictureDispFromPicture,
+				// which Mono does not implement: the one extension that can't be created here.
+				Assert.Equal(new[] { "AutoBraces" }, Globals.failed_extensions.Cast<Type>().Select(t => t.Name));
 
 				VisualStudio.CommandBar bar = host.Bar(SmartHelp.toolbar_name);
 				Assert.NotNull(bar);
