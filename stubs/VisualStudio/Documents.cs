@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio's open documents (EnvDTE.Documents and EnvDTE.Document): not Visual
 // Studio, a plain replacement so the add-in runs. A document is a file read from disk; its text
-// is what the host's editor pane shows and edits, and Save writes it back.
+// (a TextDocument, TextEditor.cs) is what the host's editor pane shows and edits, and Save writes
+// it back.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -74,6 +75,8 @@ namespace VisualStudio
 			return doc;
 		}
 
+		internal UndoContext UndoContext { get { return dte.UndoContext; } }
+
 		internal void Activate(Document d)
 		{
 			active = d;
@@ -104,16 +107,16 @@ namespace VisualStudio
 	public sealed class Document
 	{
 		readonly Documents owner;
-		string text;
 
 		internal Document(Documents owner, string full_name, string text)
 		{
 			this.owner = owner;
 			FullName = full_name;
-			this.text = text;
+			TextDocument = new TextDocument(this, text, owner.UndoContext);
 			Saved = true;
 			ReadOnly = (File.GetAttributes(full_name) & FileAttributes.ReadOnly) != 0;
 			Window = new Window("Document", Name, this);
+			Windows = new Windows(Window);
 		}
 
 		public string FullName { get; private set; }
@@ -128,6 +131,24 @@ namespace VisualStudio
 		/// <summary>The document's window (Kind "Document").</summary>
 		public Window Window { get; private set; }
 		public Window ActiveWindow { get { return Window; } }
+		public Windows Windows { get; private set; }
+		/// <summary>"Text": a document the text editor shows.</summary>
+		public string Type { get { return "Text"; } }
+		/// <summary>The text and the selection.</summary>
+		public TextDocument TextDocument { get; private set; }
+		public TextSelection Selection { get { return TextDocument.Selection; } }
+
+		/// <summary>The document's automation object: its TextDocument ("TextDocument" or the default "").</summary>
+		public object Object(string ModelKind)
+		{
+			return ModelKind == "TextDocument" || string.IsNullOrEmpty(ModelKind) ? TextDocument : null;
+		}
+
+		/// <summary>Takes back the last undo step; false when there is none.</summary>
+		public bool Undo()
+		{
+			return TextDocument.Undo();
+		}
 
 		/// <summary>The language as Visual Studio names it, from the file's extension.</summary>
 		public string Language
@@ -153,14 +174,8 @@ namespace VisualStudio
 		/// <summary>For the host: the editor's text. Setting it makes the document unsaved.</summary>
 		public string Text
 		{
-			get { return text; }
-			set
-			{
-				if (text == value)
-					return;
-				text = value;
-				Saved = false;
-			}
+			get { return TextDocument.Text; }
+			set { TextDocument.Text = value; }
 		}
 
 		/// <summary>Writes the text to FileName, or to the document's own file when it is empty.</summary>
@@ -168,7 +183,7 @@ namespace VisualStudio
 		{
 			if (string.IsNullOrEmpty(FileName))
 				FileName = FullName;
-			File.WriteAllText(FileName, text);
+			File.WriteAllText(FileName, Text);
 			if (string.Equals(System.IO.Path.GetFullPath(FileName), FullName, StringComparison.OrdinalIgnoreCase))
 				Saved = true;
 			return vsSaveStatus.vsSaveSucceeded;

@@ -1,7 +1,8 @@
 // Stand-in for Visual Studio's DTE (the application object an add-in gets) and the small objects
-// reached from it (AddIn, Window, StatusBar, UndoContext): not Visual Studio, a plain replacement
+// reached from it (AddIn, Window, Windows, StatusBar, UndoContext): not Visual Studio, a plain replacement
 // so the add-in runs.
 using System;
+using System.Collections;
 using System.Reflection;
 using System.Windows.Forms;
 using EnvDTE;
@@ -161,6 +162,41 @@ namespace VisualStudio
 			if (Document != null)
 				Document.Activate();
 		}
+
+		/// <summary>Closes a document's window, and so the document.</summary>
+		public void Close(vsSaveChanges SaveChanges)
+		{
+			if (Document != null)
+				Document.Close(SaveChanges);
+		}
+	}
+
+	/// <summary>A document's windows.</summary>
+	[StandIn(typeof(EnvDTE.Windows))]
+	public sealed class Windows
+	{
+		readonly Window[] list;
+
+		public Windows(params Window[] windows)
+		{
+			list = windows;
+		}
+
+		public int Count { get { return list.Length; } }
+
+		/// <summary>By 1-based position.</summary>
+		public Window Item(object index)
+		{
+			return list[Convert.ToInt32(index) - 1];
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			ArrayList proxies = new ArrayList();
+			foreach (Window w in list)
+				proxies.Add(Proxy.Wrap(w));
+			return proxies.GetEnumerator();
+		}
 	}
 
 	[StandIn(typeof(EnvDTE.StatusBar))]
@@ -184,11 +220,14 @@ namespace VisualStudio
 		}
 	}
 
+	/// <summary>While it is open, the edits of the documents make one undo step (TextEditor.cs).</summary>
 	[StandIn(typeof(EnvDTE.UndoContext))]
 	public sealed class UndoContext
 	{
 		public bool IsOpen { get; private set; }
 		public string Name { get; private set; }
+		/// <summary>Counts the openings: the step the edits join while it is open.</summary>
+		internal int Step { get; private set; }
 
 		public void Open(string Name, bool Strict)
 		{
@@ -196,6 +235,7 @@ namespace VisualStudio
 				throw new InvalidOperationException("An undo context is already open.");
 			this.Name = Name;
 			IsOpen = true;
+			Step++;
 		}
 
 		public void Close()

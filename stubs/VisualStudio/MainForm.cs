@@ -1,8 +1,10 @@
 // Stand-in for Visual Studio's main window: not Visual Studio, a plain replacement so the add-in
 // runs. It shows the command bars as toolbars (one button per CommandBarButton, by caption), a
-// Commands menu of every command the add-in registered, a File menu, an editor pane with a tab
-// per document, and the status bar. QueryStatus decides each command's Enabled and Checked
-// state whenever the application is idle or a command ran.
+// Commands menu of every command the add-in registered, a File menu, an Edit menu (Undo), an
+// editor pane with a tab per document, and the status bar. QueryStatus decides each command's
+// Enabled and Checked state whenever the application is idle or a command ran. The pane and the
+// document's TextDocument keep the same text and selection: what the add-in changed shows in the
+// pane, what the user changed goes to the document (before a command runs, and when idle).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -41,8 +43,13 @@ namespace VisualStudio
 			file.DropDownItems.Add("Close so&lution", null, delegate { Report(delegate { dte.Solution.Close(false); }); });
 			file.DropDownItems.Add(new ToolStripSeparator());
 			file.DropDownItems.Add("E&xit", null, delegate { Close(); });
+			ToolStripMenuItem edit = new ToolStripMenuItem("&Edit");
+			ToolStripMenuItem undo = new ToolStripMenuItem("&Undo", null, delegate { Undo(); });
+			undo.ShortcutKeys = Keys.Control | Keys.Z;
+			edit.DropDownItems.Add(undo);
 			commands_menu.DropDownOpening += delegate { UpdateStates(); };
 			menu.Items.Add(file);
+			menu.Items.Add(edit);
 			menu.Items.Add(commands_menu);
 
 			toolbars.Dock = DockStyle.Top;
@@ -116,6 +123,7 @@ namespace VisualStudio
 		/// <summary>A command from a button or the Commands menu: QueryStatus, then Exec.</summary>
 		void RunCommand(Command c)
 		{
+			SyncEditor();
 			Report(delegate { c.Run(null); });
 			UpdateStates();
 		}
@@ -191,20 +199,53 @@ namespace VisualStudio
 			foreach (ToolStripItem item in commands_menu.DropDownItems)
 				if (item.Tag is Command)
 					SetState(item, StatusOf((Command)item.Tag, statuses));
+			SyncEditor();
+		}
+
+		/// <summary>
+		/// The active document's text and selection into its pane when they changed since the
+		/// last sync, else the pane's selection into the document; its read-only state and caption.
+		/// </summary>
+		void SyncEditor()
+		{
 			Document active = dte.Documents.Active;
-			if (tabs.SelectedTab != null && tabs.SelectedTab.Tag == active)
+			if (tabs.SelectedTab == null || tabs.SelectedTab.Tag != active)
+				return;
+			TextBox box = (TextBox)tabs.SelectedTab.Controls[0];
+			TextDocument text = active.TextDocument;
+			// What the last sync left: the document's version, the pane's selection start and length.
+			int[] synced = (int[])box.Tag;
+			if (synced[0] != text.Version)
 			{
-				TextBox box = (TextBox)tabs.SelectedTab.Controls[0];
 				syncing = true;
-				if (box.Text != active.Text)
-					box.Text = active.Text;
+				if (box.Text != text.Text)
+					box.Text = text.Text;
 				syncing = false;
-				if (box.ReadOnly != active.ReadOnly)
-					box.ReadOnly = active.ReadOnly;
-				string caption = active.Name + (active.Saved ? "" : " *");
-				if (tabs.SelectedTab.Text != caption)
-					tabs.SelectedTab.Text = caption;
+				int top = text.Selection.TopPoint.pos, bottom = text.Selection.BottomPoint.pos;
+				// Mono's TextBox can miss a selection that starts where the last one did.
+				box.Select(0, 0);
+				box.Select(top, bottom - top);
 			}
+			// Mono's TextBox.SelectionLength is wrong across lines; the selected text's length is right.
+			else if (box.SelectionStart != synced[1] || box.SelectedText.Length != synced[2])
+				text.Selection.Select(box.SelectionStart, box.SelectionStart + box.SelectedText.Length);
+			box.Tag = new int[] { text.Version, box.SelectionStart, box.SelectedText.Length };
+			if (box.ReadOnly != active.ReadOnly)
+				box.ReadOnly = active.ReadOnly;
+			string caption = active.Name + (active.Saved ? "" : " *");
+			if (tabs.SelectedTab.Text != caption)
+				tabs.SelectedTab.Text = caption;
+		}
+
+		/// <summary>Edit > Undo: takes back the active document's last undo step.</summary>
+		void Undo()
+		{
+			Document d = dte.Documents.Active;
+			if (d == null)
+				return;
+			SyncEditor();
+			d.Undo();
+			UpdateStates();
 		}
 
 		static vsCommandStatus StatusOf(Command c, Dictionary<Command, vsCommandStatus> statuses)
@@ -273,10 +314,14 @@ namespace VisualStudio
 			box.Dock = DockStyle.Fill;
 			box.Text = d.Text;
 			box.ReadOnly = d.ReadOnly;
+			box.Tag = new int[] { -1, 0, 0 };
 			box.TextChanged += delegate
 			{
-				if (!syncing)
-					d.Text = box.Text;
+				if (syncing)
+					return;
+				d.Text = box.Text;
+				d.Selection.Select(box.SelectionStart, box.SelectionStart + box.SelectedText.Length);
+				box.Tag = new int[] { d.TextDocument.Version, box.SelectionStart, box.SelectedText.Length };
 			};
 			page.Controls.Add(box);
 			return page;

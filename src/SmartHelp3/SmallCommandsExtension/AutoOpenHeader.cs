@@ -27,6 +27,39 @@ sealed class AutoOpenHeader : SmartHelpExtension
 		#endregion
 
 		#region SmartHelpExtension overrides
+		/// <summary>
+		/// Finds flipper and hands it the document and solution events: opening a source opens its
+		/// header (and the reverse), closing one closes the other, as its settings say.
+		/// </summary>
+		protected internal override void OnConnection(Extensibility.ext_ConnectMode connect_mode)
+		{
+			flipper = (SmallCommandsExtension.SmallCommands)FindExtension(typeof(SmallCommandsExtension.SmallCommands));
+			if (flipper == null)
+				return;
+			document_events = Globals.app.Events.get_DocumentEvents(null);
+			document_events.DocumentOpened += new EnvDTE._dispDocumentEvents_DocumentOpenedEventHandler(flipper.OnDocumentOpened);
+			document_events.DocumentClosing += new EnvDTE._dispDocumentEvents_DocumentClosingEventHandler(flipper.OnDocumentClosing);
+			solution_events = Globals.app.Events.SolutionEvents;
+			solution_events.Opened += new EnvDTE._dispSolutionEvents_OpenedEventHandler(flipper.OnSolutionOpened);
+			solution_events.BeforeClosing += new EnvDTE._dispSolutionEvents_BeforeClosingEventHandler(flipper.OnSolutionBeforeClosing);
+			solution_events.AfterClosing += new EnvDTE._dispSolutionEvents_AfterClosingEventHandler(flipper.OnSolutionAfterClosing);
+		}
+		protected internal override void OnDisconnection(Extensibility.ext_DisconnectMode remove_mode)
+		{
+			if (document_events != null)
+			{
+				document_events.DocumentOpened -= new EnvDTE._dispDocumentEvents_DocumentOpenedEventHandler(flipper.OnDocumentOpened);
+				document_events.DocumentClosing -= new EnvDTE._dispDocumentEvents_DocumentClosingEventHandler(flipper.OnDocumentClosing);
+				document_events = null;
+			}
+			if (solution_events != null)
+			{
+				solution_events.Opened -= new EnvDTE._dispSolutionEvents_OpenedEventHandler(flipper.OnSolutionOpened);
+				solution_events.BeforeClosing -= new EnvDTE._dispSolutionEvents_BeforeClosingEventHandler(flipper.OnSolutionBeforeClosing);
+				solution_events.AfterClosing -= new EnvDTE._dispSolutionEvents_AfterClosingEventHandler(flipper.OnSolutionAfterClosing);
+				solution_events = null;
+			}
+		}
 		protected internal override SHCommand[] GetCommands()
 		{
 			return new SHCommand[]

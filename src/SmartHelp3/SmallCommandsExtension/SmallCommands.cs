@@ -87,6 +87,7 @@ namespace SmartHelp3.SmallCommandsExtension {
 			case "SHMaximizeVSNET":		MaximizeVS();								break;
 			case "SHToggleHelp":		ToggleHelp();								break;
 			case "SHGarbageCollect":	GarbageCollect();							break;
+			case "SHRefreshVSNET":		RefreshVS();								break;
 			case "SHOneTimeInclude":	OneTimeInclude();							break;
 			case "SHGrapple":		Grapple_Stretch();							break;
 			case "SHInsertGUID":		InsertGUID();								break;
@@ -143,12 +144,13 @@ namespace SmartHelp3.SmallCommandsExtension {
 				if(IsLanguageSupported())
 					try {
 						string fileName = Globals.app.ActiveDocument.FullName;
+						string fileExtension = Path.GetExtension(fileName).TrimStart('.');
 						for(int i = 0; i < this.flips.Length; ++i) {
 							string[] flip = this.flips[i];
 							// Flip groups form a ring: a match in group i looks in group (i + 1)
 							// modulo the group count. With the default two groups, sources map to
 							// headers and headers to sources.
-							if(Contains(flip, Path.GetExtension(fileName).TrimStart('.'), false))
+							if(Contains(flip, fileExtension, false))
 								foreach(string extension in this.flips[(i + 1) % this.flips.Length]) {
 									// fileName is reassigned inside the loop, but ChangeExtension
 									// replaces only the extension. Each try therefore keeps the
@@ -286,9 +288,10 @@ namespace SmartHelp3.SmallCommandsExtension {
 
 		bool FlipHeader(EnvDTE.Document doc, bool postpone, bool dont_flip_if_already_opened) {
 			string fileName = doc.FullName;
+			string fileExtension = Path.GetExtension(fileName).TrimStart('.');
 			for(int i = 0; i < this.flips.Length; ++i) {
 				string[] flip = this.flips[i];
-				if(Contains(flip, Path.GetExtension(fileName).TrimStart('.'), false))
+				if(Contains(flip, fileExtension, false))
 					foreach(string extension in this.flips[(i + 1) % this.flips.Length]) {
 						fileName = Path.ChangeExtension(fileName, "." + extension);
 						if(File.Exists(fileName)) {
@@ -597,7 +600,7 @@ namespace SmartHelp3.SmallCommandsExtension {
 			if(text == null)
 				return;
 			// Generate the file's GUID-based protection code.
-			string code = (document.Name.Replace('.', '_') + "__" + Guid.NewGuid().ToString() + "__INCLUDED_").ToUpper();
+			string code = (document.Name.Replace('.', '_') + "__" + Guid.NewGuid().ToString() + "__INCLUDED_").Replace('-', '_').ToUpper();
 			Undo undo = new Undo().Begin("OneTimeInclude");
 			try {
 				EditPoint start = text.StartPoint.CreateEditPoint();
@@ -619,6 +622,26 @@ namespace SmartHelp3.SmallCommandsExtension {
 			// the second.
 			GC.Collect();
 			GC.Collect();
+		}
+
+		/// <summary>
+		/// Unswaps VS.NET's memory: reads a byte of every page of each committed, readable region
+		/// of the process, so the system brings the swapped-out pages back.
+		/// </summary>
+		unsafe static void RefreshVS() {
+			uint process = (uint)System.Diagnostics.Process.GetCurrentProcess().Handle.ToInt32();
+			MEMORY_BASIC_INFORMATION info;
+			uint address = 0;
+			while(VirtualQueryEx(process, address, &info, (uint)sizeof(MEMORY_BASIC_INFORMATION)) != 0) {
+				if(info.State == MEM_COMMIT && (info.Protect == PAGE_READONLY || info.Protect == PAGE_READWRITE || info.Protect == PAGE_EXECUTE_READ || info.Protect == PAGE_EXECUTE_READWRITE))
+					for(uint offset = 0; offset < info.RegionSize; offset += 0x1000)
+						temp_int += *((byte*)info.BaseAddress + offset);
+				// The last region ends at the top of the address space, where the next address wraps.
+				uint next = (uint)info.BaseAddress + info.RegionSize;
+				if(next <= address)
+					break;
+				address = next;
+			}
 		}
 
 		/// <summary>
