@@ -279,7 +279,12 @@ namespace VisualStudio
 				IList<Document> docs = dte.Documents.List;
 				for (int i = tabs.TabPages.Count - 1; i >= 0; i--)
 					if (!docs.Contains((Document)tabs.TabPages[i].Tag))
+					{
+						// Mono's TabControl fails when the focus leaves a removed last page for it: it goes there first.
+						if (tabs.TabPages[i].Contains(ActiveControl))
+							ActiveControl = tabs;
 						tabs.TabPages.RemoveAt(i);
+					}
 				foreach (Document d in docs)
 				{
 					bool shown = false;

@@ -17,7 +17,9 @@ namespace VisualStudio
 			Dte dte = new Dte();
 			Host host = new Host(dte, new SmartHelp3.Connect(), "SmartHelp3");
 			MainForm form = new MainForm(dte, host);
-			form.CreateControl();
+			// Its handle now (CreateControl makes none while the window is hidden): what the add-in's
+			// threads change before Application.Run is then posted to the window's thread.
+			IntPtr handle = form.Handle;
 			try
 			{
 				host.ConnectAddIn();
