@@ -283,7 +283,7 @@ namespace SmartHelp3
 		}
 
 		/// <summary>An OLE picture that owns a copy of the bitmap</summary>
-		private static unsafe IPictureDisp CreatePicture(Bitmap bmp)
+		internal static unsafe IPictureDisp CreatePicture(Bitmap bmp)
 		{
 			PICTDESC pd = new PICTDESC();
 			pd.cbSizeOfStruct = sizeof(PICTDESC);

@@ -76,8 +76,11 @@ namespace VisualStudio
 
 		internal void Activate(Document d)
 		{
+			Document lost = active;
 			active = d;
 			OnChanged();
+			if (lost != d)
+				dte.Events.RaiseWindowActivated(d.Window, lost != null ? lost.Window : null);
 		}
 
 		internal void Close(Document d)

@@ -2,7 +2,9 @@
 // reached from it (AddIn, Window, StatusBar, UndoContext): not Visual Studio, a plain replacement
 // so the add-in runs.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using EnvDTE;
 
@@ -21,6 +23,7 @@ namespace VisualStudio
 			StatusBar = new StatusBar();
 			UndoContext = new UndoContext();
 			MainWindow = new Window("Tool", "Microsoft Development Environment", null);
+			Windows = new ToolWindows(this);
 		}
 
 		public Commands Commands { get; private set; }
@@ -32,6 +35,7 @@ namespace VisualStudio
 		public StatusBar StatusBar { get; private set; }
 		public UndoContext UndoContext { get; private set; }
 		public Window MainWindow { get; private set; }
+		public ToolWindows Windows { get; private set; }
 
 		public Dte DTE { get { return this; } }
 		public string RegistryRoot { get { return @"Software\Microsoft\VisualStudio\7.1"; } }
@@ -64,6 +68,26 @@ namespace VisualStudio
 		{
 			Commands.Execute(CommandName, CommandArgs);
 		}
+
+		/// <summary>A page of the Options dialog's settings (Tools > Options), as Visual Studio keeps them.</summary>
+		public Properties get_Properties(string Category, string Page)
+		{
+			string name = Category + "\\" + Page;
+			lock (properties)
+			{
+				Properties p;
+				if (!properties.TryGetValue(name, out p))
+				{
+					if (name == "TextEditor\\PlainText")
+						p = new Properties(new Property("TabSize", (short)4));
+					else
+						throw new COMException("No options page " + Category + ", " + Page + ".", unchecked((int)0x80070057));
+					properties[name] = p;
+				}
+				return p;
+			}
+		}
+		readonly Dictionary<string, Properties> properties = new Dictionary<string, Properties>();
 	}
 
 	/// <summary>The add-in as Visual Studio knows it: the object handed to OnConnection.</summary>
@@ -87,7 +111,45 @@ namespace VisualStudio
 		public bool Connected { get; set; }
 	}
 
-	/// <summary>The main window, or a document's window.</summary>
+	/// <summary>A page of settings: its properties by name.</summary>
+	[StandIn(typeof(EnvDTE.Properties))]
+	public sealed class Properties
+	{
+		readonly Property[] list;
+
+		public Properties(params Property[] list)
+		{
+			this.list = list;
+		}
+
+		public int Count { get { return list.Length; } }
+
+		/// <summary>By name (case-insensitive) or 1-based position.</summary>
+		public Property Item(object index)
+		{
+			if (index is int && (int)index >= 1 && (int)index <= list.Length)
+				return list[(int)index - 1];
+			foreach (Property p in list)
+				if (string.Equals(p.Name, index as string, StringComparison.OrdinalIgnoreCase))
+					return p;
+			throw new ArgumentException("No property " + index + ".", "index");
+		}
+	}
+
+	[StandIn(typeof(EnvDTE.Property))]
+	public sealed class Property
+	{
+		public Property(string name, object value)
+		{
+			Name = name;
+			Value = value;
+		}
+
+		public string Name { get; private set; }
+		public object Value { get; set; }
+	}
+
+	/// <summary>The main window, a document's window, or a tool window (Windows.CreateToolWindow).</summary>
 	[StandIn(typeof(EnvDTE.Window))]
 	public sealed class Window
 	{
@@ -103,8 +165,59 @@ namespace VisualStudio
 		}
 
 		public string Kind { get; private set; }
-		public string Caption { get; set; }
+		public string Caption
+		{
+			get { return caption; }
+			set
+			{
+				caption = value;
+				if (Owner != null)
+					Owner.OnChanged();
+			}
+		}
+		string caption;
 		public Document Document { get; private set; }
+		/// <summary>For a tool window: the collection that made it (else null).</summary>
+		internal ToolWindows Owner;
+		/// <summary>For a tool window: the object it hosts (DocObj of CreateToolWindow).</summary>
+		public object Object { get; internal set; }
+		/// <summary>For a tool window: the GuidPosition it was made with.</summary>
+		public string ObjectKind { get; internal set; }
+		/// <summary>For a tool window: the picture its tab shows.</summary>
+		public object TabPicture { get; private set; }
+
+		/// <summary>A document's window is shown while the document is open; a tool window when made visible.</summary>
+		public bool Visible
+		{
+			get { return Owner == null || visible; }
+			set
+			{
+				if (Owner == null)
+					return;
+				visible = value;
+				Owner.OnChanged();
+			}
+		}
+		bool visible;
+
+		public void SetTabPicture(object Picture)
+		{
+			TabPicture = Picture;
+			if (Owner != null)
+				Owner.OnChanged();
+		}
+
+		/// <summary>For the host: the tool window asked to come to the front (Activate).</summary>
+		public event EventHandler Activated;
+
+		/// <summary>A document's window closes its document; a tool window goes, with the object it hosts.</summary>
+		public void Close(vsSaveChanges SaveChanges)
+		{
+			if (Document != null)
+				Document.Close(SaveChanges);
+			else if (Owner != null)
+				Owner.Close(this);
+		}
 		/// <summary>The host's form showing this window, if there is one.</summary>
 		public Form Form
 		{
@@ -160,6 +273,13 @@ namespace VisualStudio
 		{
 			if (Document != null)
 				Document.Activate();
+			else if (Owner != null)
+			{
+				Visible = true;
+				EventHandler h = Activated;
+				if (h != null)
+					h(this, EventArgs.Empty);
+			}
 		}
 	}
 

@@ -1,4 +1,5 @@
-// Stand-in for Visual Studio's automation events (EnvDTE.Events, SolutionEvents, DocumentEvents):
+// Stand-in for Visual Studio's automation events (EnvDTE.Events, SolutionEvents, DocumentEvents,
+// DTEEvents, WindowEvents, TextEditorEvents):
 // not Visual Studio, a plain replacement so the add-in runs. The events are plain C# events,
 // raised by the stand-in's Solution and Documents when they really open and close.
 using System;
@@ -13,12 +14,58 @@ namespace VisualStudio
 		// DocumentEvents per document they are about (null key: all documents).
 		readonly List<DocumentEvents> document_events = new List<DocumentEvents>();
 
+		// WindowEvents and TextEditorEvents per window / text document they are about (null: all).
+		readonly List<WindowEvents> window_events = new List<WindowEvents>();
+		readonly List<TextEditorEvents> text_editor_events = new List<TextEditorEvents>();
+
 		public Events()
 		{
 			SolutionEvents = new SolutionEvents();
+			DTEEvents = new DTEEvents();
 		}
 
 		public SolutionEvents SolutionEvents { get; private set; }
+		public DTEEvents DTEEvents { get; private set; }
+
+		/// <summary>Events of one window, or of all when WindowFilter is null.</summary>
+		public WindowEvents get_WindowEvents(Window WindowFilter)
+		{
+			lock (window_events)
+			{
+				foreach (WindowEvents e in window_events)
+					if (e.Window == WindowFilter)
+						return e;
+				WindowEvents n = new WindowEvents(WindowFilter);
+				window_events.Add(n);
+				return n;
+			}
+		}
+
+		/// <summary>Events of one text document, or of all when TextDocumentFilter is null.</summary>
+		public TextEditorEvents get_TextEditorEvents(object TextDocumentFilter)
+		{
+			lock (text_editor_events)
+			{
+				foreach (TextEditorEvents e in text_editor_events)
+					if (e.TextDocument == TextDocumentFilter)
+						return e;
+				TextEditorEvents n = new TextEditorEvents(TextDocumentFilter);
+				text_editor_events.Add(n);
+				return n;
+			}
+		}
+
+		/// <summary>A window got the focus (lost: the one that had it, or null).</summary>
+		internal void RaiseWindowActivated(Window got, Window lost)
+		{
+			List<WindowEvents> r = new List<WindowEvents>();
+			lock (window_events)
+				foreach (WindowEvents e in window_events)
+					if (e.Window == null || e.Window == got || e.Window == lost)
+						r.Add(e);
+			foreach (WindowEvents e in r)
+				e.RaiseWindowActivated(got, lost);
+		}
 
 		/// <summary>Events of one document, or of all when Document is null.</summary>
 		public DocumentEvents get_DocumentEvents(Document Document)
@@ -106,5 +153,45 @@ namespace VisualStudio
 
 		internal void RaiseOpened(Document d) { Events.Raise(DocumentOpened, Proxy.Wrap(d)); }
 		internal void RaiseClosing(Document d) { Events.Raise(DocumentClosing, Proxy.Wrap(d)); }
+	}
+
+	[StandIn(typeof(EnvDTE.DTEEvents), typeof(_dispDTEEvents_Event))]
+	public sealed class DTEEvents
+	{
+		public event _dispDTEEvents_OnStartupCompleteEventHandler OnStartupComplete;
+
+		internal void RaiseOnStartupComplete() { Events.Raise(OnStartupComplete); }
+	}
+
+	[StandIn(typeof(EnvDTE.WindowEvents), typeof(_dispWindowEvents_Event))]
+	public sealed class WindowEvents
+	{
+		internal WindowEvents(Window window)
+		{
+			Window = window;
+		}
+
+		/// <summary>For the host: the window these events are about (null: all).</summary>
+		public Window Window { get; private set; }
+
+		public event _dispWindowEvents_WindowActivatedEventHandler WindowActivated;
+
+		internal void RaiseWindowActivated(Window got, Window lost) { Events.Raise(WindowActivated, Proxy.Wrap(got), Proxy.Wrap(lost)); }
+	}
+
+	[StandIn(typeof(EnvDTE.TextEditorEvents), typeof(_dispTextEditorEvents_Event))]
+	public sealed class TextEditorEvents
+	{
+		internal TextEditorEvents(object text_document)
+		{
+			TextDocument = text_document;
+		}
+
+		/// <summary>For the host: the text document these events are about (null: all).</summary>
+		public object TextDocument { get; private set; }
+
+		public event _dispTextEditorEvents_LineChangedEventHandler LineChanged;
+
+		internal void RaiseLineChanged(object start, object end, int hint) { Events.Raise(LineChanged, Proxy.Wrap(start), Proxy.Wrap(end), hint); }
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for what Visual Studio does with an add-in, without a window: not Visual Studio, a plain
 // replacement so the add-in runs. It creates the add-in's AddIn object, connects the add-in
-// (OnConnection, OnStartupComplete), runs its commands the way a button or a menu does
+// (OnConnection, OnStartupComplete, DTEEvents.OnStartupComplete), runs its commands the way a button or a menu does
 // (QueryStatus, then Exec), and disconnects it (OnBeginShutdown, OnDisconnection). The start
 // program uses it, and tests can use it directly.
 using System;
@@ -48,6 +48,7 @@ namespace VisualStudio
 			connected = true;
 			AddIn.Connected = true;
 			Connect.OnStartupComplete(ref custom);
+			Dte.Events.DTEEvents.RaiseOnStartupComplete();
 		}
 
 		/// <summary>OnBeginShutdown and OnDisconnection(ext_dm_HostShutdown); once.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for Visual Studio's main window: not Visual Studio, a plain replacement so the add-in
 // runs. It shows the command bars as toolbars (one button per CommandBarButton, by caption), a
 // Commands menu of every command the add-in registered, a File menu, an editor pane with a tab
-// per document, and the status bar. QueryStatus decides each command's Enabled and Checked
+// per document, a tool pane with a tab per visible tool window, and the status bar. QueryStatus decides each command's Enabled and Checked
 // state whenever the application is idle or a command ran.
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,11 @@ namespace VisualStudio
 		readonly ToolStripMenuItem commands_menu = new ToolStripMenuItem("&Commands");
 		readonly Panel toolbars = new Panel();
 		readonly TabControl tabs = new TabControl();
+		readonly TabControl tool_tabs = new TabControl();
+		readonly Splitter tool_splitter = new Splitter();
+		// Hidden tool windows' objects wait here, their windows kept.
+		readonly Panel parked = new Panel();
+		readonly HashSet<Window> tool_windows = new HashSet<Window>();
 		readonly StatusStrip status = new StatusStrip();
 		readonly ToolStripStatusLabel status_text = new ToolStripStatusLabel();
 		readonly Timer timer = new Timer();
@@ -53,11 +58,18 @@ namespace VisualStudio
 				if (!syncing && tabs.SelectedTab != null)
 					((Document)tabs.SelectedTab.Tag).Activate();
 			};
+			tool_tabs.Dock = DockStyle.Right;
+			tool_tabs.Width = 300;
+			tool_splitter.Dock = DockStyle.Right;
+			parked.Visible = false;
 			status.Items.Add(status_text);
 			status_text.Spring = true;
 			status_text.TextAlign = ContentAlignment.MiddleLeft;
 
 			Controls.Add(tabs);
+			Controls.Add(tool_splitter);
+			Controls.Add(tool_tabs);
+			Controls.Add(parked);
 			Controls.Add(toolbars);
 			Controls.Add(menu);
 			Controls.Add(status);
@@ -66,6 +78,7 @@ namespace VisualStudio
 			dte.Commands.Changed += delegate { Post(BuildCommandsMenu); };
 			dte.CommandBars.Changed += delegate { Post(BuildToolbars); };
 			dte.Documents.Changed += delegate { Post(SyncDocuments); };
+			dte.Windows.Changed += delegate { Post(SyncToolWindows); };
 			dte.StatusBar.Changed += delegate { Post(ShowStatusText); };
 			dte.Solution.Changed += delegate { Post(UpdateTitle); };
 			Application.Idle += OnIdle;
@@ -77,6 +90,7 @@ namespace VisualStudio
 			BuildCommandsMenu();
 			BuildToolbars();
 			ShowStatusText();
+			SyncToolWindows();
 		}
 
 		void ShowStatusText()
@@ -256,6 +270,65 @@ namespace VisualStudio
 				syncing = false;
 			}
 			UpdateTitle();
+		}
+
+		/// <summary>One tab per visible tool window, hosting its object; no pane while none is visible.</summary>
+		void SyncToolWindows()
+		{
+			IList<Window> windows = dte.Windows.List;
+			for (int i = tool_tabs.TabPages.Count - 1; i >= 0; i--)
+			{
+				TabPage page = tool_tabs.TabPages[i];
+				Window w = (Window)page.Tag;
+				if (!windows.Contains(w) || !w.Visible)
+				{
+					foreach (Control c in page.Controls)
+						if (windows.Contains(w))
+							parked.Controls.Add(c);
+					tool_tabs.TabPages.RemoveAt(i);
+				}
+			}
+			foreach (Window w in windows)
+			{
+				Control c = (Control)w.Object;
+				if (tool_windows.Add(w))
+				{
+					Window window = w;
+					w.Activated += delegate { Post(delegate { SelectToolWindow(window); }); };
+					c.Dock = DockStyle.Fill;
+					parked.Controls.Add(c);
+				}
+				TabPage page = FindToolTab(w);
+				if (page == null && w.Visible)
+				{
+					page = new TabPage(w.Caption);
+					page.Tag = w;
+					page.Controls.Add(c);
+					tool_tabs.TabPages.Add(page);
+				}
+				if (page != null && page.Text != w.Caption)
+					page.Text = w.Caption;
+			}
+			tool_windows.IntersectWith(windows);
+			tool_tabs.Visible = tool_splitter.Visible = tool_tabs.TabPages.Count > 0;
+		}
+
+		TabPage FindToolTab(Window w)
+		{
+			foreach (TabPage p in tool_tabs.TabPages)
+				if (p.Tag == w)
+					return p;
+			return null;
+		}
+
+		void SelectToolWindow(Window w)
+		{
+			TabPage page = FindToolTab(w);
+			if (page != null)
+			{
+				tool_tabs.SelectedTab = page;
+				page.Controls[0].Focus();
+			}
 		}
 
 		TabPage NewTab(Document d)

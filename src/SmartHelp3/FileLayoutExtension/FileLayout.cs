@@ -51,6 +51,84 @@ namespace SmartHelp3.FileLayoutExtension
 		volatile bool show_unknown;
 		[MapTarget]
 		internal volatile bool expand_on_select;
+
+		/// <summary>Where Visual Studio keeps the tool window's place and size.</summary>
+		const string toolwnd_guid = "{B30D65C5-33A0-46F5-9C01-5C53414EA3B4}";
+
+		/// <summary>
+		/// The refresh period starts at the options page's 750 ms. A picture that cannot be made
+		/// leaves the tab without an icon.
+		/// </summary>
+		FileLayout()
+		{
+			FileLayout_dock_refresh = 750;
+			try
+			{
+				using (System.Drawing.Bitmap bmp = SmartHelp.LoadBitmap(null, "...FileLayout.bmp"))
+					toolwnd_icon = SmartHelp.CreatePicture(bmp);
+			}
+			catch (Exception) { }
+		}
+
+		/// <summary>
+		/// Hosts a FileLayoutControl in a tool window, follows the events that call for a new walk
+		/// and starts the refresh thread. At Visual Studio's start the window is shown once the
+		/// start is complete; connected later, it is shown at once.
+		/// </summary>
+		protected internal override void OnConnection(Extensibility.ext_ConnectMode connect_mode)
+		{
+			object docobj = null;
+			toolwnd = Globals.app.Windows.CreateToolWindow(Globals.addin, "SmartHelp3.ToolWindowHost", "FileLayout", toolwnd_guid, ref docobj);
+			toolobj = (ToolWindowHost)docobj;
+			flc = new FileLayoutControl();
+			// After a jump the caret's document gets the focus back.
+			flc.CloseCallback = new Utils.NullaryFunction(SetDocumentFocus);
+			toolobj.HostControl(flc);
+			if (toolwnd_icon != null) toolwnd.SetTabPicture(toolwnd_icon);
+
+			dte_events = Globals.app.Events.DTEEvents;
+			dte_events.OnStartupComplete += new _dispDTEEvents_OnStartupCompleteEventHandler(OnStartupComplete);
+			solution_events = Globals.app.Events.SolutionEvents;
+			solution_events.Opened += new _dispSolutionEvents_OpenedEventHandler(OnSolutionOpened);
+			solution_events.AfterClosing += new _dispSolutionEvents_AfterClosingEventHandler(OnSolutionAfterClosing);
+			window_events = Globals.app.Events.get_WindowEvents(null);
+			window_events.WindowActivated += new _dispWindowEvents_WindowActivatedEventHandler(OnWindowActivated);
+			text_editor_events = Globals.app.Events.get_TextEditorEvents(null);
+			text_editor_events.LineChanged += new _dispTextEditorEvents_LineChangedEventHandler(OnLineChanged);
+
+			if (connect_mode != Extensibility.ext_ConnectMode.ext_cm_Startup)
+				toolwnd.Visible = true;
+
+			exit_thread = false;
+			thread = new System.Threading.Thread(new System.Threading.ThreadStart(FileLayoutThread));
+			thread.Name = "SmartHelpExtension_FileLayout";
+			thread.IsBackground = true;
+			thread.Start();
+		}
+
+		/// <summary>
+		/// The refresh thread ends on its own at its next check of exit_thread; it is not waited
+		/// for, as a walk in progress waits for this (the UI) thread.
+		/// </summary>
+		protected internal override void OnDisconnection(Extensibility.ext_DisconnectMode remove_mode)
+		{
+			exit_thread = true;
+			thread = null;
+
+			text_editor_events.LineChanged -= new _dispTextEditorEvents_LineChangedEventHandler(OnLineChanged);
+			window_events.WindowActivated -= new _dispWindowEvents_WindowActivatedEventHandler(OnWindowActivated);
+			solution_events.AfterClosing -= new _dispSolutionEvents_AfterClosingEventHandler(OnSolutionAfterClosing);
+			solution_events.Opened -= new _dispSolutionEvents_OpenedEventHandler(OnSolutionOpened);
+			dte_events.OnStartupComplete -= new _dispDTEEvents_OnStartupCompleteEventHandler(OnStartupComplete);
+			text_editor_events = null;
+			window_events = null;
+			solution_events = null;
+			dte_events = null;
+
+			toolwnd.Close(vsSaveChanges.vsSaveChangesNo);
+			toolwnd = null;
+			toolobj = null;
+		}
 		
 		protected override object OnUserNotify(string name, SmartHelpExtension source, object param)
 		{
@@ -167,6 +245,64 @@ namespace SmartHelp3.FileLayoutExtension
 				last_document_to_be = null;
 				
 				flc.tree.EndInvoke(flc.tree.BeginInvoke(new Utils.BinaryFunction(SetTree), new Object[]{flc.tree, null}));
+			}
+		}
+		/// <summary>
+		/// Runs on the tree's thread, where FillTree marshals it. A walk equal to the tree shown
+		/// for the same document keeps that tree and only brings its lines up to date, so the
+		/// scrolling and the nodes the user opened stay. Otherwise the shown tree's state is saved
+		/// under last_document, the walked nodes replace it and the state saved for
+		/// last_document_to_be is restored. The states live in the solution's save file, so
+		/// without a solution none is kept. A null walk empties the tree. The node holding the
+		/// caret is selected.
+		/// </summary>
+		private void SetTree(object tree_view, object walked_nodes)
+		{
+			TreeView2 tree = (TreeView2)tree_view;
+			TreeNode[] nodes = walked_nodes == null ? new TreeNode[]{} : (TreeNode[])walked_nodes;
+			TreeNode walked = new TreeNode("", nodes);
+			System.Collections.Specialized.StringCollection expanded;
+			if (AreTreesEqual(walked.Nodes, tree.Nodes, out expanded) && last_document == last_document_to_be)
+				KeepLines(tree.Nodes, walked.Nodes);
+			else
+			{
+				walked.Nodes.Clear();
+				tree.BeginUpdate();
+				try
+				{
+					using (SaveFile savefile = Globals.app.Solution.IsOpen ? new SaveFile(SmartHelp.GetSaveFile()) : null)
+					{
+						System.Collections.Hashtable documents = savefile == null ? null : (savefile.GetChunk(typeof(SaveFile_FileLayoutExtension)) as SaveFile_FileLayoutExtension).documents;
+						if (documents != null && last_document != null)
+							documents[last_document] = expanded;
+
+						tree.Nodes.Clear();
+						tree.Nodes.AddRange(nodes);
+
+						if (documents != null && last_document_to_be != null && documents[last_document_to_be] != null)
+							FindMatchingNodes(tree.Nodes, (System.Collections.Specialized.StringCollection)documents[last_document_to_be], tree.PathSeparator, new FindMatchingNodesCallback(ToggleNode));
+					}
+				}
+				finally
+				{
+					tree.EndUpdate();
+				}
+			}
+			// A failed walk has no node for the caret.
+			tree.SelectedNode = walked_nodes == null ? null : initial_node;
+			last_document = last_document_to_be;
+		}
+		/// <summary>
+		/// The walked nodes' lines go to the equal nodes shown, and the shown node that stands for
+		/// the walked initial_node takes its place.
+		/// </summary>
+		private void KeepLines(TreeNodeCollection shown, TreeNodeCollection walked)
+		{
+			for (int i=0; i<shown.Count; i++)
+			{
+				shown[i].Tag = walked[i].Tag;
+				if (walked[i] == initial_node) SetInitialNode(shown[i]);
+				KeepLines(shown[i].Nodes, walked[i].Nodes);
 			}
 		}
 		private void SetDocumentFocus()

@@ -8,6 +8,7 @@ namespace SmartHelp3.FileLayoutExtension
 
 	using Debug = System.Diagnostics.Debug;
 	using EnvDTE;
+	using Globals = SmartHelp3.Globals;
 
 	using eldanix;
 
@@ -254,7 +255,7 @@ namespace SmartHelp3.FileLayoutExtension
 			// lparam carries a pointer to a native MSG; it is converted into a Message and
 			// dispatched as if it had arrived here directly.
 			MSG* nativeMsg = (MSG*)lparam;
-			Message m = (Message)*nativeMsg;
+			Message m = (Message)(*nativeMsg);
 			
 			w32md.WndProcHandler(ref m);
 		}
