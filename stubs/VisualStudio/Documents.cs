@@ -76,6 +76,7 @@ namespace VisualStudio
 		}
 
 		internal UndoContext UndoContext { get { return dte.UndoContext; } }
+		internal Dte Dte { get { return dte; } }
 
 		internal void Activate(Document d)
 		{
@@ -116,6 +117,7 @@ namespace VisualStudio
 			this.owner = owner;
 			FullName = full_name;
 			TextDocument = new TextDocument(this, text, owner.UndoContext);
+			ProjectItem = new ProjectItem(this);
 			Saved = true;
 			ReadOnly = (File.GetAttributes(full_name) & FileAttributes.ReadOnly) != 0;
 			Window = new Window("Document", Name, this);
@@ -139,6 +141,9 @@ namespace VisualStudio
 		public string Type { get { return "Text"; } }
 		/// <summary>The text and the selection.</summary>
 		public TextDocument TextDocument { get; private set; }
+		/// <summary>The document as a project's item: its code model (CodeModel.cs).</summary>
+		public ProjectItem ProjectItem { get; private set; }
+		internal Documents Owner { get { return owner; } }
 		public TextSelection Selection { get { return TextDocument.Selection; } }
 
 		/// <summary>The document's automation object: its TextDocument ("TextDocument" or the default "").</summary>

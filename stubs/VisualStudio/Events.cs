@@ -55,6 +55,18 @@ namespace VisualStudio
 			}
 		}
 
+		/// <summary>The text of a document changed from start to end (the end of the new text).</summary>
+		internal void RaiseLineChanged(TextDocument document, int start, int end, vsTextChanged hint)
+		{
+			List<TextEditorEvents> r = new List<TextEditorEvents>();
+			lock (text_editor_events)
+				foreach (TextEditorEvents e in text_editor_events)
+					if (e.TextDocument == null || Proxy.Unwrap(e.TextDocument) == document)
+						r.Add(e);
+			foreach (TextEditorEvents e in r)
+				e.RaiseLineChanged(new TextPoint(document, start), new TextPoint(document, end), (int)hint);
+		}
+
 		/// <summary>A window got the focus (lost: the one that had it, or null).</summary>
 		internal void RaiseWindowActivated(Window got, Window lost)
 		{

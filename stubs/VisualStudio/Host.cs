@@ -1,10 +1,13 @@
 // Stand-in for what Visual Studio does with an add-in, without a window: not Visual Studio, a plain
 // replacement so the add-in runs. It creates the add-in's AddIn object, connects the add-in
-// (OnConnection, OnStartupComplete, DTEEvents.OnStartupComplete), runs its commands the way a button or a menu does
-// (QueryStatus, then Exec), and disconnects it (OnBeginShutdown, OnDisconnection). The start
-// program uses it, and tests can use it directly.
+// (OnConnection, OnStartupComplete, DTEEvents.OnStartupComplete), runs its commands the way a
+// button or a menu does (QueryStatus, then Exec), and disconnects it (OnBeginShutdown,
+// OnDisconnection). While the add-in has tool windows, it handles their window messages before a
+// command and before disconnecting, as Visual Studio's UI thread would. The start program uses
+// it, and tests can use it directly.
 using System;
 using System.Collections.Generic;
+using System.Windows.Forms;
 using EnvDTE;
 using Extensibility;
 
@@ -58,6 +61,9 @@ namespace VisualStudio
 				return;
 			connected = false;
 			Array custom = new object[0];
+			// What the add-in's threads handed to its tool windows is done before they go.
+			if (Dte.Windows.List.Count > 0)
+				DoEvents(200);
 			try
 			{
 				Connect.OnBeginShutdown(ref custom);
@@ -94,7 +100,26 @@ namespace VisualStudio
 		/// <summary>Runs a command as a button or menu does: QueryStatus, then Exec (throws when not available).</summary>
 		public object Run(string name, object args = null)
 		{
+			if (Dte.Windows.List.Count > 0)
+				DoEvents();
 			return Command(name).Run(args);
+		}
+
+		/// <summary>
+		/// Handles the window messages waiting on this thread, as Visual Studio's UI thread does
+		/// between commands: the work the add-in's threads hand to the tool windows made on it
+		/// (Control.BeginInvoke). With ms, it goes on handling them for that long.
+		/// </summary>
+		public void DoEvents(int ms = 0)
+		{
+			DateTime end = DateTime.UtcNow.AddMilliseconds(ms);
+			do
+			{
+				Application.DoEvents();
+				if (ms > 0)
+					System.Threading.Thread.Sleep(10);
+			}
+			while (DateTime.UtcNow < end);
 		}
 
 		/// <summary>What QueryStatus answers for the command.</summary>

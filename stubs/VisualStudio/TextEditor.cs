@@ -171,6 +171,7 @@ namespace VisualStudio
 			if (step == 0 || step != undo_step)
 				history.Push(new Snapshot(text, Selection.AnchorPoint.pos, Selection.ActivePoint.pos));
 			undo_step = step;
+			bool multi_line = GetText(start, end).IndexOfAny(new char[] { '\r', '\n' }) != -1 || s.IndexOfAny(new char[] { '\r', '\n' }) != -1;
 			SetText(text.Substring(0, start) + s + text.Substring(end));
 			foreach (TextPoint p in LivePoints())
 				if (p == mover)
@@ -180,6 +181,27 @@ namespace VisualStudio
 				else if (p.pos > start)
 					p.pos = start;
 			Parent.Saved = false;
+			Parent.Owner.Dte.Events.RaiseLineChanged(this, start, start + s.Length, multi_line ? vsTextChanged.vsTextChangedMultiLine : 0);
+		}
+
+		/// <summary>The position of a 1-based absolute offset (a line break one character).</summary>
+		internal int PositionOfAbsolute(int offset)
+		{
+			int l = Array.BinarySearch(line_absolute, offset - 1);
+			l = l >= 0 ? l : ~l - 1;
+			return Math.Min(line_starts[l] + offset - 1 - line_absolute[l], line_ends[l]);
+		}
+
+		/// <summary>The editor's tab size (Tools > Options, Text Editor).</summary>
+		internal int TabSize { get { return (short)Parent.Owner.Dte.get_Properties("TextEditor", "PlainText").Item("TabSize").Value; } }
+
+		/// <summary>The 1-based column a position shows at, tabs reaching the next tab stop.</summary>
+		internal int DisplayColumn(int pos)
+		{
+			int column = 1;
+			for (int i = LineStart(LineIndex(pos)); i < pos; i++)
+				column = text[i] == '\t' ? (column - 1) / TabSize * TabSize + TabSize + 1 : column + 1;
+			return column;
 		}
 
 		internal void Add(TextPoint p)
@@ -239,6 +261,15 @@ namespace VisualStudio
 		public bool AtEndOfDocument { get { return pos == Parent.Text.Length; } }
 		public bool AtStartOfLine { get { return pos == Parent.LineStart(Parent.LineIndex(pos)); } }
 		public bool AtEndOfLine { get { return pos == Parent.LineEnd(Parent.LineIndex(pos)); } }
+		public int DisplayColumn { get { return Parent.DisplayColumn(pos); } }
+		public int LineLength { get { int l = Parent.LineIndex(pos); return Parent.LineEnd(l) - Parent.LineStart(l); } }
+
+		/// <summary>The innermost code element of that kind here (CodeModel.cs), or null.</summary>
+		public CodeElementBase get_CodeElement(vsCMElement Scope)
+		{
+			FileCodeModel code_model = Parent.Parent.ProjectItem.FileCodeModel;
+			return code_model != null ? code_model.ElementAt(pos, Scope) : null;
+		}
 
 		public EditPoint CreateEditPoint()
 		{
@@ -274,6 +305,53 @@ namespace VisualStudio
 		public void MoveToLineAndOffset(int Line, int Offset)
 		{
 			pos = Parent.Position(Line, Offset);
+		}
+
+		/// <summary>Down Count lines (to the last at most), at the same offset or the line's end.</summary>
+		public void LineDown(int Count)
+		{
+			int l = Math.Min(Parent.LineIndex(pos) + Count, Parent.LineCount - 1);
+			pos = Math.Min(Parent.LineStart(l) + LineCharOffset - 1, Parent.LineEnd(l));
+		}
+
+		/// <summary>
+		/// To the start of the Count-th next word: past a run of word characters (letters, digits,
+		/// '_') or of other signs, or past a line break, and then past blanks.
+		/// </summary>
+		public void WordRight(int Count)
+		{
+			string text = Parent.Text;
+			for (; Count > 0 && pos < text.Length; Count--)
+			{
+				if (AtEndOfLine)
+					pos = Parent.Move(pos, 1);
+				else
+				{
+					int kind = WordKind(text[pos]);
+					while (pos < text.Length && !AtEndOfLine && WordKind(text[pos]) == kind)
+						pos++;
+				}
+				while (pos < text.Length && (text[pos] == ' ' || text[pos] == '\t'))
+					pos++;
+			}
+		}
+
+		static int WordKind(char c)
+		{
+			return char.IsLetterOrDigit(c) || c == '_' ? 0 : c == ' ' || c == '\t' ? 1 : 2;
+		}
+
+		/// <summary>Inserts tabs, then spaces, up to the display column (none when it is there already).</summary>
+		public void PadToColumn(int Column)
+		{
+			int column = DisplayColumn, tab = Parent.TabSize;
+			string pad = "";
+			for (int next = (column - 1) / tab * tab + tab + 1; next <= Column; next += tab)
+			{
+				pad += "\t";
+				column = next;
+			}
+			Insert(pad + new string(' ', Math.Max(Column - column, 0)));
 		}
 
 		/// <summary>The text between this point and another point, or count characters on (back when negative).</summary>
@@ -388,6 +466,71 @@ namespace VisualStudio
 			int pos = Parent.Position(Line, Offset);
 			Select(Extend ? anchor.pos : pos, pos);
 		}
+
+		/// <summary>To the 1-based absolute offset (a line break one character).</summary>
+		public void MoveToAbsoluteOffset(int Offset, bool Extend)
+		{
+			int pos = Parent.PositionOfAbsolute(Offset);
+			Select(Extend ? anchor.pos : pos, pos);
+		}
+
+		/// <summary>The caret to the line's first column, or to its first text.</summary>
+		public void StartOfLine(vsStartOfLineOptions Where, bool Extend)
+		{
+			int l = Parent.LineIndex(active.pos), pos = Parent.LineStart(l);
+			if (Where == vsStartOfLineOptions.vsStartOfLineOptionsFirstText)
+				while (pos < Parent.LineEnd(l) && (Parent.Text[pos] == ' ' || Parent.Text[pos] == '\t'))
+					pos++;
+			Select(Extend ? anchor.pos : pos, pos);
+		}
+
+		public void EndOfLine(bool Extend)
+		{
+			int pos = Parent.LineEnd(Parent.LineIndex(active.pos));
+			Select(Extend ? anchor.pos : pos, pos);
+		}
+
+		/// <summary>The caret down Count lines (to the last at most), at the same offset or the line's end.</summary>
+		public void LineDown(bool Extend, int Count)
+		{
+			int l = Math.Min(Parent.LineIndex(active.pos) + Count, Parent.LineCount - 1);
+			int pos = Math.Min(Parent.LineStart(l) + active.LineCharOffset - 1, Parent.LineEnd(l));
+			Select(Extend ? anchor.pos : pos, pos);
+		}
+
+		/// <summary>
+		/// Replaces each match of the pattern in the selection; with vsFindOptionsRegularExpression
+		/// the pattern is in Visual Studio's syntax, whose shorthands (:i an identifier, :b a blank,
+		/// :d a digit, :a, :c, :w, :z, :h) are taken. No tagged expressions are given back.
+		/// </summary>
+		public bool ReplacePattern(string Pattern, string Replace, int vsFindOptionsValue, ref TextRanges Tags)
+		{
+			vsFindOptions options = (vsFindOptions)vsFindOptionsValue;
+			string pattern = Pattern;
+			if ((options & vsFindOptions.vsFindOptionsRegularExpression) != 0)
+				foreach (string[] s in shorthands)
+					pattern = pattern.Replace(s[0], s[1]);
+			else
+				pattern = System.Text.RegularExpressions.Regex.Escape(pattern);
+			System.Text.RegularExpressions.RegexOptions regex_options = (options & vsFindOptions.vsFindOptionsMatchCase) != 0
+				? System.Text.RegularExpressions.RegexOptions.None : System.Text.RegularExpressions.RegexOptions.IgnoreCase;
+			int top = TopPoint.pos, bottom = BottomPoint.pos;
+			System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(Parent.GetText(top, bottom), pattern, regex_options);
+			for (int i = matches.Count - 1; i >= 0; i--)
+				Parent.Replace(top + matches[i].Index, top + matches[i].Index + matches[i].Length, Replace, null);
+			Tags = null;
+			return matches.Count > 0;
+		}
+
+		static readonly string[][] shorthands = {
+			new string[] { ":i", "[a-zA-Z_$][a-zA-Z0-9_$]*" },
+			new string[] { ":b", "[ \t]" },
+			new string[] { ":d", "[0-9]" },
+			new string[] { ":a", "[a-zA-Z0-9]" },
+			new string[] { ":c", "[a-zA-Z]" },
+			new string[] { ":w", "[a-zA-Z]+" },
+			new string[] { ":z", "[0-9]+" },
+			new string[] { ":h", "[0-9a-fA-F]+" } };
 
 		public void SwapAnchor()
 		{

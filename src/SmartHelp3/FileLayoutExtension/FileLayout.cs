@@ -204,7 +204,7 @@ namespace SmartHelp3.FileLayoutExtension
 		/// <summary>
 		/// Each event starts its own thread, which waits 50 ms and then fills the tree. Several
 		/// events in quick succession start several threads, and the lock in FillTree makes them
-		/// run one after another.
+		/// run one after another. A failed fill ends only its thread, as FileLayoutThread's does.
 		/// </summary>
 		private void DelayedFillTree()
 		{
@@ -215,7 +215,7 @@ namespace SmartHelp3.FileLayoutExtension
 		private void DelayedFillTreeThread()
 		{
 			System.Threading.Thread.Sleep(50);
-			FillTree();
+			try { FillTree(); } catch (Exception) { }
 		}
 		private void FillTree()
 		{
