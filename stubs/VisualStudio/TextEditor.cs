@@ -4,7 +4,8 @@
 // position in it that edits move along; the selection is two such points, the anchor and the
 // active end. Lines, line offsets and absolute offsets are 1-based as Visual Studio's, and a line
 // break ("\r\n", "\n" or "\r") counts as one character. The edits made while the DTE's
-// UndoContext is open make one undo step; any other edit makes a step of its own.
+// UndoContext is open make one undo step; any other edit makes a step of its own. Each edit raises
+// TextEditorEvents.LineChanged; a point's code element comes from the code model (CodeModel.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
