@@ -294,7 +294,12 @@ namespace VisualStudio
 				IList<Document> docs = dte.Documents.List;
 				for (int i = tabs.TabPages.Count - 1; i >= 0; i--)
 					if (!docs.Contains((Document)tabs.TabPages[i].Tag))
+					{
+						// Mono's TabControl fails when the focus leaves a removed last page for it: it goes there first.
+						if (tabs.TabPages[i].Contains(ActiveControl))
+							ActiveControl = tabs;
 						tabs.TabPages.RemoveAt(i);
+					}
 				foreach (Document d in docs)
 				{
 					bool shown = false;
@@ -324,9 +329,12 @@ namespace VisualStudio
 				Window w = (Window)page.Tag;
 				if (!windows.Contains(w) || !w.Visible)
 				{
-					foreach (Control c in page.Controls)
-						if (windows.Contains(w))
-							parked.Controls.Add(c);
+					// As for the documents' tabs: the focus leaves the page before it goes.
+					if (page.Contains(ActiveControl))
+						ActiveControl = tool_tabs;
+					if (windows.Contains(w))
+						while (page.Controls.Count > 0)
+							parked.Controls.Add(page.Controls[0]);
 					tool_tabs.TabPages.RemoveAt(i);
 				}
 			}
