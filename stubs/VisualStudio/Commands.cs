@@ -1,6 +1,7 @@
 // Stand-in for Visual Studio's command table (EnvDTE.Commands and EnvDTE.Command): not Visual
 // Studio, a plain replacement so the add-in runs. It holds the add-ins' named commands, which
-// run through the add-in's IDTCommandTarget, and a few built-in Visual Studio commands.
+// run through the add-in's IDTCommandTarget, and a few built-in Visual Studio commands. Before a
+// command runs, its CommandEvents.BeforeExecute is raised; a handler may cancel it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,9 +26,14 @@ namespace VisualStudio
 			// Built-in Visual Studio commands the add-in names. Those with no action are known by
 			// name only: they are not available, so running them fails as a disabled command does.
 			AddBuiltIn("File.OpenFile", delegate (string args) { dte.Documents.Open(Unquote(args)).Activate(); });
-			foreach (string name in new string[] { "Help.Contents", "Help.SyncContents", "View.SolutionExplorer", "Debug.Locals", "Edit.ViewWhiteSpace" })
+			AddBuiltIn("Debug.Start", delegate { dte.Debugger.Start(); });
+			AddBuiltIn("Debug.StopDebugging", delegate { dte.Debugger.Stop(); });
+			AddBuiltIn("Debug.ShowNextStatement", delegate { dte.Debugger.ShowNextStatement(); });
+			foreach (string name in new string[] { "Help.Contents", "Help.SyncContents", "View.SolutionExplorer", "Debug.Locals", "Edit.ViewWhiteSpace", "Debug.Exceptions", "Debug.RunToCursor" })
 				AddBuiltIn(name, null);
 		}
+
+		internal Dte Dte { get { return dte; } }
 
 		/// <summary>For the host: the commands, built-in ones first.</summary>
 		public IList<Command> List { get { lock (list) return list.ToArray(); } }
@@ -244,11 +250,13 @@ namespace VisualStudio
 		public bool Enabled { get { return IsAvailable; } }
 		public bool Latched { get { return (Status & vsCommandStatus.vsCommandStatusLatched) != 0; } }
 
-		/// <summary>For the host: what a button, a menu or ExecuteCommand does. QueryStatus, then Exec.</summary>
+		/// <summary>For the host: what a button, a menu or ExecuteCommand does. QueryStatus, BeforeExecute, then Exec.</summary>
 		public object Run(object args)
 		{
 			if (!IsAvailable)
 				throw new COMException("Command \"" + Name + "\" is not available.");
+			if (owner.Dte.Events.RaiseBeforeExecute(this, args, null))
+				return null;
 			if (AddIn == null)
 			{
 				action(args as string);

@@ -1,7 +1,7 @@
 // Stand-in for Visual Studio's open documents (EnvDTE.Documents and EnvDTE.Document): not Visual
 // Studio, a plain replacement so the add-in runs. A document is a file read from disk; its text
 // (a TextDocument, TextEditor.cs) is what the host's editor pane shows and edits, and Save writes
-// it back.
+// it back (DocumentSaved).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -193,7 +193,10 @@ namespace VisualStudio
 				FileName = FullName;
 			File.WriteAllText(FileName, Text);
 			if (string.Equals(System.IO.Path.GetFullPath(FileName), FullName, StringComparison.OrdinalIgnoreCase))
+			{
 				Saved = true;
+				owner.Dte.Events.RaiseDocumentSaved(this);
+			}
 			return vsSaveStatus.vsSaveSucceeded;
 		}
 

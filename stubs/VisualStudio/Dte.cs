@@ -1,6 +1,6 @@
 // Stand-in for Visual Studio's DTE (the application object an add-in gets) and the small objects
-// reached from it (AddIn, Window, Windows, StatusBar, UndoContext): not Visual Studio, a plain replacement
-// so the add-in runs.
+// reached from it (AddIn, Window, Windows, StatusBar, UndoContext; its Debugger is in Debugger.cs):
+// not Visual Studio, a plain replacement so the add-in runs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,6 +25,7 @@ namespace VisualStudio
 			UndoContext = new UndoContext();
 			MainWindow = new Window("Tool", "Microsoft Development Environment", null);
 			Windows = new ToolWindows(this);
+			Debugger = new Debugger(this);
 		}
 
 		public Commands Commands { get; private set; }
@@ -37,6 +38,7 @@ namespace VisualStudio
 		public UndoContext UndoContext { get; private set; }
 		public Window MainWindow { get; private set; }
 		public ToolWindows Windows { get; private set; }
+		public Debugger Debugger { get; private set; }
 
 		public Dte DTE { get { return this; } }
 		public string RegistryRoot { get { return @"Software\Microsoft\VisualStudio\7.1"; } }

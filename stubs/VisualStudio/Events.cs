@@ -1,8 +1,10 @@
 // Stand-in for Visual Studio's automation events (EnvDTE.Events, SolutionEvents, DocumentEvents,
-// DTEEvents, WindowEvents, TextEditorEvents):
+// DTEEvents, WindowEvents, TextEditorEvents, CommandEvents, DebuggerEvents):
 // not Visual Studio, a plain replacement so the add-in runs. The events are plain C# events,
-// raised by the stand-in's Solution and Documents when they really open and close.
+// raised by the stand-in's Solution and Documents when they really open, close and save.
 // DTEEvents: startup complete (raised by the start) and mode changed (by Dte.ChangeMode).
+// CommandEvents: before a command runs (Command.Run); a handler may cancel it.
+// DebuggerEvents: raised by the stand-in's Debugger (Debugger.cs).
 using System;
 using System.Collections.Generic;
 using EnvDTE;
@@ -18,15 +20,47 @@ namespace VisualStudio
 		// WindowEvents and TextEditorEvents per window / text document they are about (null: all).
 		readonly List<WindowEvents> window_events = new List<WindowEvents>();
 		readonly List<TextEditorEvents> text_editor_events = new List<TextEditorEvents>();
+		// CommandEvents per command they are about (null GUID: all commands).
+		readonly List<CommandEvents> command_events = new List<CommandEvents>();
 
 		public Events()
 		{
 			SolutionEvents = new SolutionEvents();
 			DTEEvents = new DTEEvents();
+			DebuggerEvents = new DebuggerEvents();
 		}
 
 		public SolutionEvents SolutionEvents { get; private set; }
 		public DTEEvents DTEEvents { get; private set; }
+		public DebuggerEvents DebuggerEvents { get; private set; }
+
+		/// <summary>Events of the command with that GUID and ID, or of all commands when Guid is null.</summary>
+		public CommandEvents get_CommandEvents(string Guid, int ID)
+		{
+			lock (command_events)
+			{
+				foreach (CommandEvents e in command_events)
+					if (string.Equals(e.Guid, Guid, StringComparison.OrdinalIgnoreCase) && (Guid == null || e.ID == ID))
+						return e;
+				CommandEvents n = new CommandEvents(Guid, ID);
+				command_events.Add(n);
+				return n;
+			}
+		}
+
+		/// <summary>A command is about to run: BeforeExecute; true when a handler cancelled it.</summary>
+		internal bool RaiseBeforeExecute(Command c, object custom_in, object custom_out)
+		{
+			List<CommandEvents> r = new List<CommandEvents>();
+			lock (command_events)
+				foreach (CommandEvents e in command_events)
+					if (e.Guid == null || string.Equals(e.Guid, c.Guid, StringComparison.OrdinalIgnoreCase) && e.ID == c.ID)
+						r.Add(e);
+			object[] args = { c.Guid, c.ID, custom_in, custom_out, false };
+			foreach (CommandEvents e in r)
+				e.RaiseBeforeExecute(args);
+			return (bool)args[4];
+		}
 
 		/// <summary>Events of one window, or of all when WindowFilter is null.</summary>
 		public WindowEvents get_WindowEvents(Window WindowFilter)
@@ -106,6 +140,12 @@ namespace VisualStudio
 				e.RaiseClosing(d);
 		}
 
+		internal void RaiseDocumentSaved(Document d)
+		{
+			foreach (DocumentEvents e in For(d))
+				e.RaiseSaved(d);
+		}
+
 		List<DocumentEvents> For(Document d)
 		{
 			List<DocumentEvents> r = new List<DocumentEvents>();
@@ -173,9 +213,54 @@ namespace VisualStudio
 
 		public event _dispDocumentEvents_DocumentOpenedEventHandler DocumentOpened;
 		public event _dispDocumentEvents_DocumentClosingEventHandler DocumentClosing;
+		public event _dispDocumentEvents_DocumentSavedEventHandler DocumentSaved;
 
 		internal void RaiseOpened(Document d) { Events.Raise(DocumentOpened, Proxy.Wrap(d)); }
 		internal void RaiseClosing(Document d) { Events.Raise(DocumentClosing, Proxy.Wrap(d)); }
+		internal void RaiseSaved(Document d) { Events.Raise(DocumentSaved, Proxy.Wrap(d)); }
+	}
+
+	[StandIn(typeof(EnvDTE.CommandEvents), typeof(_dispCommandEvents_Event))]
+	public sealed class CommandEvents
+	{
+		internal CommandEvents(string guid, int id)
+		{
+			Guid = guid;
+			ID = id;
+		}
+
+		/// <summary>For the host: the command these events are about (null GUID: all).</summary>
+		public string Guid { get; private set; }
+		public int ID { get; private set; }
+
+		public event _dispCommandEvents_BeforeExecuteEventHandler BeforeExecute;
+
+		/// <summary>args: Guid, ID, CustomIn, CustomOut, CancelDefault (by reference: each handler sees the last one's).</summary>
+		internal void RaiseBeforeExecute(object[] args) { Events.Raise(BeforeExecute, args); }
+	}
+
+	[StandIn(typeof(EnvDTE.DebuggerEvents), typeof(_dispDebuggerEvents_Event))]
+	public sealed class DebuggerEvents
+	{
+		public event _dispDebuggerEvents_OnExceptionThrownEventHandler OnExceptionThrown;
+		public event _dispDebuggerEvents_OnExceptionNotHandledEventHandler OnExceptionNotHandled;
+		public event _dispDebuggerEvents_OnEnterBreakModeEventHandler OnEnterBreakMode;
+
+		/// <summary>An exception was thrown (handled: the program catches it); what the handlers answered.</summary>
+		internal dbgExceptionAction RaiseException(bool handled, string type, string name, int code, string description)
+		{
+			object[] args = { type, name, code, description, dbgExceptionAction.dbgExceptionActionDefault };
+			Events.Raise(handled ? (Delegate)OnExceptionThrown : OnExceptionNotHandled, args);
+			return (dbgExceptionAction)args[4];
+		}
+
+		/// <summary>The debugger broke; how the handlers say to go on.</summary>
+		internal dbgExecutionAction RaiseEnterBreakMode(dbgEventReason reason)
+		{
+			object[] args = { reason, dbgExecutionAction.dbgExecutionActionDefault };
+			Events.Raise(OnEnterBreakMode, args);
+			return (dbgExecutionAction)args[1];
+		}
 	}
 
 	[StandIn(typeof(EnvDTE.WindowEvents), typeof(_dispWindowEvents_Event))]

@@ -6,7 +6,9 @@
 // application is idle or a command ran. The pane and the document's TextDocument keep the same
 // text and selection: what the add-in changed shows in the pane, what the user changed goes to the
 // document (before a command runs, and when idle).
-// A Debug menu starts and stops debugging (the DTE's Mode).
+// A Debug menu starts and stops debugging (Debug.Start, Debug.StopDebugging: the DTE's Mode), and
+// makes the debugger (Debugger.cs) meet an exception or a breakpoint at the caret's line in the
+// active document, in a function named there; the status bar shows whether the run went on.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -44,6 +46,7 @@ namespace VisualStudio
 
 			ToolStripMenuItem file = new ToolStripMenuItem("&File");
 			file.DropDownItems.Add("&Open file...", null, delegate { OpenFile(); });
+			file.DropDownItems.Add("&Save file", null, delegate { SaveFile(); });
 			file.DropDownItems.Add("&Close file", null, delegate { CloseFile(); });
 			file.DropDownItems.Add(new ToolStripSeparator());
 			file.DropDownItems.Add("Open &solution...", null, delegate { OpenSolution(); });
@@ -59,8 +62,11 @@ namespace VisualStudio
 			menu.Items.Add(edit);
 			menu.Items.Add(commands_menu);
 			ToolStripMenuItem debug = new ToolStripMenuItem("&Debug");
-			debug.DropDownItems.Add("&Start", null, delegate { Report(delegate { dte.ChangeMode(vsIDEMode.vsIDEModeDebug); }); });
-			debug.DropDownItems.Add("Stop &Debugging", null, delegate { Report(delegate { dte.ChangeMode(vsIDEMode.vsIDEModeDesign); }); });
+			debug.DropDownItems.Add("&Start", null, delegate { Report(delegate { dte.ExecuteCommand("Debug.Start", ""); }); });
+			debug.DropDownItems.Add("Stop &Debugging", null, delegate { Report(delegate { dte.ExecuteCommand("Debug.StopDebugging", ""); }); });
+			debug.DropDownItems.Add(new ToolStripSeparator());
+			debug.DropDownItems.Add("Throw &Exception at Caret...", null, delegate { BreakAtCaret(true); });
+			debug.DropDownItems.Add("Hit &Breakpoint at Caret...", null, delegate { BreakAtCaret(false); });
 			menu.Items.Add(debug);
 
 			toolbars.Dock = DockStyle.Top;
@@ -431,6 +437,97 @@ namespace VisualStudio
 				dialog.Title = "Open File";
 				if (dialog.ShowDialog(this) == DialogResult.OK)
 					Report(delegate { dte.Documents.Open(dialog.FileName).Activate(); });
+			}
+		}
+
+		void SaveFile()
+		{
+			Document d = dte.Documents.Active;
+			if (d == null)
+				return;
+			SyncEditor();
+			Report(delegate { d.Save(""); });
+		}
+
+		/// <summary>
+		/// Debug > Throw Exception / Hit Breakpoint: the program meets an exception (handled: it is
+		/// thrown) or a breakpoint at the caret's line of the active document, in the function typed.
+		/// </summary>
+		void BreakAtCaret(bool exception)
+		{
+			Document d = dte.Documents.Active;
+			if (d == null)
+			{
+				status_text.Text = "Open the file where the program should break.";
+				return;
+			}
+			SyncEditor();
+			string file = d.FullName;
+			int line = d.Selection.ActivePoint.Line;
+			string[] typed = exception ? Ask("Throw Exception", "Function:", "Program.Main", "Exception:", "System.IO.IOException") : Ask("Hit Breakpoint", "Function:", "Program.Main");
+			if (typed == null)
+				return;
+			Report(delegate
+			{
+				bool went_on;
+				string what;
+				if (exception)
+				{
+					went_on = dte.Debugger.ThrowException(file, line, typed[0], "Common Language Runtime Exceptions", typed[1], 0,
+						"An exception of type '" + typed[1] + "' was thrown in " + typed[0] + ".", true);
+					what = typed[1] + " thrown";
+				}
+				else
+				{
+					went_on = dte.Debugger.HitBreakpoint(file, line, typed[0]);
+					what = "Breakpoint hit";
+				}
+				dte.StatusBar.Text = what + " at " + d.Name + " line " + line + " in " + typed[0] + ": " +
+					(went_on ? "the add-in let the run go on." : "stopped in break mode.");
+			});
+			UpdateStates();
+		}
+
+		/// <summary>A small dialog of text boxes (label, initial text, ...); what was typed, or null when cancelled.</summary>
+		string[] Ask(string title, params string[] fields)
+		{
+			using (Form f = new Form())
+			{
+				f.Text = title;
+				f.FormBorderStyle = FormBorderStyle.FixedDialog;
+				f.StartPosition = FormStartPosition.CenterParent;
+				f.MinimizeBox = f.MaximizeBox = false;
+				TextBox[] boxes = new TextBox[fields.Length / 2];
+				int y = 12;
+				for (int i = 0; i < boxes.Length; i++, y += 30)
+				{
+					Label label = new Label();
+					label.Text = fields[2 * i];
+					label.SetBounds(12, y + 3, 80, 20);
+					boxes[i] = new TextBox();
+					boxes[i].Text = fields[2 * i + 1];
+					boxes[i].SetBounds(96, y, 260, 22);
+					f.Controls.Add(label);
+					f.Controls.Add(boxes[i]);
+				}
+				Button ok = new Button(), cancel = new Button();
+				ok.Text = "OK";
+				ok.DialogResult = DialogResult.OK;
+				ok.SetBounds(200, y + 6, 75, 25);
+				cancel.Text = "Cancel";
+				cancel.DialogResult = DialogResult.Cancel;
+				cancel.SetBounds(281, y + 6, 75, 25);
+				f.Controls.Add(ok);
+				f.Controls.Add(cancel);
+				f.AcceptButton = ok;
+				f.CancelButton = cancel;
+				f.ClientSize = new Size(368, y + 43);
+				if (f.ShowDialog(this) != DialogResult.OK)
+					return null;
+				string[] typed = new string[boxes.Length];
+				for (int i = 0; i < boxes.Length; i++)
+					typed[i] = boxes[i].Text.Trim();
+				return typed;
 			}
 		}
 

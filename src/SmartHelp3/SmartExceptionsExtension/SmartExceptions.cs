@@ -22,7 +22,7 @@ namespace SmartHelp3.SmartExceptionsExtension {
 	sealed partial class SmartExceptions: SmartHelpExtension {
 		[Serializable]
 		private class SaveFile_SmartExceptionsExtension: Chunk {
-			public SmartExceptionsHistory.HistoryLine[] history = null;
+			public SmartExceptionsHistory.HistoryLine[] history = new SmartExceptionsHistory.HistoryLine[0];
 			public int last_no = 0;
 			public Hashtable exceptions_state = null;
 			public SmartExceptionsSetup.ExceptionData2[] exceptions = null;
@@ -108,6 +108,153 @@ namespace SmartHelp3.SmartExceptionsExtension {
 			}
 
 			return base.OnQueryCommandStatus(command);
+		}
+
+		/// <summary>Where Visual Studio keeps the tool windows' place and size.</summary>
+		private const string history_guid= "{86A07482-31A8-4B69-A306-38AC7E1C653F}";
+		private const string setup_guid= "{8FF3BDB4-2848-4587-8779-726C0FF64ACE}";
+
+		/// <summary>
+		/// A picture that cannot be made leaves its tool window's tab without an icon.
+		/// </summary>
+		private SmartExceptions() {
+			events= new Event[] {
+				new Event("Debug.Exceptions", new _dispCommandEvents_BeforeExecuteEventHandler(OnDebugExceptions)),
+				new Event("Debug.Start", new _dispCommandEvents_BeforeExecuteEventHandler(ClearRunToInformation)),
+				new Event("Debug.RunToCursor", new _dispCommandEvents_BeforeExecuteEventHandler(SetRunToInformation))
+			};
+
+			try {
+				using(System.Drawing.Bitmap bmp= SmartHelp.LoadBitmap(null, "...SmartExceptionsHistory.bmp"))
+					history_icon= SmartHelp.CreatePicture(bmp);
+			}
+			catch(Exception) {
+			}
+			try {
+				using(System.Drawing.Bitmap bmp= SmartHelp.LoadBitmap(null, "...SmartExceptionsSetup.bmp"))
+					setup_icon= SmartHelp.CreatePicture(bmp);
+			}
+			catch(Exception) {
+			}
+		}
+
+		/// <summary>
+		/// Hosts the history and setup panels in tool windows, follows the IDE's, the debugger's and
+		/// the commands' events and starts the thread that patches the debugger. At Visual Studio's
+		/// start the windows are shown once the start is complete; connected later, at once, and a
+		/// solution already open is loaded.
+		/// </summary>
+		protected internal override void OnConnection(ext_ConnectMode connect_mode) {
+			object docobj= null;
+			toolwnd_history= Globals.app.Windows.CreateToolWindow(Globals.addin, "SmartHelp3.ToolWindowHost", "SmartExceptions History", history_guid, ref docobj);
+			toolobj_history= (ToolWindowHost)docobj;
+			seh= new SmartExceptionsHistory();
+			toolobj_history.HostControl(seh);
+			if (history_icon != null)
+				toolwnd_history.SetTabPicture(history_icon);
+
+			docobj= null;
+			toolwnd_setup= Globals.app.Windows.CreateToolWindow(Globals.addin, "SmartHelp3.ToolWindowHost", "SmartExceptions Setup", setup_guid, ref docobj);
+			toolobj_setup= (ToolWindowHost)docobj;
+			ses= new SmartExceptionsSetup(this);
+			toolobj_setup.HostControl(ses);
+			if (setup_icon != null)
+				toolwnd_setup.SetTabPicture(setup_icon);
+
+			foreach(Event e in events) {
+				Command command= Globals.app.Commands.Item(e.name, -1);
+				e._event= Globals.app.Events.get_CommandEvents(command.Guid, command.ID);
+				e._event.BeforeExecute+= e.func;
+			}
+
+			dte_events= Globals.app.Events.DTEEvents;
+			dte_events.OnStartupComplete+= new _dispDTEEvents_OnStartupCompleteEventHandler(OnStartupComplete);
+			dte_events.ModeChanged+= new _dispDTEEvents_ModeChangedEventHandler(OnModeChanged);
+			solution_events= Globals.app.Events.SolutionEvents;
+			solution_events.Opened+= new _dispSolutionEvents_OpenedEventHandler(OnSolutionOpened);
+			solution_events.BeforeClosing+= new _dispSolutionEvents_BeforeClosingEventHandler(OnSolutionBeforeClosing);
+			debugger_events= Globals.app.Events.DebuggerEvents;
+			debugger_events.OnExceptionThrown+= new _dispDebuggerEvents_OnExceptionThrownEventHandler(OnExceptionThrown);
+			debugger_events.OnExceptionNotHandled+= new _dispDebuggerEvents_OnExceptionNotHandledEventHandler(OnExceptionNotHandled);
+			debugger_events.OnEnterBreakMode+= new _dispDebuggerEvents_OnEnterBreakModeEventHandler(OnEnterBreakMode);
+			document_events= Globals.app.Events.get_DocumentEvents(null);
+			document_events.DocumentOpened+= new _dispDocumentEvents_DocumentOpenedEventHandler(OnDocumentOpened);
+			document_events.DocumentSaved+= new _dispDocumentEvents_DocumentSavedEventHandler(OnDocumentSaved);
+
+			if (Globals.app.Solution.IsOpen)
+				OnSolutionOpened();
+			if (connect_mode != ext_ConnectMode.ext_cm_Startup)
+				OnStartupComplete();
+
+			thread= new System.Threading.Thread(new ThreadStart(SmartExceptions_thread));
+			thread.Name= "SmartHelpExtension_SmartExceptions";
+			thread.IsBackground= true;
+			thread.Start();
+		}
+
+		/// <summary>
+		/// Stops the patch thread if it still waits for the debugger, takes the patch back, keeps
+		/// the open solution's state and the panels' and the extension's settings, and closes the
+		/// tool windows.
+		/// </summary>
+		protected internal override void OnDisconnection(ext_DisconnectMode remove_mode) {
+			System.Threading.Thread t= thread;
+			if (t != null) {
+				t.Abort();
+				t.Join(100);
+				thread= null;
+			}
+			if (fully_patched) {
+				APIPatcher.APIChain.Unpatch("sdm2.dll", "advapi32.dll", "RegQueryValueExA", new APIPatcher.PatchFunction(patchedRegQueryValueExA));
+				fully_patched= false;
+			}
+
+			if (document_events != null) {
+				document_events.DocumentSaved-= new _dispDocumentEvents_DocumentSavedEventHandler(OnDocumentSaved);
+				document_events.DocumentOpened-= new _dispDocumentEvents_DocumentOpenedEventHandler(OnDocumentOpened);
+				document_events= null;
+			}
+			if (debugger_events != null) {
+				debugger_events.OnEnterBreakMode-= new _dispDebuggerEvents_OnEnterBreakModeEventHandler(OnEnterBreakMode);
+				debugger_events.OnExceptionNotHandled-= new _dispDebuggerEvents_OnExceptionNotHandledEventHandler(OnExceptionNotHandled);
+				debugger_events.OnExceptionThrown-= new _dispDebuggerEvents_OnExceptionThrownEventHandler(OnExceptionThrown);
+				debugger_events= null;
+			}
+			if (solution_events != null) {
+				solution_events.BeforeClosing-= new _dispSolutionEvents_BeforeClosingEventHandler(OnSolutionBeforeClosing);
+				solution_events.Opened-= new _dispSolutionEvents_OpenedEventHandler(OnSolutionOpened);
+				solution_events= null;
+			}
+			if (dte_events != null) {
+				dte_events.ModeChanged-= new _dispDTEEvents_ModeChangedEventHandler(OnModeChanged);
+				dte_events.OnStartupComplete-= new _dispDTEEvents_OnStartupCompleteEventHandler(OnStartupComplete);
+				dte_events= null;
+			}
+			foreach(Event e in events) {
+				if (e._event != null) {
+					e._event.BeforeExecute-= e.func;
+					e._event= null;
+				}
+			}
+
+			if (solution_loaded) {
+				Save(false);
+				solution_loaded= false;
+			}
+			if (ses != null)
+				ses.Cleanup();
+			if (seh != null)
+				seh.Cleanup();
+			RegistryStore.Store(this);
+
+			if (toolwnd_history != null)
+				toolwnd_history.Close(vsSaveChanges.vsSaveChangesNo);
+			if (toolwnd_setup != null)
+				toolwnd_setup.Close(vsSaveChanges.vsSaveChangesNo);
+			toolwnd_history= toolwnd_setup= null;
+			toolobj_history= toolobj_setup= null;
+			seh= null;
+			ses= null;
 		}
 
 		//	restore windows state
@@ -503,8 +650,9 @@ namespace SmartHelp3.SmartExceptionsExtension {
 
 		/// <summary>
 		/// Finds "// #" command comments and pairs openers with closers. An end command closes the
-		/// open block that lies the given depth back, counting from the innermost. Line numbers are
-		/// zero-based indexes into the list of line starts.
+		/// open block that lies the given depth back, counting from the innermost. A command's line
+		/// is the 1-based number of the line it is on (as the editor's): the count of line starts up
+		/// to and including its first character.
 		/// </summary>
 		private ExceptionBlock[] ParseForSECommands(string source) {
 			// start offsets of the lines
@@ -545,7 +693,7 @@ namespace SmartHelp3.SmartExceptionsExtension {
 								}
 							}
 
-							open_blocks.Add(new ExceptionBlock(type, match.Groups["begin_pattern"].Value, dont_log, capture_vars, Utils.lower_bound_index(line_starts, match.Index)));
+							open_blocks.Add(new ExceptionBlock(type, match.Groups["begin_pattern"].Value, dont_log, capture_vars, Utils.lower_bound_index(line_starts, match.Index + 1)));
 							break;
 						}
 						case "end_last_exception": {
@@ -560,7 +708,7 @@ namespace SmartHelp3.SmartExceptionsExtension {
 							// outside the count of open blocks are ignored.
 							if (depth >= 1 && depth <= open_blocks.Count) {
 								ExceptionBlock block= open_blocks[open_blocks.Count - depth] as ExceptionBlock;
-								block.end_line= Utils.lower_bound_index(line_starts, match.Index);
+								block.end_line= Utils.lower_bound_index(line_starts, match.Index + 1);
 								closed_blocks.Add(block);
 								open_blocks.RemoveAt(open_blocks.Count - depth);
 							}
@@ -579,7 +727,7 @@ namespace SmartHelp3.SmartExceptionsExtension {
 									// Counts only open blocks with the same pattern, innermost
 									// first, and closes the depth-th of them.
 									if (block.pattern == pattern && --depth == 0) {
-										block.end_line= Utils.lower_bound_index(line_starts, match.Index);
+										block.end_line= Utils.lower_bound_index(line_starts, match.Index + 1);
 										closed_blocks.Add(block);
 										open_blocks.RemoveAt(k);
 										break;

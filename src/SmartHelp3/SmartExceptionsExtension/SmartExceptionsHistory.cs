@@ -99,6 +99,38 @@ namespace SmartHelp3.SmartExceptionsExtension {
 		private readonly Sorter sorter = new Sorter();
 
 		/// <summary>
+		/// The list sorts by the column last clicked and shows its columns in the order and widths
+		/// they were left in; the context menu follows the saved options.
+		/// </summary>
+		public SmartExceptionsHistory() {
+			InitializeComponent();
+
+			RegistryStore.Restore(this);
+			RegistryStore.Restore(sorter);
+			list.ListViewItemSorter = sorter;
+			if (columns != null) {
+				for (int i = 0; i < columns.Length && i < list.Columns.Count; i++) {
+					list.Columns [i].DisplayIndex = columns [i].index;
+					list.Columns [i].Width = columns [i].width;
+				}
+			}
+
+			UpdateContextMenu();
+		}
+
+		/// <summary>
+		/// Keeps the columns' order and widths, the sort column and the options in the registry.
+		/// </summary>
+		internal void Cleanup() {
+			columns = new ColumnData[list.Columns.Count];
+			for (int i = 0; i < columns.Length; i++)
+				columns [i] = new ColumnData (list.Columns [i].DisplayIndex, list.Columns [i].Width);
+
+			RegistryStore.Store(this);
+			RegistryStore.Store(sorter);
+		}
+
+		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
 		protected override void Dispose(bool disposing) {

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using SmartHelp3;
+using VisualStudio;
+using Xunit;
+
+namespace SmartHelp3.Tests
+{
+	public class SmartExceptionsTests
+	{
+		const string io = "System.IO.IOException";
+
+		[Fact]
+		public void RulesFromSourceComments_ContinueOnlyInsideTheirBlock()
+		{
+			string dir = NewFolder();
+			string sln = Write(dir, "s.sln", "");
+			string cs = Write(dir, "a.cs",
+				"class Program\n" +
+				"{\n" +
+				"\tstatic void Main()\n" +
+				"\t{\n" +
+				"\t\tRead();\n" +
+				"\t\t// #continue_on_exception System.IO.*\n" +
+				"\t\tRead();\n" +
+				"\t\t// #end_exception System.IO.*\n" +
+				"\t\tRead();\n" +
+				"\t\tRead();\n" +
+				"// #continue_on_exception *\n" +
+				"\t\tRead();\n" +
+				"// #end_exception *\n" +
+				"\t}\n" +
+				"}\n");
+			Host host = Host.Start(new Connect());
+			try
+			{
+				TurnOn(host);
+				host.Dte.Solution.Open(sln);
+				host.Open(cs);
+				VisualStudio.Debugger debugger = host.Dte.Debugger;
+
+				Assert.True(Throw(debugger, cs, 7, io));
+				Assert.True(Throw(debugger, cs, 7, "System.IO.FileNotFoundException"));
+				Assert.False(Throw(debugger, cs, 5, io));
+				Assert.False(Throw(debugger, cs, 9, io));
+				Assert.False(Throw(debugger, cs, 7, "System.ArgumentException"));
+				// A block whose comments start their lines begins at the comment's line, not the one before.
+				Assert.False(Throw(debugger, cs, 10, "System.ArgumentException"));
+				Assert.True(Throw(debugger, cs, 12, "System.ArgumentException"));
+			}
+			finally
+			{
+				host.DisconnectAddIn();
+			}
+		}
+
+		[Fact]
+		public void History_ListsEachExceptionWithItsAction_ClearAndCopy()
+		{
+			string dir = NewFolder();
+			string sln = Write(dir, "s.sln", "");
+			string cs = Write(dir, "a.cs", "class Program\n{\n\t// #continue_on_exception System.IO.*\n\tstatic void Read() { }\n\t// #end_exception System.IO.*\n}\n");
+			Host host = Host.Start(new Connect());
+			try
+			{
+				TurnOn(host);
+				host.Dte.Solution.Open(sln);
+				host.Open(cs);
+				Assert.True(Throw(host.Dte.Debugger, cs, 4, io));
+				Assert.False(Throw(host.Dte.Debugger, cs, 6, "System.ArgumentException"));
+
+				host.Run("SmartHelp3.SHSmartExceptionsHistory");
+				VisualStudio.Window window = host.Dte.Windows.List.Single(w => w.Caption == "SmartExceptions History");
+				Assert.True(window.Visible);
+				ListView list = Find<ListView>(window, "list");
+				Assert.Equal(new[] { "1.|System.IO.IOException (Common Language Runtime Exceptions)|yes|continued|Program.Main|line 4 in document a.cs",
+					"2.|System.ArgumentException (Common Language Runtime Exceptions)|yes|broken|Program.Main|line 6 in document a.cs" },
+					list.Items.Cast<ListViewItem>().Select(i => string.Join("|", new[] { 0, 1, 5, 6, 7, 8 }.Select(c => i.SubItems[c].Text))));
+
+				foreach (ListViewItem item in list.Items)
+					item.Selected = true;
+				Menu(list.ContextMenu, "&Copy exceptions to clipboard").PerformClick();
+				string[] table = Clipboard.GetText().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+				Assert.Equal(5, table.Length);
+				Assert.StartsWith("+---", table[0]);
+				Assert.Matches(@"^\| 1\. +\| System\.IO\.IOException \(Common Language Runtime Exceptions\) +\| 0 +\|.*\| continued +\| Program\.Main +\| line 4 in document a\.cs +\|", table[1]);
+				Assert.Matches(@"^\| 2\. +\|.*\| broken +\|", table[3]);
+
+				Menu(list.ContextMenu, "Clea&r list").PerformClick();
+				Assert.Equal(0, list.Items.Count);
+			}
+			finally
+			{
+				host.DisconnectAddIn();
+			}
+		}
+
+		/// <summary>With its on/off command, unless it is on already (it starts on when Mono reads no first-run defaults).</summary>
+		static void TurnOn(Host host)
+		{
+			if (!host.IsLatched("SmartHelp3.SHSmartExceptions"))
+				host.Run("SmartHelp3.SHSmartExceptions");
+			Assert.True(host.IsLatched("SmartHelp3.SHSmartExceptions"));
+		}
+
+		static bool Throw(VisualStudio.Debugger debugger, string file, int line, string name)
+		{
+			return debugger.ThrowException(file, line, "Program.Main", "Common Language Runtime Exceptions", name, 0, "", true);
+		}
+
+		static T Find<T>(VisualStudio.Window window, string name) where T : Control
+		{
+			return (T)((Control)window.Object).Controls.Find(name, true).Single();
+		}
+
+		static MenuItem Menu(Menu menu, string text)
+		{
+			return menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == text);
+		}
+
+		static string NewFolder()
+		{
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+		}
+
+		static string Write(string dir, string name, string text)
+		{
+			string path = Path.Combine(dir, name);
+			File.WriteAllText(path, text);
+			return path;
+		}
+	}
+}
