@@ -71,9 +71,7 @@ namespace SmartHelp3.Tests
 				Assert.True(Throw(host.Dte.Debugger, cs, 4, io));
 				Assert.False(Throw(host.Dte.Debugger, cs, 6, "System.ArgumentException"));
 
-				host.Run("SmartHelp3.SHSmartExceptionsHistory");
-				VisualStudio.Window window = host.Dte.Windows.List.Single(w => w.Caption == "SmartExceptions History");
-				Assert.True(window.Visible);
+				VisualStudio.Window window = Show(host, "SmartHelp3.SHSmartExceptionsHistory", "SmartExceptions History");
 				ListView list = Find<ListView>(window, "list");
 				Assert.Equal(new[] { "1.|System.IO.IOException (Common Language Runtime Exceptions)|yes|continued|Program.Main|line 4 in document a.cs",
 					"2.|System.ArgumentException (Common Language Runtime Exceptions)|yes|broken|Program.Main|line 6 in document a.cs" },
@@ -97,12 +95,78 @@ namespace SmartHelp3.Tests
 			}
 		}
 
-		/// <summary>With its on/off command, unless it is on already (it starts on when Mono reads no first-run defaults).</summary>
+		[Fact]
+		public void Setup_ShowsTheTreeItsRulesDecideAndTheSolutionKeepsThem()
+		{
+			string dir = NewFolder();
+			string sln = Write(dir, "s.sln", "");
+			string a = Write(dir, "a.cs", "class Program\n{\n}\n"), b = Write(dir, "b.cs", "class Other\n{\n}\n");
+			Host host = Host.Start(new Connect());
+			try
+			{
+				TurnOn(host);
+				host.Dte.Solution.Open(sln);
+				VisualStudio.Window window = Show(host, "SmartHelp3.SHSmartExceptionsSetup", "SmartExceptions Setup");
+				// Sized as a docked tool window is: Mono's list box cannot select in a list lower than an item.
+				((Control)window.Object).Size = new System.Drawing.Size(640, 480);
+				// Mono's registry keeps key names in lowercase.
+				TreeView tree = Find<TreeView>(window, "exceptions_tree");
+				Assert.Equal(new[] { "common language runtime exceptions", "win32 exceptions" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text.ToLower()).OrderBy(n => n));
+				TreeNode clr = Node(tree.Nodes, "common language runtime exceptions");
+				Assert.Equal(new[] { "system", "system.io" }, clr.Nodes.Cast<TreeNode>().Select(n => n.Text.ToLower()).OrderBy(n => n));
+
+				// IOException breaks in Program.Read; a copy of that rule: it goes on in a.cs.
+				tree.SelectedNode = Node(Node(clr.Nodes, "system.io").Nodes, io.ToLower());
+				Menu(tree.ContextMenu, "&Add ->").PerformClick();
+				Find<TextBox>(window, "exception_name").Text = io;
+				Find<RadioButton>(window, "in_function").Checked = true;
+				Find<TextBox>(window, "functionname").Text = "Program.Read";
+				Find<ComboBox>(window, "break_or_continue").SelectedIndex = 0;
+				Find<Button>(window, "add_exception").PerformClick();
+				Find<RadioButton>(window, "in_file").Checked = true;
+				Find<TextBox>(window, "filename").Text = a;
+				Find<ComboBox>(window, "break_or_continue").SelectedIndex = 1;
+				CheckedListBox rules = Find<CheckedListBox>(window, "exceptions_list");
+				string[] expected = { io + " - break in function Program.Read", io + " - continue in file " + a };
+				Assert.Equal(expected, rules.Items.Cast<object>().Select(r => r.ToString()));
+
+				VisualStudio.Debugger debugger = host.Dte.Debugger;
+				Assert.True(Throw(debugger, a, 2, io));
+				Assert.False(ThrowIn(debugger, a, "Program.Read"));
+				Assert.False(Throw(debugger, b, 2, io));
+
+				host.Dte.ExecuteCommand("Debug.StopDebugging", "");
+				host.Dte.Solution.Close(false);
+				Assert.Equal(0, rules.Items.Count);
+				host.Dte.Solution.Open(sln);
+				Assert.Equal(expected, rules.Items.Cast<object>().Select(r => r.ToString()));
+				ListView history = Find<ListView>(Show(host, "SmartHelp3.SHSmartExceptionsHistory", "SmartExceptions History"), "list");
+				Assert.Equal(new[] { "continued", "broken", "broken" }, history.Items.Cast<ListViewItem>().Select(i => i.SubItems[6].Text));
+				Assert.True(Throw(debugger, a, 2, io));
+				Assert.False(ThrowIn(debugger, a, "Program.Read"));
+			}
+			finally
+			{
+				host.DisconnectAddIn();
+			}
+		}
+
+		/// <summary>With its on/off command, unless it is on already (the setting is kept; Mono reads no first-run defaults).</summary>
 		static void TurnOn(Host host)
 		{
 			if (!host.IsLatched("SmartHelp3.SHSmartExceptions"))
 				host.Run("SmartHelp3.SHSmartExceptions");
 			Assert.True(host.IsLatched("SmartHelp3.SHSmartExceptions"));
+		}
+
+		/// <summary>The tool window its command shows (unless it is shown already: the setting is kept).</summary>
+		static VisualStudio.Window Show(Host host, string command, string caption)
+		{
+			if (!host.IsLatched(command))
+				host.Run(command);
+			VisualStudio.Window window = host.Dte.Windows.List.Single(w => w.Caption == caption);
+			Assert.True(window.Visible);
+			return window;
 		}
 
 		static bool Throw(VisualStudio.Debugger debugger, string file, int line, string name)
@@ -115,9 +179,19 @@ namespace SmartHelp3.Tests
 			return (T)((Control)window.Object).Controls.Find(name, true).Single();
 		}
 
+		static TreeNode Node(TreeNodeCollection nodes, string name)
+		{
+			return nodes.Cast<TreeNode>().Single(n => n.Text.ToLower() == name);
+		}
+
 		static MenuItem Menu(Menu menu, string text)
 		{
 			return menu.MenuItems.Cast<MenuItem>().Single(m => m.Text == text);
+		}
+
+		static bool ThrowIn(VisualStudio.Debugger debugger, string file, string function)
+		{
+			return debugger.ThrowException(file, 2, function, "Common Language Runtime Exceptions", io, 0, "", true);
 		}
 
 		static string NewFolder()
