@@ -9,7 +9,6 @@
 // dbgExecutionActionGo. Debug.ShowNextStatement shows the place where it broke.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using EnvDTE;
 using Microsoft.Win32;
@@ -61,9 +60,9 @@ namespace VisualStudio
 
 		/// <summary>
 		/// For the host: the program (started, or going on from break mode) throws an exception at a
-		/// line (1-based) of a file, in a function, with these locals. type is its kind ("Common Language Runtime Exceptions"), name the
-		/// exception ("System.IO.IOException"); handled: the program catches it. True when the run
-		/// went on, false when the debugger stays in break mode.
+		/// line (1-based) of a file, in a function, with these locals. type is its kind ("Common
+		/// Language Runtime Exceptions"), name the exception ("System.IO.IOException"); handled: the
+		/// program catches it. True when the run went on, false when the debugger stays in break mode.
 		/// </summary>
 		public bool ThrowException(string file, int line, string function, string type, string name, int code, string description, bool handled, params Expression[] locals)
 		{

@@ -57,6 +57,43 @@ namespace SmartHelp3.Tests
 		}
 
 		[Fact]
+		public void CommentCommands_EndLastExceptionDontLogAndWildcards()
+		{
+			string dir = NewFolder();
+			string sln = Write(dir, "s.sln", "");
+			string cs = Write(dir, "a.cs",
+				"class Program\n" +
+				"{\n" +
+				"\t// #continue_on_exception *.IOException dont_log\n" +
+				"\tvoid A() { }\n" +
+				"\t// #end_last_exception\n" +
+				"\t// #continue_on_exception System.*\n" +
+				"\tvoid B() { }\n" +
+				"\t// #end_exception System.*\n" +
+				"}\n");
+			Host host = Host.Start(new Connect());
+			try
+			{
+				TurnOn(host);
+				host.Dte.Solution.Open(sln);
+				host.Open(cs);
+				ListView history = Find<ListView>(host.Dte.Windows.List.Single(w => w.Caption == "SmartExceptions History"), "list");
+				VisualStudio.Debugger debugger = host.Dte.Debugger;
+
+				Assert.True(Throw(debugger, cs, 4, io));
+				Assert.Equal(0, history.Items.Count);
+				Assert.False(Throw(debugger, cs, 4, "System.IO.FileNotFoundException"));
+				Assert.True(Throw(debugger, cs, 7, io));
+				Assert.False(Throw(debugger, cs, 7, "Access violation"));
+				Assert.Equal(new[] { "broken", "continued", "broken" }, history.Items.Cast<ListViewItem>().Select(i => i.SubItems[6].Text));
+			}
+			finally
+			{
+				host.DisconnectAddIn();
+			}
+		}
+
+		[Fact]
 		public void History_ListsEachExceptionWithItsAction_ClearAndCopy()
 		{
 			string dir = NewFolder();

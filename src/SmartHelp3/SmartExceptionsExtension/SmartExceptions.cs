@@ -1026,14 +1026,14 @@ namespace SmartHelp3.SmartExceptionsExtension {
 					@"(?<command>break_on_exception|continue_on_exception)" +
 					@"\s+" +
 					@"(?<begin_pattern>" +
-						@"(?:\*)" +
-					@"|" +
 						@"(?:" +
 							@"(?:\*\.)?" +
 							@"\w+" +
 							@"(?:\.\w+)*" +
 							@"(?:\.\*)?" +
 						@")" +
+					@"|" +
+						@"(?:\*)" +
 					@")" +
 					@"(?:" +
 						@"\s+" +
@@ -1057,14 +1057,14 @@ namespace SmartHelp3.SmartExceptionsExtension {
 					@")?" +
 					@"\s+" +
 					@"(?<end_pattern>" +
-						@"(?:\*)" +
-					@"|" +
 						@"(?:" +
 							@"(?:\*\.)?" +
 							@"\w+" +
 							@"(?:\.\w+)*" +
 							@"(?:\.\*)?" +
 						@")" +
+					@"|" +
+						@"(?:\*)" +
 					@")" +
 				@")" +
 			@")",
