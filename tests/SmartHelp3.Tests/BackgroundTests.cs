@@ -5,6 +5,7 @@ using eldanix;
 using SmartHelp3;
 using VisualStudio;
 using Xunit;
+using static SmartHelp3.Tests.Shared;
 
 namespace SmartHelp3.Tests
 {
@@ -107,32 +108,6 @@ namespace SmartHelp3.Tests
 		static object NewExtension(string name)
 		{
 			return Activator.CreateInstance(typeof(Connect).Assembly.GetType(name, true), true);
-		}
-
-		static void Set(object o, string field, object value)
-		{
-			o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
-		}
-
-		static string NewFolder()
-		{
-			// Not the temp folder itself: AutoSave leaves files there alone.
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-		}
-
-		static string Write(string dir, string name, string text)
-		{
-			string path = Path.Combine(dir, name);
-			File.WriteAllText(path, text);
-			return path;
-		}
-
-		static void WaitFor(Func<bool> condition)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(5);
-			while (!condition() && DateTime.UtcNow < end)
-				System.Threading.Thread.Sleep(20);
-			Assert.True(condition());
 		}
 	}
 }

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using SmartHelp3;
 using VisualStudio;
 using Xunit;
+using static SmartHelp3.Tests.Shared;
 
 namespace SmartHelp3.Tests
 {
@@ -64,11 +65,6 @@ namespace Shapes
 	}
 }
 ";
-
-		static string NewDir()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sh3-" + Guid.NewGuid().ToString("N"))).FullName;
-		}
 
 		/// <summary>Handles the window messages (the add-in's threads hand work to the tool window) until the condition holds.</summary>
 		static void WaitFor(Host host, Func<bool> condition)
@@ -130,7 +126,7 @@ namespace Shapes
 		[Fact]
 		public void FileLayout_ShowsTheFileJumpsRefreshesAndKeepsExpandedNodes()
 		{
-			string dir = NewDir();
+			string dir = NewFolder();
 			File.WriteAllText(Path.Combine(dir, "Shapes.cs"), shapes);
 			File.WriteAllText(Path.Combine(dir, "Other.cs"), "class Other\n{\n\tint x;\n}\n");
 			File.WriteAllText(Path.Combine(dir, "Shapes.sln"), "");
@@ -178,7 +174,7 @@ namespace Shapes
 		[Fact]
 		public void GotoMember_SelectsTheCaretsMemberAndJumpsToTheChosenOne()
 		{
-			string path = Path.Combine(NewDir(), "Shapes.cs");
+			string path = Path.Combine(NewFolder(), "Shapes.cs");
 			File.WriteAllText(path, shapes);
 			Host host = Host.Start(new Connect());
 			try
@@ -207,7 +203,7 @@ namespace Shapes
 		[Fact]
 		public void Override_ListsTheBaseMethodsAndAddsTheChosenOverride()
 		{
-			string path = Path.Combine(NewDir(), "Shapes.cs");
+			string path = Path.Combine(NewFolder(), "Shapes.cs");
 			File.WriteAllText(path, shapes);
 			Host host = Host.Start(new Connect());
 			try

@@ -10,6 +10,7 @@ using SmartHelp3;
 using SmartHelp3.SpecialExtensions.TroubleshooterExtension;
 using VisualStudio;
 using Xunit;
+using static SmartHelp3.Tests.Shared;
 
 namespace SmartHelp3.Tests
 {
@@ -18,9 +19,6 @@ namespace SmartHelp3.Tests
 		const BindingFlags any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
 		static SmartHelpExtension Ext(string name) { return Globals.all_extensions.Cast<SmartHelpExtension>().First(e => e.Name == name); }
-		static object Get(object o, string field) { return o.GetType().GetField(field, any).GetValue(o); }
-		static void Set(object o, string field, object value) { o.GetType().GetField(field, any).SetValue(o, value); }
-		static object Call(object o, string method, params object[] args) { return o.GetType().GetMethod(method, any).Invoke(o, args); }
 		static Options Page(SmartHelpExtension ext) { return ((Options[])Call(ext, "GetOptions"))[0]; }
 		static TreeNode Node(IEnumerable nodes, string prefix) { return nodes.Cast<TreeNode>().First(n => n.Text.StartsWith(prefix)); }
 

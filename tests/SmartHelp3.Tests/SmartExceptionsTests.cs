@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using SmartHelp3;
 using VisualStudio;
 using Xunit;
+using static SmartHelp3.Tests.Shared;
 
 namespace SmartHelp3.Tests
 {
@@ -229,18 +230,6 @@ namespace SmartHelp3.Tests
 		static bool ThrowIn(VisualStudio.Debugger debugger, string file, string function)
 		{
 			return debugger.ThrowException(file, 2, function, "Common Language Runtime Exceptions", io, 0, "", true);
-		}
-
-		static string NewFolder()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-		}
-
-		static string Write(string dir, string name, string text)
-		{
-			string path = Path.Combine(dir, name);
-			File.WriteAllText(path, text);
-			return path;
 		}
 	}
 }
