@@ -55,7 +55,6 @@ namespace VisualStudio
 			this.document = document;
 		}
 
-		public string Language { get { return CodeModelLanguageConstants.vsCMLanguageCSharp; } }
 		public CodeElements CodeElements { get { return Current.Root; } }
 
 		/// <summary>The parse of the document's text as it is now.</summary>
@@ -147,27 +146,27 @@ namespace VisualStudio
 		{
 			CodeElementBase e;
 			if (node is NamespaceDeclarationSyntax)
-				e = new CodeNamespaceElement();
+				e = new CodeNamespaceElement { kind = vsCMElement.vsCMElementNamespace };
 			else if (node is ClassDeclarationSyntax)
-				e = new CodeClassElement();
+				e = new CodeClassElement { kind = vsCMElement.vsCMElementClass };
 			else if (node is StructDeclarationSyntax)
-				e = new CodeStructElement();
+				e = new CodeStructElement { kind = vsCMElement.vsCMElementStruct };
 			else if (node is InterfaceDeclarationSyntax)
-				e = new CodeInterfaceElement();
+				e = new CodeInterfaceElement { kind = vsCMElement.vsCMElementInterface };
 			else if (node is EnumDeclarationSyntax)
-				e = new CodeEnumElement();
+				e = new CodeEnumElement { kind = vsCMElement.vsCMElementEnum };
 			else if (node is DelegateDeclarationSyntax)
-				e = new CodeDelegateElement();
+				e = new CodeDelegateElement { kind = vsCMElement.vsCMElementDelegate };
 			else if (node is BaseMethodDeclarationSyntax)
-				e = new CodeFunctionElement();
+				e = new CodeFunctionElement { kind = vsCMElement.vsCMElementFunction };
 			else if (node is BasePropertyDeclarationSyntax && !(node is EventDeclarationSyntax))
-				e = new CodePropertyElement();
+				e = new CodePropertyElement { kind = vsCMElement.vsCMElementProperty };
 			else if (node is FieldDeclarationSyntax || node is EnumMemberDeclarationSyntax)
-				e = new CodeVariableElement();
+				e = new CodeVariableElement { kind = vsCMElement.vsCMElementVariable };
 			else if (node is EventFieldDeclarationSyntax || node is EventDeclarationSyntax)
-				e = new CodeEventElement();
+				e = new CodeEventElement { kind = vsCMElement.vsCMElementEvent };
 			else if (node is ParameterSyntax)
-				e = new CodeParameterElement();
+				e = new CodeParameterElement { kind = vsCMElement.vsCMElementParameter };
 			else
 				return null;
 			e.Init(this, parent, node, variable);
@@ -233,10 +232,7 @@ namespace VisualStudio
 
 		public IEnumerator GetEnumerator()
 		{
-			ArrayList proxies = new ArrayList();
-			foreach (CodeElementBase e in list)
-				proxies.Add(Proxy.Wrap(e));
-			return proxies.GetEnumerator();
+			return Proxy.WrapEach(list);
 		}
 
 		internal List<CodeElementBase> List { get { return list; } }
@@ -263,7 +259,6 @@ namespace VisualStudio
 			this.model = model;
 			this.parent = parent;
 			this.node = node;
-			kind = KindOf(node);
 			name = variable ?? NameOf(node);
 			full_name = parent == null ? name : parent.full_name + "." + name;
 			key = kind + " " + full_name;
@@ -277,21 +272,6 @@ namespace VisualStudio
 			SyntaxTokenList modifiers = member != null ? member.Modifiers : default(SyntaxTokenList);
 			access = AccessOf(modifiers, node, parent);
 			is_shared = modifiers.Any(SyntaxKind.StaticKeyword) || modifiers.Any(SyntaxKind.ConstKeyword) || node is EnumMemberDeclarationSyntax;
-		}
-
-		static vsCMElement KindOf(SyntaxNode node)
-		{
-			if (node is NamespaceDeclarationSyntax) return vsCMElement.vsCMElementNamespace;
-			if (node is ClassDeclarationSyntax) return vsCMElement.vsCMElementClass;
-			if (node is StructDeclarationSyntax) return vsCMElement.vsCMElementStruct;
-			if (node is InterfaceDeclarationSyntax) return vsCMElement.vsCMElementInterface;
-			if (node is EnumDeclarationSyntax) return vsCMElement.vsCMElementEnum;
-			if (node is DelegateDeclarationSyntax) return vsCMElement.vsCMElementDelegate;
-			if (node is BaseMethodDeclarationSyntax || node is AccessorDeclarationSyntax) return vsCMElement.vsCMElementFunction;
-			if (node is PropertyDeclarationSyntax || node is IndexerDeclarationSyntax) return vsCMElement.vsCMElementProperty;
-			if (node is FieldDeclarationSyntax || node is EnumMemberDeclarationSyntax) return vsCMElement.vsCMElementVariable;
-			if (node is ParameterSyntax) return vsCMElement.vsCMElementParameter;
-			return vsCMElement.vsCMElementEvent;
 		}
 
 		static string NameOf(SyntaxNode node)
@@ -354,7 +334,6 @@ namespace VisualStudio
 		public TextPoint StartPoint { get { CodeElementBase e = Live; return e.model.Owner.Point(e.start); } }
 		public TextPoint EndPoint { get { CodeElementBase e = Live; return e.model.Owner.Point(e.end); } }
 		public CodeElements Members { get { return Live.members; } }
-		public CodeElements Children { get { return Live.members; } }
 
 		/// <summary>A class's base class, an interface's base interfaces (of this file).</summary>
 		public CodeElements Bases
@@ -428,22 +407,6 @@ namespace VisualStudio
 		{
 			if (type is CodeTypeRefElement)
 				return ((CodeTypeRefElement)type).AsString;
-			if (type is vsCMTypeRef)
-				switch ((vsCMTypeRef)type)
-				{
-				case vsCMTypeRef.vsCMTypeRefVoid: return "void";
-				case vsCMTypeRef.vsCMTypeRefString: return "string";
-				case vsCMTypeRef.vsCMTypeRefObject: return "object";
-				case vsCMTypeRef.vsCMTypeRefByte: return "byte";
-				case vsCMTypeRef.vsCMTypeRefChar: return "char";
-				case vsCMTypeRef.vsCMTypeRefShort: return "short";
-				case vsCMTypeRef.vsCMTypeRefInt: return "int";
-				case vsCMTypeRef.vsCMTypeRefLong: return "long";
-				case vsCMTypeRef.vsCMTypeRefFloat: return "float";
-				case vsCMTypeRef.vsCMTypeRefDouble: return "double";
-				case vsCMTypeRef.vsCMTypeRefDecimal: return "decimal";
-				case vsCMTypeRef.vsCMTypeRefBool: return "bool";
-				}
 			return type.ToString();
 		}
 

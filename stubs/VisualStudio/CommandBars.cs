@@ -2,7 +2,6 @@
 // CommandBar, CommandBarControls, CommandBarButton): not Visual Studio, a plain replacement so the
 // add-in runs. The host's window shows them as toolbars.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using EnvDTE;
 using Microsoft.VisualStudio.CommandBars;
@@ -21,21 +20,21 @@ namespace VisualStudio
 		/// <summary>For the host: the bars.</summary>
 		public IList<CommandBar> List { get { lock (list) return list.ToArray(); } }
 
-		public int Count { get { lock (list) return list.Count; } }
-
 		/// <summary>By name (case-insensitive) or 1-based position; throws when missing.</summary>
 		public CommandBar get_Item(object Index)
 		{
-			lock (list)
+			CommandBar found = null;
+			if (Index is int)
 			{
-				if (Index is int && (int)Index >= 1 && (int)Index <= list.Count)
-					return list[(int)Index - 1];
-				if (Index is string)
-					foreach (CommandBar b in list)
-						if (string.Equals(b.Name, (string)Index, StringComparison.OrdinalIgnoreCase))
-							return b;
+				lock (list)
+					if ((int)Index >= 1 && (int)Index <= list.Count)
+						found = list[(int)Index - 1];
 			}
-			throw new ArgumentException("No command bar " + Index + ".", "Index");
+			else
+				found = Find(Index as string);
+			if (found == null)
+				throw new ArgumentException("No command bar " + Index + ".", "Index");
+			return found;
 		}
 
 		/// <summary>For the host: the bar of that name, or null.</summary>
@@ -46,14 +45,6 @@ namespace VisualStudio
 					if (string.Equals(b.Name, name, StringComparison.OrdinalIgnoreCase))
 						return b;
 			return null;
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			ArrayList proxies = new ArrayList();
-			foreach (CommandBar b in List)
-				proxies.Add(Proxy.Wrap(b));
-			return proxies.GetEnumerator();
 		}
 
 		internal CommandBar Add(string name, vsCommandBarType type)
@@ -137,29 +128,6 @@ namespace VisualStudio
 
 		public int Count { get { lock (list) return list.Count; } }
 
-		/// <summary>By 1-based position or caption; throws when missing.</summary>
-		public CommandBarButton get_Item(object Index)
-		{
-			lock (list)
-			{
-				if (Index is int && (int)Index >= 1 && (int)Index <= list.Count)
-					return list[(int)Index - 1];
-				if (Index is string)
-					foreach (CommandBarButton b in list)
-						if (string.Equals(b.Caption, (string)Index, StringComparison.OrdinalIgnoreCase))
-							return b;
-			}
-			throw new ArgumentException("No control " + Index + " in " + bar.Name + ".", "Index");
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			ArrayList proxies = new ArrayList();
-			foreach (CommandBarButton b in List)
-				proxies.Add(Proxy.Wrap(b));
-			return proxies.GetEnumerator();
-		}
-
 		internal void Insert(CommandBarButton b, int position)
 		{
 			lock (list)
@@ -170,27 +138,18 @@ namespace VisualStudio
 			}
 			bar.Changed();
 		}
-
-		internal void Remove(CommandBarButton b)
-		{
-			lock (list)
-				list.Remove(b);
-			bar.Changed();
-		}
 	}
 
 	[StandIn(typeof(Microsoft.VisualStudio.CommandBars.CommandBarButton), typeof(_CommandBarButton), typeof(CommandBarControl))]
 	public sealed class CommandBarButton
 	{
-		string caption, tooltip;
 		bool begin_group;
-		MsoButtonStyle style = MsoButtonStyle.msoButtonAutomatic;
 
 		internal CommandBarButton(Command command, string caption, string tooltip)
 		{
 			Command = command;
-			this.caption = caption;
-			this.tooltip = tooltip;
+			Caption = caption;
+			TooltipText = tooltip;
 		}
 
 		/// <summary>For the host: the command the button runs.</summary>
@@ -198,19 +157,12 @@ namespace VisualStudio
 		/// <summary>For the host: the bar holding the button.</summary>
 		public CommandBar Parent { get; internal set; }
 
-		public string Caption { get { return caption; } set { caption = value; Changed(); } }
-		public string TooltipText { get { return tooltip; } set { tooltip = value; Changed(); } }
+		public string Caption { get; private set; }
+		public string TooltipText { get; private set; }
 		public bool BeginGroup { get { return begin_group; } set { begin_group = value; Changed(); } }
-		public MsoButtonStyle Style { get { return style; } set { style = value; Changed(); } }
 		/// <summary>Kept as given; the host's toolbar shows captions only.</summary>
 		public StdPicture Picture { get; set; }
 		public StdPicture Mask { get; set; }
-
-		public void Delete()
-		{
-			if (Parent != null)
-				Parent.Controls.Remove(this);
-		}
 
 		void Changed()
 		{

@@ -17,7 +17,7 @@ namespace VisualStudio
 		readonly List<Command> list = new List<Command>();
 		int next_id = 1;
 
-		/// <summary>For the host: a command was added or deleted.</summary>
+		/// <summary>For the host: a command was added.</summary>
 		public event EventHandler Changed;
 
 		internal Commands(Dte dte)
@@ -38,12 +38,10 @@ namespace VisualStudio
 		/// <summary>For the host: the commands, built-in ones first.</summary>
 		public IList<Command> List { get { lock (list) return list.ToArray(); } }
 
-		public int Count { get { lock (list) return list.Count; } }
-
 		/// <summary>A built-in command: action is what running it does (null: not available).</summary>
-		public Command AddBuiltIn(string name, Action<string> action)
+		void AddBuiltIn(string name, Action<string> action)
 		{
-			return Add(new Command(this, name, "{5EFC7975-14BC-11CF-9B2B-00AA00573819}", null, action));
+			Add(new Command(this, name, "{5EFC7975-14BC-11CF-9B2B-00AA00573819}", null, action));
 		}
 
 		Command Add(Command c)
@@ -55,13 +53,6 @@ namespace VisualStudio
 			}
 			OnChanged();
 			return c;
-		}
-
-		internal void Remove(Command c)
-		{
-			lock (list)
-				list.Remove(c);
-			OnChanged();
 		}
 
 		void OnChanged()
@@ -95,41 +86,26 @@ namespace VisualStudio
 			return null;
 		}
 
-		/// <summary>By name, by GUID and ID, or by 1-based position.</summary>
+		/// <summary>By name (the add-in asks with ID -1) or by 1-based position.</summary>
 		public Command Item(object index, int ID)
 		{
-			lock (list)
+			Command found = null;
+			if (index is int)
 			{
-				if (index is int)
-				{
-					int i = (int)index;
-					if (i >= 1 && i <= list.Count)
-						return list[i - 1];
-				}
-				else if (index is string)
-				{
-					foreach (Command c in list)
-						if (ID > 0 ? string.Equals(c.Guid, (string)index, StringComparison.OrdinalIgnoreCase) && c.ID == ID
-							: string.Equals(c.Name, (string)index, StringComparison.OrdinalIgnoreCase))
-							return c;
-				}
+				lock (list)
+					if ((int)index >= 1 && (int)index <= list.Count)
+						found = list[(int)index - 1];
 			}
-			throw new ArgumentException("The command " + index + " does not exist.", "index");
+			else
+				found = Find(index as string);
+			if (found == null)
+				throw new ArgumentException("The command " + index + " does not exist.", "index");
+			return found;
 		}
 
 		public IEnumerator GetEnumerator()
 		{
-			ArrayList proxies = new ArrayList();
-			lock (list)
-				foreach (Command c in list)
-					proxies.Add(Proxy.Wrap(c));
-			return proxies.GetEnumerator();
-		}
-
-		public void Raise(string Guid, int ID, ref object CustomIn, ref object CustomOut)
-		{
-			Command c = Item(Guid, ID);
-			CustomOut = c.Run(CustomIn);
+			return Proxy.WrapEach(List);
 		}
 
 		public CommandBar AddCommandBar(string Name, vsCommandBarType Type, object CommandBarParent, int Position)
@@ -187,21 +163,15 @@ namespace VisualStudio
 		public string ButtonText { get; internal set; }
 		public string Tooltip { get; internal set; }
 
-		/// <summary>Key bindings: an array of "Scope::Keys" strings; a single string may be set.</summary>
+		/// <summary>Key bindings: an array of "Scope::Keys" strings; the add-in sets a single one as a string.</summary>
 		public object Bindings
 		{
 			get { lock (this) return bindings.Clone(); }
 			set
 			{
-				object[] b;
-				if (value == null)
-					b = new object[0];
-				else if (value is string)
-					b = ((string)value).Length == 0 ? new object[0] : new object[] { value };
-				else
-					b = (object[])((Array)value).Clone();
+				string b = (string)value;
 				lock (this)
-					bindings = b;
+					bindings = b.Length == 0 ? new object[0] : new object[] { b };
 			}
 		}
 
@@ -213,11 +183,6 @@ namespace VisualStudio
 			CommandBarButton b = new CommandBarButton(this, ButtonText, Tooltip);
 			Owner.Controls.Insert(b, Position);
 			return b;
-		}
-
-		public void Delete()
-		{
-			owner.Remove(this);
 		}
 
 		IDTCommandTarget Target { get { return AddIn == null ? null : AddIn.Object as IDTCommandTarget; } }
@@ -247,7 +212,6 @@ namespace VisualStudio
 			}
 		}
 
-		public bool Enabled { get { return IsAvailable; } }
 		public bool Latched { get { return (Status & vsCommandStatus.vsCommandStatusLatched) != 0; } }
 
 		/// <summary>For the host: what a button, a menu or ExecuteCommand does. QueryStatus, BeforeExecute, then Exec.</summary>

@@ -35,8 +35,6 @@ namespace VisualStudio
 		/// <summary>The function where the debugger broke last (null while not debugging).</summary>
 		public StackFrame CurrentStackFrame { get; private set; }
 		public Breakpoint BreakpointLastHit { get; private set; }
-		/// <summary>For the host: what the handlers answered when the debugger broke last.</summary>
-		public dbgExecutionAction ExecutionAction { get; private set; }
 
 		/// <summary>Debug.Start: debugging starts (its program on a new thread), or the run goes on from break mode.</summary>
 		public void Start()
@@ -85,8 +83,7 @@ namespace VisualStudio
 		{
 			break_file = Path.GetFullPath(file);
 			break_line = line;
-			ExecutionAction = dte.Events.DebuggerEvents.RaiseEnterBreakMode(reason);
-			if (ExecutionAction == dbgExecutionAction.dbgExecutionActionGo)
+			if (dte.Events.DebuggerEvents.RaiseEnterBreakMode(reason) == dbgExecutionAction.dbgExecutionActionGo)
 				break_file = null;
 			return break_file == null;
 		}
@@ -182,10 +179,7 @@ namespace VisualStudio
 
 		public IEnumerator GetEnumerator()
 		{
-			ArrayList proxies = new ArrayList();
-			foreach (Expression e in list)
-				proxies.Add(Proxy.Wrap(e));
-			return proxies.GetEnumerator();
+			return Proxy.WrapEach(list);
 		}
 	}
 

@@ -3,7 +3,6 @@
 // (a TextDocument, TextEditor.cs) is what the host's editor pane shows and edits, and Save writes
 // it back (DocumentSaved).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using EnvDTE;
@@ -46,14 +45,6 @@ namespace VisualStudio
 							return d;
 			}
 			throw new ArgumentException("No document " + index + ".", "index");
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			ArrayList proxies = new ArrayList();
-			foreach (Document d in List)
-				proxies.Add(Proxy.Wrap(d));
-			return proxies.GetEnumerator();
 		}
 
 		/// <summary>
@@ -126,16 +117,11 @@ namespace VisualStudio
 
 		public string FullName { get; private set; }
 		public string Name { get { return System.IO.Path.GetFileName(FullName); } }
-		/// <summary>The folder, ending in a separator.</summary>
-		public string Path { get { return System.IO.Path.GetDirectoryName(FullName) + System.IO.Path.DirectorySeparatorChar; } }
-		/// <summary>EnvDTE.Constants.vsDocumentKindText.</summary>
-		public string Kind { get { return "{8E7B96A8-E33D-11D0-A6D5-00C04FB67F6A}"; } }
 		/// <summary>The editor's read-only state (from the file's attribute when opened).</summary>
 		public bool ReadOnly { get; set; }
 		public bool Saved { get; set; }
 		/// <summary>The document's window (Kind "Document").</summary>
 		public Window Window { get; private set; }
-		public Window ActiveWindow { get { return Window; } }
 		public Windows Windows { get; private set; }
 		/// <summary>"Text": a document the text editor shows.</summary>
 		public string Type { get { return "Text"; } }

@@ -1,9 +1,8 @@
 // Stand-in for Visual Studio's DTE (the application object an add-in gets) and the small objects
-// reached from it (AddIn, Window, Windows, StatusBar, UndoContext; its Debugger is in Debugger.cs):
-// not Visual Studio, a plain replacement so the add-in runs.
+// reached from it (AddIn, the Options pages' Properties and Property, Window, StatusBar,
+// UndoContext; its Windows are in ToolWindows.cs, its Debugger in Debugger.cs): not Visual Studio,
+// a plain replacement so the add-in runs.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -24,7 +23,7 @@ namespace VisualStudio
 			StatusBar = new StatusBar();
 			UndoContext = new UndoContext();
 			MainWindow = new Window("Tool", "Microsoft Development Environment", null);
-			Windows = new ToolWindows(this);
+			Windows = new Windows();
 			Debugger = new Debugger(this);
 		}
 
@@ -37,16 +36,15 @@ namespace VisualStudio
 		public StatusBar StatusBar { get; private set; }
 		public UndoContext UndoContext { get; private set; }
 		public Window MainWindow { get; private set; }
-		public ToolWindows Windows { get; private set; }
+		public Windows Windows { get; private set; }
 		public Debugger Debugger { get; private set; }
 
 		public Dte DTE { get { return this; } }
 		public string RegistryRoot { get { return @"Software\Microsoft\VisualStudio\7.1"; } }
-		public string Version { get { return "7.10"; } }
 		public vsIDEMode Mode { get; private set; } = vsIDEMode.vsIDEModeDesign;
 
 		/// <summary>For the host: debugging starts or ends; raises DTEEvents.ModeChanged with the last mode.</summary>
-		public void ChangeMode(vsIDEMode mode)
+		internal void ChangeMode(vsIDEMode mode)
 		{
 			vsIDEMode last = Mode;
 			if (last == mode)
@@ -82,46 +80,39 @@ namespace VisualStudio
 			Commands.Execute(CommandName, CommandArgs);
 		}
 
+		// The Options dialog's pages the add-in reads, with Visual Studio's default values.
+		readonly Properties text_editor_plain_text = new Properties(new Property("TabSize", (short)4));
+		readonly Properties environment_general = new Properties(new Property("ShowStatusBar", true), new Property("Animations", true));
+		readonly Properties environment_help = new Properties(new Property("External", false));
+
 		/// <summary>A page of the Options dialog's settings (Tools > Options), as Visual Studio keeps them.</summary>
 		public Properties get_Properties(string Category, string Page)
 		{
-			string name = Category + "\\" + Page;
-			lock (properties)
+			switch (Category + "\\" + Page)
 			{
-				Properties p;
-				if (!properties.TryGetValue(name, out p))
-				{
-					if (name == "TextEditor\\PlainText")
-						p = new Properties(new Property("TabSize", (short)4));
-					else
-						throw new COMException("No options page " + Category + ", " + Page + ".", unchecked((int)0x80070057));
-					properties[name] = p;
-				}
-				return p;
+			case "TextEditor\\PlainText": return text_editor_plain_text;
+			case "Environment\\General": return environment_general;
+			case "Environment\\Help": return environment_help;
 			}
+			throw new COMException("No options page " + Category + ", " + Page + ".", unchecked((int)0x80070057));
 		}
-		readonly Dictionary<string, Properties> properties = new Dictionary<string, Properties>();
 	}
 
 	/// <summary>The add-in as Visual Studio knows it: the object handed to OnConnection.</summary>
 	[StandIn(typeof(EnvDTE.AddIn))]
 	public sealed class AddIn
 	{
-		public AddIn(Dte dte, string progId, object addin)
+		public AddIn(string progId, object addin)
 		{
-			DTE = dte;
 			ProgID = progId;
 			Object = addin;
 			Guid = "{" + System.Guid.NewGuid().ToString().ToUpper() + "}";
 		}
 
-		public Dte DTE { get; private set; }
 		public string ProgID { get; private set; }
-		public string Name { get { return ProgID; } }
 		public string Guid { get; private set; }
 		/// <summary>The add-in's Connect object.</summary>
 		public object Object { get; set; }
-		public bool Connected { get; set; }
 	}
 
 	/// <summary>A page of settings: its properties by name.</summary>
@@ -134,8 +125,6 @@ namespace VisualStudio
 		{
 			this.list = list;
 		}
-
-		public int Count { get { return list.Length; } }
 
 		/// <summary>By name (case-insensitive) or 1-based position.</summary>
 		public Property Item(object index)
@@ -166,7 +155,6 @@ namespace VisualStudio
 	[StandIn(typeof(EnvDTE.Window))]
 	public sealed class Window
 	{
-		vsWindowState state = vsWindowState.vsWindowStateNormal;
 		Form form;
 		IntPtr hwnd;
 
@@ -178,26 +166,12 @@ namespace VisualStudio
 		}
 
 		public string Kind { get; private set; }
-		public string Caption
-		{
-			get { return caption; }
-			set
-			{
-				caption = value;
-				if (Owner != null)
-					Owner.OnChanged();
-			}
-		}
-		string caption;
+		public string Caption { get; private set; }
 		public Document Document { get; private set; }
 		/// <summary>For a tool window: the collection that made it (else null).</summary>
-		internal ToolWindows Owner;
+		internal Windows Owner;
 		/// <summary>For a tool window: the object it hosts (DocObj of CreateToolWindow).</summary>
 		public object Object { get; internal set; }
-		/// <summary>For a tool window: the GuidPosition it was made with.</summary>
-		public string ObjectKind { get; internal set; }
-		/// <summary>For a tool window: the picture its tab shows.</summary>
-		public object TabPicture { get; private set; }
 
 		/// <summary>A document's window is shown while the document is open; a tool window when made visible.</summary>
 		public bool Visible
@@ -213,12 +187,8 @@ namespace VisualStudio
 		}
 		bool visible;
 
-		public void SetTabPicture(object Picture)
-		{
-			TabPicture = Picture;
-			if (Owner != null)
-				Owner.OnChanged();
-		}
+		/// <summary>For a tool window: the picture its tab shows; the host's tool pane shows captions only.</summary>
+		public void SetTabPicture(object Picture) {}
 
 		/// <summary>For the host: the tool window asked to come to the front (Activate).</summary>
 		public event EventHandler Activated;
@@ -250,38 +220,6 @@ namespace VisualStudio
 		/// <summary>The form's window handle (IntPtr.Zero without one).</summary>
 		public IntPtr HWnd { get { return hwnd; } }
 
-		public vsWindowState WindowState
-		{
-			get
-			{
-				Form f = form;
-				if (f == null)
-					return state;
-				switch (OnForm(() => f.WindowState))
-				{
-				case FormWindowState.Maximized: return vsWindowState.vsWindowStateMaximize;
-				case FormWindowState.Minimized: return vsWindowState.vsWindowStateMinimize;
-				default: return vsWindowState.vsWindowStateNormal;
-				}
-			}
-			set
-			{
-				state = value;
-				Form f = form;
-				if (f == null)
-					return;
-				FormWindowState s = value == vsWindowState.vsWindowStateMaximize ? FormWindowState.Maximized
-					: value == vsWindowState.vsWindowStateMinimize ? FormWindowState.Minimized : FormWindowState.Normal;
-				OnForm(() => f.WindowState = s);
-			}
-		}
-
-		/// <summary>Runs on the form's thread.</summary>
-		T OnForm<T>(Func<T> f)
-		{
-			return form.IsHandleCreated && form.InvokeRequired ? (T)form.Invoke(f) : f();
-		}
-
 		public void Activate()
 		{
 			if (Document != null)
@@ -293,34 +231,6 @@ namespace VisualStudio
 				if (h != null)
 					h(this, EventArgs.Empty);
 			}
-		}
-	}
-
-	/// <summary>A document's windows.</summary>
-	[StandIn(typeof(EnvDTE.Windows))]
-	public sealed class Windows
-	{
-		readonly Window[] list;
-
-		public Windows(params Window[] windows)
-		{
-			list = windows;
-		}
-
-		public int Count { get { return list.Length; } }
-
-		/// <summary>By 1-based position.</summary>
-		public Window Item(object index)
-		{
-			return list[Convert.ToInt32(index) - 1];
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			ArrayList proxies = new ArrayList();
-			foreach (Window w in list)
-				proxies.Add(Proxy.Wrap(w));
-			return proxies.GetEnumerator();
 		}
 	}
 

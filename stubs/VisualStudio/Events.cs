@@ -14,13 +14,11 @@ namespace VisualStudio
 	[StandIn(typeof(EnvDTE.Events))]
 	public sealed class Events
 	{
-		// DocumentEvents per document they are about (null key: all documents).
-		readonly List<DocumentEvents> document_events = new List<DocumentEvents>();
-
-		// WindowEvents and TextEditorEvents per window / text document they are about (null: all).
-		readonly List<WindowEvents> window_events = new List<WindowEvents>();
-		readonly List<TextEditorEvents> text_editor_events = new List<TextEditorEvents>();
-		// CommandEvents per command they are about (null GUID: all commands).
+		// The events of all documents, windows and text documents: the add-in asks for no single one's.
+		readonly DocumentEvents document_events = new DocumentEvents();
+		readonly WindowEvents window_events = new WindowEvents();
+		readonly TextEditorEvents text_editor_events = new TextEditorEvents();
+		// CommandEvents per command they are about.
 		readonly List<CommandEvents> command_events = new List<CommandEvents>();
 
 		public Events()
@@ -34,13 +32,13 @@ namespace VisualStudio
 		public DTEEvents DTEEvents { get; private set; }
 		public DebuggerEvents DebuggerEvents { get; private set; }
 
-		/// <summary>Events of the command with that GUID and ID, or of all commands when Guid is null.</summary>
+		/// <summary>Events of the command with that GUID and ID.</summary>
 		public CommandEvents get_CommandEvents(string Guid, int ID)
 		{
 			lock (command_events)
 			{
 				foreach (CommandEvents e in command_events)
-					if (string.Equals(e.Guid, Guid, StringComparison.OrdinalIgnoreCase) && (Guid == null || e.ID == ID))
+					if (string.Equals(e.Guid, Guid, StringComparison.OrdinalIgnoreCase) && e.ID == ID)
 						return e;
 				CommandEvents n = new CommandEvents(Guid, ID);
 				command_events.Add(n);
@@ -54,7 +52,7 @@ namespace VisualStudio
 			List<CommandEvents> r = new List<CommandEvents>();
 			lock (command_events)
 				foreach (CommandEvents e in command_events)
-					if (e.Guid == null || string.Equals(e.Guid, c.Guid, StringComparison.OrdinalIgnoreCase) && e.ID == c.ID)
+					if (string.Equals(e.Guid, c.Guid, StringComparison.OrdinalIgnoreCase) && e.ID == c.ID)
 						r.Add(e);
 			object[] args = { c.Guid, c.ID, custom_in, custom_out, false };
 			foreach (CommandEvents e in r)
@@ -62,99 +60,39 @@ namespace VisualStudio
 			return (bool)args[4];
 		}
 
-		/// <summary>Events of one window, or of all when WindowFilter is null.</summary>
+		/// <summary>Events of all windows (the add-in passes a null WindowFilter).</summary>
 		public WindowEvents get_WindowEvents(Window WindowFilter)
 		{
-			lock (window_events)
-			{
-				foreach (WindowEvents e in window_events)
-					if (e.Window == WindowFilter)
-						return e;
-				WindowEvents n = new WindowEvents(WindowFilter);
-				window_events.Add(n);
-				return n;
-			}
+			return window_events;
 		}
 
-		/// <summary>Events of one text document, or of all when TextDocumentFilter is null.</summary>
+		/// <summary>Events of all text documents (the add-in passes a null TextDocumentFilter).</summary>
 		public TextEditorEvents get_TextEditorEvents(object TextDocumentFilter)
 		{
-			lock (text_editor_events)
-			{
-				foreach (TextEditorEvents e in text_editor_events)
-					if (e.TextDocument == TextDocumentFilter)
-						return e;
-				TextEditorEvents n = new TextEditorEvents(TextDocumentFilter);
-				text_editor_events.Add(n);
-				return n;
-			}
+			return text_editor_events;
 		}
 
 		/// <summary>The text of a document changed from start to end (the end of the new text).</summary>
 		internal void RaiseLineChanged(TextDocument document, int start, int end, vsTextChanged hint)
 		{
-			List<TextEditorEvents> r = new List<TextEditorEvents>();
-			lock (text_editor_events)
-				foreach (TextEditorEvents e in text_editor_events)
-					if (e.TextDocument == null || Proxy.Unwrap(e.TextDocument) == document)
-						r.Add(e);
-			foreach (TextEditorEvents e in r)
-				e.RaiseLineChanged(new TextPoint(document, start), new TextPoint(document, end), (int)hint);
+			text_editor_events.RaiseLineChanged(new TextPoint(document, start), new TextPoint(document, end), (int)hint);
 		}
 
 		/// <summary>A window got the focus (lost: the one that had it, or null).</summary>
 		internal void RaiseWindowActivated(Window got, Window lost)
 		{
-			List<WindowEvents> r = new List<WindowEvents>();
-			lock (window_events)
-				foreach (WindowEvents e in window_events)
-					if (e.Window == null || e.Window == got || e.Window == lost)
-						r.Add(e);
-			foreach (WindowEvents e in r)
-				e.RaiseWindowActivated(got, lost);
+			window_events.RaiseWindowActivated(got, lost);
 		}
 
-		/// <summary>Events of one document, or of all when Document is null.</summary>
+		/// <summary>Events of all documents (the add-in passes a null Document).</summary>
 		public DocumentEvents get_DocumentEvents(Document Document)
 		{
-			lock (document_events)
-			{
-				foreach (DocumentEvents e in document_events)
-					if (e.Document == Document)
-						return e;
-				DocumentEvents n = new DocumentEvents(Document);
-				document_events.Add(n);
-				return n;
-			}
+			return document_events;
 		}
 
-		internal void RaiseDocumentOpened(Document d)
-		{
-			foreach (DocumentEvents e in For(d))
-				e.RaiseOpened(d);
-		}
-
-		internal void RaiseDocumentClosing(Document d)
-		{
-			foreach (DocumentEvents e in For(d))
-				e.RaiseClosing(d);
-		}
-
-		internal void RaiseDocumentSaved(Document d)
-		{
-			foreach (DocumentEvents e in For(d))
-				e.RaiseSaved(d);
-		}
-
-		List<DocumentEvents> For(Document d)
-		{
-			List<DocumentEvents> r = new List<DocumentEvents>();
-			lock (document_events)
-				foreach (DocumentEvents e in document_events)
-					if (e.Document == null || e.Document == d)
-						r.Add(e);
-			return r;
-		}
+		internal void RaiseDocumentOpened(Document d) { document_events.RaiseOpened(d); }
+		internal void RaiseDocumentClosing(Document d) { document_events.RaiseClosing(d); }
+		internal void RaiseDocumentSaved(Document d) { document_events.RaiseSaved(d); }
 
 		/// <summary>
 		/// Calls each handler; one that throws is reported and the rest still run, as an event
@@ -203,14 +141,6 @@ namespace VisualStudio
 	[StandIn(typeof(EnvDTE.DocumentEvents), typeof(_dispDocumentEvents_Event))]
 	public sealed class DocumentEvents
 	{
-		internal DocumentEvents(Document document)
-		{
-			Document = document;
-		}
-
-		/// <summary>For the host: the document these events are about (null: all).</summary>
-		public Document Document { get; private set; }
-
 		public event _dispDocumentEvents_DocumentOpenedEventHandler DocumentOpened;
 		public event _dispDocumentEvents_DocumentClosingEventHandler DocumentClosing;
 		public event _dispDocumentEvents_DocumentSavedEventHandler DocumentSaved;
@@ -229,7 +159,7 @@ namespace VisualStudio
 			ID = id;
 		}
 
-		/// <summary>For the host: the command these events are about (null GUID: all).</summary>
+		/// <summary>For the host: the command these events are about.</summary>
 		public string Guid { get; private set; }
 		public int ID { get; private set; }
 
@@ -246,12 +176,11 @@ namespace VisualStudio
 		public event _dispDebuggerEvents_OnExceptionNotHandledEventHandler OnExceptionNotHandled;
 		public event _dispDebuggerEvents_OnEnterBreakModeEventHandler OnEnterBreakMode;
 
-		/// <summary>An exception was thrown (handled: the program catches it); what the handlers answered.</summary>
-		internal dbgExceptionAction RaiseException(bool handled, string type, string name, int code, string description)
+		/// <summary>An exception was thrown (handled: the program catches it).</summary>
+		internal void RaiseException(bool handled, string type, string name, int code, string description)
 		{
 			object[] args = { type, name, code, description, dbgExceptionAction.dbgExceptionActionDefault };
 			Events.Raise(handled ? (Delegate)OnExceptionThrown : OnExceptionNotHandled, args);
-			return (dbgExceptionAction)args[4];
 		}
 
 		/// <summary>The debugger broke; how the handlers say to go on.</summary>
@@ -266,14 +195,6 @@ namespace VisualStudio
 	[StandIn(typeof(EnvDTE.WindowEvents), typeof(_dispWindowEvents_Event))]
 	public sealed class WindowEvents
 	{
-		internal WindowEvents(Window window)
-		{
-			Window = window;
-		}
-
-		/// <summary>For the host: the window these events are about (null: all).</summary>
-		public Window Window { get; private set; }
-
 		public event _dispWindowEvents_WindowActivatedEventHandler WindowActivated;
 
 		internal void RaiseWindowActivated(Window got, Window lost) { Events.Raise(WindowActivated, Proxy.Wrap(got), Proxy.Wrap(lost)); }
@@ -282,14 +203,6 @@ namespace VisualStudio
 	[StandIn(typeof(EnvDTE.TextEditorEvents), typeof(_dispTextEditorEvents_Event))]
 	public sealed class TextEditorEvents
 	{
-		internal TextEditorEvents(object text_document)
-		{
-			TextDocument = text_document;
-		}
-
-		/// <summary>For the host: the text document these events are about (null: all).</summary>
-		public object TextDocument { get; private set; }
-
 		public event _dispTextEditorEvents_LineChangedEventHandler LineChanged;
 
 		internal void RaiseLineChanged(object start, object end, int hint) { Events.Raise(LineChanged, Proxy.Wrap(start), Proxy.Wrap(end), hint); }

@@ -24,7 +24,7 @@ namespace VisualStudio
 		{
 			Dte = dte;
 			Connect = connect;
-			AddIn = new AddIn(dte, progId, connect);
+			AddIn = new AddIn(progId, connect);
 		}
 
 		/// <summary>The plain stand-in DTE (real state: documents, commands, bars, ...).</summary>
@@ -33,7 +33,6 @@ namespace VisualStudio
 		public IDTExtensibility2 Connect { get; private set; }
 		/// <summary>The DTE as the add-in sees it.</summary>
 		public DTE DTE { get { return Proxy.Wrap<DTE>(Dte); } }
-		public bool IsConnected { get { return connected; } }
 
 		/// <summary>Creates a host and connects the add-in, as Visual Studio's start does.</summary>
 		public static Host Start(IDTExtensibility2 connect, string progId = "SmartHelp3")
@@ -49,7 +48,6 @@ namespace VisualStudio
 			Array custom = new object[0];
 			Connect.OnConnection(DTE, ext_ConnectMode.ext_cm_Startup, Proxy.Wrap(AddIn), ref custom);
 			connected = true;
-			AddIn.Connected = true;
 			Dte.Events.DTEEvents.RaiseOnStartupComplete();
 			Connect.OnStartupComplete(ref custom);
 		}
@@ -71,7 +69,6 @@ namespace VisualStudio
 			finally
 			{
 				Connect.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
-				AddIn.Connected = false;
 			}
 		}
 
@@ -124,7 +121,7 @@ namespace VisualStudio
 
 		/// <summary>What QueryStatus answers for the command.</summary>
 		public vsCommandStatus Status(string name) { return Command(name).Status; }
-		public bool IsEnabled(string name) { return Command(name).Enabled; }
+		public bool IsEnabled(string name) { return Command(name).IsAvailable; }
 		public bool IsLatched(string name) { return Command(name).Latched; }
 
 		/// <summary>The command bar of that name, or null.</summary>

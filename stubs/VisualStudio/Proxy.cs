@@ -70,6 +70,15 @@ namespace VisualStudio
 			return (T)Wrap(plain);
 		}
 
+		/// <summary>An enumerator of the items' proxies: what a collection's GetEnumerator hands out.</summary>
+		public static IEnumerator WrapEach(IEnumerable items)
+		{
+			ArrayList proxies = new ArrayList();
+			foreach (object o in items)
+				proxies.Add(Wrap(o));
+			return proxies.GetEnumerator();
+		}
+
 		/// <summary>The plain object behind a proxy; anything else as it is.</summary>
 		public static object Unwrap(object o)
 		{

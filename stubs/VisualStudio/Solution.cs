@@ -113,10 +113,7 @@ namespace VisualStudio
 
 		public IEnumerator GetEnumerator()
 		{
-			ArrayList proxies = new ArrayList();
-			foreach (Project p in List)
-				proxies.Add(Proxy.Wrap(p));
-			return proxies.GetEnumerator();
+			return Proxy.WrapEach(List);
 		}
 	}
 

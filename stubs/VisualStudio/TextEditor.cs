@@ -9,6 +9,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using EnvDTE;
 
@@ -141,6 +142,13 @@ namespace VisualStudio
 				pos = pos == line_starts[l] ? line_ends[l - 1] : pos - 1;
 			}
 			return pos;
+		}
+
+		/// <summary>The position count lines down (up when negative, within the text), at the same offset or the line's end.</summary>
+		internal int MoveLines(int pos, int count)
+		{
+			int l = LineIndex(pos), to = Math.Max(0, Math.Min(l + count, LineCount - 1));
+			return Math.Min(line_starts[to] + pos - line_starts[l], line_ends[to]);
 		}
 
 		/// <summary>A position given as a point (EnvDTE's PointOrCount) or as a count of characters from pos.</summary>
@@ -299,8 +307,7 @@ namespace VisualStudio
 		/// <summary>Up Count lines (to the first at most), at the same offset or the line's end.</summary>
 		public void LineUp(int Count)
 		{
-			int l = Math.Max(Parent.LineIndex(pos) - Count, 0);
-			pos = Math.Min(Parent.LineStart(l) + LineCharOffset - 1, Parent.LineEnd(l));
+			pos = Parent.MoveLines(pos, -Count);
 		}
 
 		public void MoveToLineAndOffset(int Line, int Offset)
@@ -311,8 +318,7 @@ namespace VisualStudio
 		/// <summary>Down Count lines (to the last at most), at the same offset or the line's end.</summary>
 		public void LineDown(int Count)
 		{
-			int l = Math.Min(Parent.LineIndex(pos) + Count, Parent.LineCount - 1);
-			pos = Math.Min(Parent.LineStart(l) + LineCharOffset - 1, Parent.LineEnd(l));
+			pos = Parent.MoveLines(pos, Count);
 		}
 
 		/// <summary>
@@ -462,17 +468,21 @@ namespace VisualStudio
 			Parent.Replace(anchor.pos, active.pos, "", null);
 		}
 
+		/// <summary>The caret to a position; the anchor goes with it unless the selection is extended.</summary>
+		void MoveTo(int pos, bool extend)
+		{
+			Select(extend ? anchor.pos : pos, pos);
+		}
+
 		public void MoveToLineAndOffset(int Line, int Offset, bool Extend)
 		{
-			int pos = Parent.Position(Line, Offset);
-			Select(Extend ? anchor.pos : pos, pos);
+			MoveTo(Parent.Position(Line, Offset), Extend);
 		}
 
 		/// <summary>To the 1-based absolute offset (a line break one character).</summary>
 		public void MoveToAbsoluteOffset(int Offset, bool Extend)
 		{
-			int pos = Parent.PositionOfAbsolute(Offset);
-			Select(Extend ? anchor.pos : pos, pos);
+			MoveTo(Parent.PositionOfAbsolute(Offset), Extend);
 		}
 
 		/// <summary>The caret to the line's first column, or to its first text.</summary>
@@ -482,56 +492,38 @@ namespace VisualStudio
 			if (Where == vsStartOfLineOptions.vsStartOfLineOptionsFirstText)
 				while (pos < Parent.LineEnd(l) && (Parent.Text[pos] == ' ' || Parent.Text[pos] == '\t'))
 					pos++;
-			Select(Extend ? anchor.pos : pos, pos);
+			MoveTo(pos, Extend);
 		}
 
 		public void EndOfLine(bool Extend)
 		{
-			int pos = Parent.LineEnd(Parent.LineIndex(active.pos));
-			Select(Extend ? anchor.pos : pos, pos);
+			MoveTo(Parent.LineEnd(Parent.LineIndex(active.pos)), Extend);
 		}
 
 		/// <summary>The caret down Count lines (to the last at most), at the same offset or the line's end.</summary>
 		public void LineDown(bool Extend, int Count)
 		{
-			int l = Math.Min(Parent.LineIndex(active.pos) + Count, Parent.LineCount - 1);
-			int pos = Math.Min(Parent.LineStart(l) + active.LineCharOffset - 1, Parent.LineEnd(l));
-			Select(Extend ? anchor.pos : pos, pos);
+			MoveTo(Parent.MoveLines(active.pos, Count), Extend);
 		}
 
 		/// <summary>
 		/// Replaces each match of the pattern in the selection; with vsFindOptionsRegularExpression
-		/// the pattern is in Visual Studio's syntax, whose shorthands (:i an identifier, :b a blank,
-		/// :d a digit, :a, :c, :w, :z, :h) are taken. No tagged expressions are given back.
+		/// the pattern is in Visual Studio's syntax, of whose shorthands the add-in sends :i (an
+		/// identifier). No tagged expressions are given back.
 		/// </summary>
 		public bool ReplacePattern(string Pattern, string Replace, int vsFindOptionsValue, ref TextRanges Tags)
 		{
 			vsFindOptions options = (vsFindOptions)vsFindOptionsValue;
-			string pattern = Pattern;
-			if ((options & vsFindOptions.vsFindOptionsRegularExpression) != 0)
-				foreach (string[] s in shorthands)
-					pattern = pattern.Replace(s[0], s[1]);
-			else
-				pattern = System.Text.RegularExpressions.Regex.Escape(pattern);
-			System.Text.RegularExpressions.RegexOptions regex_options = (options & vsFindOptions.vsFindOptionsMatchCase) != 0
-				? System.Text.RegularExpressions.RegexOptions.None : System.Text.RegularExpressions.RegexOptions.IgnoreCase;
+			string pattern = (options & vsFindOptions.vsFindOptionsRegularExpression) != 0
+				? Pattern.Replace(":i", "[a-zA-Z_$][a-zA-Z0-9_$]*") : Regex.Escape(Pattern);
+			RegexOptions regex_options = (options & vsFindOptions.vsFindOptionsMatchCase) != 0 ? RegexOptions.None : RegexOptions.IgnoreCase;
 			int top = TopPoint.pos, bottom = BottomPoint.pos;
-			System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(Parent.GetText(top, bottom), pattern, regex_options);
+			MatchCollection matches = Regex.Matches(Parent.GetText(top, bottom), pattern, regex_options);
 			for (int i = matches.Count - 1; i >= 0; i--)
 				Parent.Replace(top + matches[i].Index, top + matches[i].Index + matches[i].Length, Replace, null);
 			Tags = null;
 			return matches.Count > 0;
 		}
-
-		static readonly string[][] shorthands = {
-			new string[] { ":i", "[a-zA-Z_$][a-zA-Z0-9_$]*" },
-			new string[] { ":b", "[ \t]" },
-			new string[] { ":d", "[0-9]" },
-			new string[] { ":a", "[a-zA-Z0-9]" },
-			new string[] { ":c", "[a-zA-Z]" },
-			new string[] { ":w", "[a-zA-Z]+" },
-			new string[] { ":z", "[0-9]+" },
-			new string[] { ":h", "[0-9a-fA-F]+" } };
 
 		public void SwapAnchor()
 		{
@@ -544,19 +536,9 @@ namespace VisualStudio
 	{
 		internal readonly List<TextRange> List = new List<TextRange>();
 
-		public int Count { get { return List.Count; } }
-
-		public TextRange Item(object index)
-		{
-			return List[Convert.ToInt32(index) - 1];
-		}
-
 		public IEnumerator GetEnumerator()
 		{
-			ArrayList proxies = new ArrayList();
-			foreach (TextRange r in List)
-				proxies.Add(Proxy.Wrap(r));
-			return proxies.GetEnumerator();
+			return Proxy.WrapEach(List);
 		}
 	}
 

@@ -1,9 +1,9 @@
-// Stand-in for Visual Studio's windows collection (DTE.Windows, an EnvDTE.Windows) and the tool windows an add-in
-// makes with Windows.CreateToolWindow: not Visual Studio, a plain replacement so the add-in runs.
-// A tool window hosts a new object of the class the ProgId names (Visual Studio creates it through
-// COM); the start program shows the visible ones in its tool pane.
+// Stand-in for Visual Studio's windows collections (EnvDTE.Windows: DTE.Windows, a document's
+// Windows) and the tool windows an add-in makes with DTE.Windows.CreateToolWindow: not Visual
+// Studio, a plain replacement so the add-in runs. DTE.Windows holds the tool windows, a document's
+// Windows its one window. A tool window hosts a new object of the class the ProgId names (Visual
+// Studio creates it through COM); the start program shows the visible ones in its tool pane.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -13,21 +13,29 @@ using EnvDTE;
 namespace VisualStudio
 {
 	[StandIn(typeof(EnvDTE.Windows))]
-	public sealed class ToolWindows
+	public sealed class Windows
 	{
-		readonly Dte dte;
 		readonly List<Window> list = new List<Window>();
 
 		/// <summary>For the host: a tool window was made, shown, hidden, activated or closed.</summary>
 		public event EventHandler Changed;
 
-		internal ToolWindows(Dte dte)
+		internal Windows(params Window[] windows)
 		{
-			this.dte = dte;
+			list.AddRange(windows);
 		}
 
-		/// <summary>For the host: the tool windows in the order they were made.</summary>
+		/// <summary>For the host: the windows in the order they were made.</summary>
 		public IList<Window> List { get { lock (list) return list.ToArray(); } }
+
+		public int Count { get { lock (list) return list.Count; } }
+
+		/// <summary>By 1-based position.</summary>
+		public Window Item(object index)
+		{
+			lock (list)
+				return list[Convert.ToInt32(index) - 1];
+		}
 
 		/// <summary>
 		/// A hidden tool window hosting a new object of the class whose ProgId is named, handed
@@ -43,7 +51,6 @@ namespace VisualStudio
 			Window w = new Window("Tool", Caption, null);
 			w.Owner = this;
 			w.Object = control;
-			w.ObjectKind = GuidPosition;
 			lock (list)
 				list.Add(w);
 			OnChanged();
