@@ -70,6 +70,25 @@ namespace SmartHelp3.Tests
 		}
 
 		[Fact]
+		public void SolutionRenamed_TheSolutionsDataFileFollowsIt()
+		{
+			string dir = Shared.NewFolder();
+			string sln = Shared.Write(dir, "a.sln", "");
+			Shared.Write(dir, "a.SmartHelp", "data");
+			Host host = Host.Start(new Connect());
+			try
+			{
+				host.Dte.Solution.Open(sln);
+				host.Dte.Solution.SaveAs(System.IO.Path.Combine(dir, "b.sln"));
+				Assert.Equal("data", System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "b.SmartHelp")));
+			}
+			finally
+			{
+				host.DisconnectAddIn();
+			}
+		}
+
+		[Fact]
 		public void CommandLineBuild_LeavesEveryCommandInert()
 		{
 			Connect connect = new Connect();
