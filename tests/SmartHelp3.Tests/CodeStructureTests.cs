@@ -188,6 +188,8 @@ namespace Shapes
 					tree.SelectedNode = Node(tree.Nodes, "Shapes.Shape.Fill");
 					PressEnter(tree);
 				});
+				// Opening the file started a refresh; it waits for this (the UI) thread when Go to Member walks.
+				System.Threading.Thread.Sleep(300);
 				host.Run("SmartHelp3.SHGotoMember");
 				Exception failure = done();
 				if (failure != null)

@@ -437,13 +437,22 @@ namespace SmartHelp3.FileLayoutExtension
 			{
 				// Recorded before the walk, even if the walk then throws.
 				last_document_to_be = Globals.app.ActiveDocument.Name;
-				lock (this)
+				// A refresh holds this lock while it waits for the UI thread to show its walk. Visual
+				// Studio's UI thread handles its messages while it waits for a lock (a wait in an STA
+				// does); Mono's doesn't, so on the UI thread (Go to Member) this wait handles them.
+				while (!System.Threading.Monitor.TryEnter(this, 20))
+					Application.DoEvents();
+				try
 				{
 					// The selection's anchor line picks the node that contains the caret.
 					Walker walker = new Walker(((TextSelection)Globals.app.ActiveDocument.Selection).AnchorPoint.Line, show_unknown);
 					TreeNode[] tree = walker.Walk(Globals.app.ActiveDocument.ProjectItem.FileCodeModel.CodeElements);
 					initial_node = walker.initial_node;
 					return tree;
+				}
+				finally
+				{
+					System.Threading.Monitor.Exit(this);
 				}
 			}
 			else
