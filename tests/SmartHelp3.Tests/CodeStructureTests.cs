@@ -188,13 +188,46 @@ namespace Shapes
 					tree.SelectedNode = Node(tree.Nodes, "Shapes.Shape.Fill");
 					PressEnter(tree);
 				});
-				// Opening the file started a refresh; it waits for this (the UI) thread when Go to Member walks.
-				System.Threading.Thread.Sleep(300);
 				host.Run("SmartHelp3.SHGotoMember");
 				Exception failure = done();
 				if (failure != null)
 					throw failure;
 				Assert.Equal(LineOf(shapes, "public Color Fill"), doc.Selection.ActivePoint.Line);
+			}
+			finally
+			{
+				host.DisconnectAddIn();
+			}
+		}
+
+		/// <summary>A refresh holds FileLayout's lock while it waits for the UI thread to show its walk (a slow walk
+		/// ending just as Go to Member starts): Go to Member waits it out instead of hanging.</summary>
+		[Fact]
+		public void GotoMember_WaitsOutARefreshThatWaitsForTheUIThread()
+		{
+			string path = Path.Combine(NewFolder(), "Shapes.cs");
+			File.WriteAllText(path, shapes);
+			Host host = Host.Start(new Connect());
+			try
+			{
+				host.Open(path);
+				object layout = Globals.extensions.Cast<SmartHelpExtension>().Single(x => x.Name == "FileLayout");
+				Control tree = ((Control)host.Dte.Windows.List.Single(w => w.Caption == "FileLayout").Object).Controls[0].Controls[0];
+				var locked = new System.Threading.ManualResetEvent(false);
+				new System.Threading.Thread(() =>
+				{
+					lock (layout)
+					{
+						locked.Set();
+						System.Threading.Thread.Sleep(300);
+						tree.EndInvoke(tree.BeginInvoke(new MethodInvoker(delegate { })));
+					}
+				}).Start();
+				while (!locked.WaitOne(10))
+					host.DoEvents();
+				Func<Exception> done = OnDialog("FileLayoutDialog", form => { });
+				host.Run("SmartHelp3.SHGotoMember");
+				Assert.Null(done());
 			}
 			finally
 			{
