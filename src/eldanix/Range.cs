@@ -62,38 +62,28 @@ namespace eldanix
 			/// <summary>
 			/// One before start until the first MoveNext.
 			/// </summary>
-			private long current;
+			private int current;
 
 			public Enumerator( int start, int end )
 			{
 				this.start = start;
 				this.end = end;
-				this.current = ( long )start - 1;
+				this.current = start - 1;
 			}
 
 			public object Current
 			{
-				get
-				{
-					if( this.current < this.start || this.current > this.end )
-						throw new InvalidOperationException( );
-					return ( int )this.current;
-				}
+				get { return this.current; }
 			}
 
 			public bool MoveNext( )
 			{
-				// The position is a long, so a range ending at Int32.MaxValue can step past its end
-				// and stop there.
-				if( this.current > this.end )
-					return false;
-				this.current++;
-				return this.current <= this.end;
+				return ++this.current <= this.end;
 			}
 
 			public void Reset( )
 			{
-				this.current = ( long )this.start - 1;
+				this.current = this.start - 1;
 			}
 		}
 

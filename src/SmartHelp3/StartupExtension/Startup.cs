@@ -49,7 +49,8 @@ namespace SmartHelp3.StartupExtension
       dte_events.OnStartupComplete += new _dispDTEEvents_OnStartupCompleteEventHandler (OnStartupComplete);
       dte_events.ModeChanged += new _dispDTEEvents_ModeChangedEventHandler (OnModeChanged);
 
-      // A thread told to stop by OnDisconnection ends within one try_period.
+      // A thread told to stop by OnDisconnection ends at its next check: within one try_period,
+      // unless it is running a command then.
       if (thread != null) thread.Join (try_period);
       exit_thread = false;
       thread = new Thread (new ThreadStart (StartupThread));

@@ -48,7 +48,7 @@ namespace SmartHelp3.SpecialExtensions.AboutExtension
 		}
 
 		/// <summary>
-		/// Versions, paths and miscellaneous informations, one per line: the page shows them and the
+		/// Versions, paths and miscellaneous information, one per line: the page shows them and the
 		/// bug and uninstall reports start with them. The uninstaller calls it outside Visual
 		/// Studio, so nothing here asks Globals.app: the host is the executable this process runs.
 		/// </summary>
