@@ -95,9 +95,9 @@ namespace SmartHelp3.AutoBracesExtension
 			// The editor commands that stand for the actions; each event gets the guid and id of
 			// its command, so the guid and id BeforeExecute reports find it.
 			string[] names = { "Edit.Delete", "Edit.DeleteBackwards", "Edit.CharLeft", "Edit.CharRight", "Edit.WordPrevious", "Edit.WordNext",
-								 "Edit.LineUp", "Edit.LineDown", "Edit.LineStart", "Edit.LineEnd", "Edit.PageUp", "Edit.PageDown", "Edit.DocumentStart", "Edit.DocumentEnd", "Edit.Undo" };
+								 "Edit.LineUp", "Edit.LineEnd" };
 			Action[] actions = { Action.DELETE, Action.DELETE_BACKWARD, Action.CHAR_LEFT, Action.CHAR_RIGHT, Action.WORD_LEFT, Action.WORD_RIGHT,
-								   Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT, Action.ABORT };
+								   Action.ABORT, Action.ABORT };
 			Command[] commands = new Command[names.Length];
 			for (int i = 0; i < names.Length; i++)
 				commands[i] = Globals.app.Commands.Item(names[i], -1);

@@ -99,6 +99,11 @@ namespace SmartHelp3.FileLayoutExtension
 			if (connect_mode != Extensibility.ext_ConnectMode.ext_cm_Startup)
 				toolwnd.Visible = true;
 
+			// A refresh thread told to stop by OnDisconnection ends first, so that one runs, not two;
+			// while it ends, a refresh of it may wait for this (the UI) thread.
+			if (thread != null)
+				while (!thread.Join(20))
+					Application.DoEvents();
 			exit_thread = false;
 			thread = new System.Threading.Thread(new System.Threading.ThreadStart(FileLayoutThread));
 			thread.Name = "SmartHelpExtension_FileLayout";
@@ -113,7 +118,6 @@ namespace SmartHelp3.FileLayoutExtension
 		protected internal override void OnDisconnection(Extensibility.ext_DisconnectMode remove_mode)
 		{
 			exit_thread = true;
-			thread = null;
 
 			text_editor_events.LineChanged -= new _dispTextEditorEvents_LineChangedEventHandler(OnLineChanged);
 			window_events.WindowActivated -= new _dispWindowEvents_WindowActivatedEventHandler(OnWindowActivated);
@@ -437,9 +441,9 @@ namespace SmartHelp3.FileLayoutExtension
 			{
 				// Recorded before the walk, even if the walk then throws.
 				last_document_to_be = Globals.app.ActiveDocument.Name;
-				// A refresh holds this lock while it waits for the UI thread to show its walk. Visual
-				// Studio's UI thread handles its messages while it waits for a lock (a wait in an STA
-				// does); Mono's doesn't, so on the UI thread (Go to Member) this wait handles them.
+				// A refresh holds this lock while it waits for the UI thread to show its walk: on the
+				// UI thread (Go to Member) this wait handles the thread's messages, so that the
+				// refresh can finish.
 				while (!System.Threading.Monitor.TryEnter(this, 20))
 					Application.DoEvents();
 				try

@@ -194,8 +194,7 @@ namespace SmartHelp3.SmartExceptionsExtension {
 
 		/// <summary>
 		/// Stops the patch thread if it still waits for the debugger, takes the patch back, keeps
-		/// the open solution's state and the panels' and the extension's settings, and closes the
-		/// tool windows.
+		/// the open solution's state and the panels' settings, and closes the tool windows.
 		/// </summary>
 		protected internal override void OnDisconnection(ext_DisconnectMode remove_mode) {
 			System.Threading.Thread t= thread;
@@ -245,7 +244,6 @@ namespace SmartHelp3.SmartExceptionsExtension {
 				ses.Cleanup();
 			if (seh != null)
 				seh.Cleanup();
-			RegistryStore.Store(this);
 
 			if (toolwnd_history != null)
 				toolwnd_history.Close(vsSaveChanges.vsSaveChangesNo);
