@@ -49,14 +49,15 @@ namespace VisualStudio
 
 		/// <summary>
 		/// For the host (File.OpenFile, File > Open): opens the file from disk, or returns it when
-		/// it is open already. Raises DocumentOpened. It does not activate it.
+		/// it is open already (a name without a folder: the open document of that name). Raises
+		/// DocumentOpened. It does not activate it.
 		/// </summary>
 		public Document Open(string path)
 		{
 			string full = Path.GetFullPath(path);
 			lock (list)
 				foreach (Document d in list)
-					if (string.Equals(d.FullName, full, StringComparison.OrdinalIgnoreCase))
+					if (string.Equals(d.FullName, full, StringComparison.OrdinalIgnoreCase) || string.Equals(d.Name, path, StringComparison.OrdinalIgnoreCase))
 						return d;
 			Document doc = new Document(this, full, File.ReadAllText(full));
 			lock (list)

@@ -1,7 +1,8 @@
 // Stand-in for Visual Studio's solution (EnvDTE.Solution): not Visual Studio, a plain replacement
 // so the add-in runs. A solution is a .sln file on disk; opening, closing and renaming it raise
 // the SolutionEvents.
-// Its projects (EnvDTE.Projects, EnvDTE.Project): the project files the .sln names, read from disk.
+// Its projects (EnvDTE.Projects, EnvDTE.Project): the project files the .sln names, read from disk;
+// a project's items (EnvDTE.ProjectItems) are the files its project file names.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,7 +21,7 @@ namespace VisualStudio
 		internal Solution(Dte dte)
 		{
 			this.dte = dte;
-			Projects = new Projects();
+			Projects = new Projects(dte);
 		}
 
 		public Projects Projects { get; private set; }
@@ -85,7 +86,13 @@ namespace VisualStudio
 	{
 		// Project("{type}") = "Name", "relative\path.vcproj", "{guid}"
 		static readonly Regex project_line = new Regex(@"^Project\(""[^""]*""\)\s*=\s*""([^""]*)""\s*,\s*""([^""]*)""");
+		readonly Dte dte;
 		readonly List<Project> list = new List<Project>();
+
+		internal Projects(Dte dte)
+		{
+			this.dte = dte;
+		}
 
 		/// <summary>For the host: the open solution's projects.</summary>
 		public IList<Project> List { get { lock (list) return list.ToArray(); } }
@@ -102,7 +109,7 @@ namespace VisualStudio
 						continue;
 					string path = Path.Combine(Path.GetDirectoryName(solution), m.Groups[2].Value.Replace('\\', Path.DirectorySeparatorChar));
 					if (File.Exists(path))
-						loaded.Add(new Project(m.Groups[1].Value, Path.GetFullPath(path)));
+						loaded.Add(new Project(dte, m.Groups[1].Value, Path.GetFullPath(path)));
 				}
 			lock (list)
 			{
@@ -123,16 +130,18 @@ namespace VisualStudio
 	{
 		readonly string text;
 
-		internal Project(string name, string full_name)
+		internal Project(Dte dte, string name, string full_name)
 		{
 			Name = name;
 			FullName = full_name;
 			text = File.ReadAllText(full_name);
 			Saved = true;
+			ProjectItems = new ProjectItems(dte.Documents, full_name, text);
 		}
 
 		public string Name { get; private set; }
 		public string FullName { get; private set; }
+		public ProjectItems ProjectItems { get; private set; }
 		/// <summary>False once the host changes the project (a setting, an added file).</summary>
 		public bool Saved { get; set; }
 
@@ -144,6 +153,42 @@ namespace VisualStudio
 			File.WriteAllText(FileName, text);
 			if (string.Equals(Path.GetFullPath(FileName), FullName, StringComparison.OrdinalIgnoreCase))
 				Saved = true;
+		}
+	}
+
+	/// <summary>
+	/// The files a project file names (a .csproj's File RelPath, a .vcproj's File RelativePath),
+	/// relative to its folder: an open file as its document, another as read from disk now.
+	/// </summary>
+	[StandIn(typeof(EnvDTE.ProjectItems))]
+	public sealed class ProjectItems
+	{
+		static readonly Regex file_element = new Regex(@"<File\b[^>]*?\bRel(?:ative)?Path\s*=\s*""([^""]*)""");
+		readonly Documents documents;
+		readonly List<string> files = new List<string>();
+
+		internal ProjectItems(Documents documents, string project, string text)
+		{
+			this.documents = documents;
+			foreach (Match m in file_element.Matches(text))
+				files.Add(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(project), m.Groups[1].Value.Replace('\\', Path.DirectorySeparatorChar))));
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			List<ProjectItem> items = new List<ProjectItem>();
+			foreach (string file in files)
+			{
+				Document open = null;
+				foreach (Document d in documents.List)
+					if (string.Equals(d.FullName, file, StringComparison.OrdinalIgnoreCase))
+						open = d;
+				if (open != null)
+					items.Add(open.ProjectItem);
+				else if (File.Exists(file))
+					items.Add(new Document(documents, file, File.ReadAllText(file)).ProjectItem);
+			}
+			return Proxy.WrapEach(items);
 		}
 	}
 }

@@ -479,6 +479,13 @@ namespace VisualStudio
 			MoveTo(Parent.Position(Line, Offset), Extend);
 		}
 
+		/// <summary>The caret to the start of the 1-based line; with Select, the whole line and its line break selected.</summary>
+		public void GotoLine(int Line, bool Select)
+		{
+			int start = Parent.Position(Line, 1);
+			this.Select(Select ? Parent.Move(Parent.LineEnd(Line - 1), 1) : start, start);
+		}
+
 		/// <summary>To the 1-based absolute offset (a line break one character).</summary>
 		public void MoveToAbsoluteOffset(int Offset, bool Extend)
 		{

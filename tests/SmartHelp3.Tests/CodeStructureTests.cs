@@ -85,34 +85,6 @@ namespace Shapes
 			return n;
 		}
 
-		/// <summary>Acts on the dialog named so once it shows (during the command's modal loop), then closes it.</summary>
-		static Func<Exception> OnDialog(string name, Action<Form> act)
-		{
-			Exception failure = new Exception("The " + name + " dialog did not show.");
-			Timer timer = new Timer();
-			timer.Interval = 100;
-			timer.Tick += delegate
-			{
-				Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == name && f.Visible);
-				if (form == null)
-					return;
-				timer.Dispose();
-				failure = null;
-				try
-				{
-					act(form);
-				}
-				catch (Exception e)
-				{
-					failure = e;
-				}
-				if (!form.IsDisposed)
-					form.Close();
-			};
-			timer.Start();
-			return () => { timer.Dispose(); return failure; };
-		}
-
 		static void PressEnter(Control control)
 		{
 			typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyPressEventArgs('\r') });

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SmartHelp3.Tests
 {
-	/// <summary>What several tests share: folders and files to work on, waiting, and reaching internal members.</summary>
+	/// <summary>What several tests share: folders and files to work on, waiting, dialogs, and reaching internal members.</summary>
 	static class Shared
 	{
 		const BindingFlags any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
@@ -30,6 +32,34 @@ namespace SmartHelp3.Tests
 			while (!condition() && DateTime.UtcNow < end)
 				System.Threading.Thread.Sleep(20);
 			Assert.True(condition());
+		}
+
+		/// <summary>Acts on the dialog named so once it shows (during the command's modal loop), then closes it.</summary>
+		public static Func<Exception> OnDialog(string name, Action<Form> act)
+		{
+			Exception failure = new Exception("The " + name + " dialog did not show.");
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == name && f.Visible);
+				if (form == null)
+					return;
+				timer.Dispose();
+				failure = null;
+				try
+				{
+					act(form);
+				}
+				catch (Exception e)
+				{
+					failure = e;
+				}
+				if (!form.IsDisposed)
+					form.Close();
+			};
+			timer.Start();
+			return () => { timer.Dispose(); return failure; };
 		}
 
 		public static object Get(object o, string field) { return o.GetType().GetField(field, any).GetValue(o); }

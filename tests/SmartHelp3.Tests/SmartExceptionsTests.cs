@@ -124,6 +124,13 @@ namespace SmartHelp3.Tests
 				Assert.Matches(@"^\| 1\. +\| System\.IO\.IOException \(Common Language Runtime Exceptions\) +\| 0 +\|.*\| continued +\| Program\.Main +\| line 4 in document a\.cs +\|", table[1]);
 				Assert.Matches(@"^\| 2\. +\|.*\| broken +\|", table[3]);
 
+				// A double-click on a line jumps to its line: the caret at its start, the line selected.
+				list.SelectedItems.Clear();
+				list.Items[0].Selected = true;
+				Call(list, "OnDoubleClick", EventArgs.Empty);
+				Assert.Equal(4, host.Dte.ActiveDocument.Selection.ActivePoint.Line);
+				Assert.Equal("\tstatic void Read() { }\n", host.Dte.ActiveDocument.Selection.Text);
+
 				Menu(list.ContextMenu, "Clea&r list").PerformClick();
 				Assert.Equal(0, list.Items.Count);
 			}
@@ -137,7 +144,8 @@ namespace SmartHelp3.Tests
 		public void Setup_ShowsTheTreeItsRulesDecideAndTheSolutionKeepsThem()
 		{
 			string dir = NewFolder();
-			string sln = Write(dir, "s.sln", "");
+			string sln = Write(dir, "s.sln", "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"p\", \"p.csproj\", \"{6A1D4B2E-0000-0000-0000-000000000001}\"\nEndProject\n");
+			Write(dir, "p.csproj", "<VisualStudioProject>\n<CSHARP>\n<Files>\n<Include>\n<File RelPath = \"a.cs\" BuildAction = \"Compile\" />\n<File RelPath = \"b.cs\" BuildAction = \"Compile\" />\n</Include>\n</Files>\n</CSHARP>\n</VisualStudioProject>\n");
 			string a = Write(dir, "a.cs", "class Program\n{\n}\n"), b = Write(dir, "b.cs", "class Other\n{\n}\n");
 			Host host = Host.Start(new Connect());
 			try
@@ -157,6 +165,18 @@ namespace SmartHelp3.Tests
 				tree.SelectedNode = Node(Node(clr.Nodes, "system.io").Nodes, io.ToLower());
 				Menu(tree.ContextMenu, "&Add ->").PerformClick();
 				Find<TextBox>(window, "exception_name").Text = io;
+				// The class chooser lists the classes of the project's files; choosing one fills the class box.
+				Find<RadioButton>(window, "in_class").Checked = true;
+				Func<Exception> chosen = OnDialog("ChooseObject", form =>
+				{
+					TreeView classes = (TreeView)form.Controls.Find("tree", true).Single();
+					Assert.Equal(new[] { "Other", "Program" }, classes.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n));
+					classes.SelectedNode = Node(classes.Nodes, "other");
+					((Button)form.Controls.Find("select", true).Single()).PerformClick();
+				});
+				Find<Button>(window, "choose_class").PerformClick();
+				Assert.Null(chosen());
+				Assert.Equal("Other", Find<TextBox>(window, "classname").Text);
 				Find<RadioButton>(window, "in_function").Checked = true;
 				Find<TextBox>(window, "functionname").Text = "Program.Read";
 				Find<ComboBox>(window, "break_or_continue").SelectedIndex = 0;
