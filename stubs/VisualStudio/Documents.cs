@@ -47,19 +47,28 @@ namespace VisualStudio
 			throw new ArgumentException("No document " + index + ".", "index");
 		}
 
-		/// <summary>
-		/// For the host (File.OpenFile, File > Open): opens the file from disk, or returns it when
-		/// it is open already (a name without a folder: the open document of that name). Raises
-		/// DocumentOpened. It does not activate it.
-		/// </summary>
-		public Document Open(string path)
+		/// <summary>The open document of that path (a name without a folder: of that name), or null.</summary>
+		internal Document Find(string path)
 		{
 			string full = Path.GetFullPath(path);
 			lock (list)
 				foreach (Document d in list)
 					if (string.Equals(d.FullName, full, StringComparison.OrdinalIgnoreCase) || string.Equals(d.Name, path, StringComparison.OrdinalIgnoreCase))
 						return d;
-			Document doc = new Document(this, full, File.ReadAllText(full));
+			return null;
+		}
+
+		/// <summary>
+		/// For the host (File.OpenFile, File > Open): opens the file from disk, or returns it when
+		/// it is open already (Find). Raises DocumentOpened. It does not activate it.
+		/// </summary>
+		public Document Open(string path)
+		{
+			Document doc = Find(path);
+			if (doc != null)
+				return doc;
+			string full = Path.GetFullPath(path);
+			doc = new Document(this, full, File.ReadAllText(full));
 			lock (list)
 				list.Add(doc);
 			dte.Events.RaiseDocumentOpened(doc);

@@ -179,10 +179,7 @@ namespace VisualStudio
 			List<ProjectItem> items = new List<ProjectItem>();
 			foreach (string file in files)
 			{
-				Document open = null;
-				foreach (Document d in documents.List)
-					if (string.Equals(d.FullName, file, StringComparison.OrdinalIgnoreCase))
-						open = d;
+				Document open = documents.Find(file);
 				if (open != null)
 					items.Add(open.ProjectItem);
 				else if (File.Exists(file))
