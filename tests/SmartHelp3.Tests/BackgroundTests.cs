@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using eldanix;
 using SmartHelp3;
 using VisualStudio;
@@ -92,6 +93,21 @@ namespace SmartHelp3.Tests
 			{
 				host.DisconnectAddIn();
 				RegistryStore.Store(NewExtension(startup));
+			}
+		}
+
+		[Fact]
+		public void AutoBracesPage_KeepsTheLastHandledBraceKindChecked()
+		{
+			Type type = typeof(Connect).Assembly.GetType("SmartHelp3.AutoBracesExtension.AutoBracesPage", true);
+			using (Control page = (Control)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { null }, null))
+			{
+				CheckBox round = (CheckBox)page.Controls["handle_round"], square = (CheckBox)page.Controls["handle_square"], curly = (CheckBox)page.Controls["handle_curly"];
+				round.Checked = square.Checked = curly.Checked = true;
+				square.Checked = curly.Checked = false;
+				Assert.False(round.Enabled);
+				curly.Checked = true;
+				Assert.True(round.Enabled);
 			}
 		}
 

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using SmartHelp3;
 using Xunit;
+using static SmartHelp3.Tests.Shared;
 
 namespace SmartHelp3.Tests
 {
@@ -21,6 +23,16 @@ namespace SmartHelp3.Tests
 			string[] items = new string[list.Items.Count];
 			list.Items.CopyTo(items, 0);
 			return items;
+		}
+
+		static IEnumerable<string> Urls(Array favourites)
+		{
+			foreach(object f in favourites)
+			{
+				yield return (string)Get(f, "url");
+				foreach(string u in Urls((Array)Get(f, "children")))
+					yield return u;
+			}
 		}
 
 		[Fact]
@@ -42,6 +54,10 @@ namespace SmartHelp3.Tests
 				List(page).Items.AddRange(flat);
 				Call(page, "PlantConfig");
 			}
+			// Stored, an item's level is its place in the tree: no url keeps a level marker.
+			object stored = Activator.CreateInstance(page_type.GetNestedType("Favourites", any));
+			eldanix.RegistryStore.Restore(stored);
+			Assert.DoesNotContain(Urls((Array)Get(stored, "favourites")), u => u.StartsWith("$"));
 			using(Options page = NewPage())
 			{
 				Call(page, "SuckConfig");
@@ -77,6 +93,34 @@ namespace SmartHelp3.Tests
 				timer.Start();
 				Call(page, "modify_Click", null, null);
 				Assert.Equal(new string[] { "SEP://<separator>/", "$FLD://New$$Name/", "$$DOC://Doc/d.txt" }, Items(page));
+			}
+		}
+
+		[Fact]
+		public void FavouritesPage_ModifyAcceptsAnMSDNFavouriteAsItIs()
+		{
+			string article = new URL(URL.Types.MSDN, "Article", "0:QQ==.1:Qg==", true).ToString();
+			VisualStudio.Host host = VisualStudio.Host.Start(new Connect());
+			try
+			{
+				using(Options page = NewPage())
+				{
+					List(page).Items.Add(article);
+					List(page).SelectedIndex = 0;
+					// Only the Expand box is changed: name and path come filled in.
+					Func<Exception> done = OnDialog("AddFavorite", f =>
+					{
+						((CheckBox)f.Controls["expand"]).Checked = false;
+						f.AcceptButton.PerformClick();
+					});
+					Call(page, "modify_Click", null, null);
+					Assert.Null(done());
+					Assert.Equal(new string[] { new URL(URL.Types.MSDN, "Article", "0:QQ==.1:Qg==", false).ToString() }, Items(page));
+				}
+			}
+			finally
+			{
+				host.DisconnectAddIn();
 			}
 		}
 

@@ -346,55 +346,61 @@ namespace SmartHelp3.AutoBracesExtension
 			TextSelection text_selection = text_document.Selection;
 			EditPoint edit_point = text_selection.TopPoint.CreateEditPoint();
 			Undo undo = new Undo().Begin("AutoBrace " + open + close);
-			if (!text_selection.IsEmpty)
-				text_selection.Delete(1);
-			// The caret sits at column 1 while the anchor is further right, as on a virtual-space
-			// blank line; padding with real whitespace first makes the pair land at the column the
-			// user sees.
-			if (edit_point.DisplayColumn == 1 && text_selection.AnchorColumn != 1)
+			try
 			{
-				text_selection.PadToColumn(text_selection.AnchorColumn);
-				text_selection.EndOfLine();
-				edit_point = text_selection.TopPoint.CreateEditPoint();
-			}
-			// Insert leaves the point after the inserted text, so the closer goes in first and the
-			// point steps back over it before the opener is inserted, leaving the point between
-			// the two.
-			edit_point.Insert(close);
-			edit_point.CharLeft();
-			edit_point.Insert(open);
-			Data data = GetData();
-			if (open == "{" && new_line_curly)
-			{
-				StringBuilder stuff = new StringBuilder();
-				EditPoint stuffer = edit_point.CreateEditPoint();
-				stuffer.StartOfLine();
-				// Copies the leading whitespace of the current line so the closing curly on the
-				// new line gets the same indent, e.g. "\t\t{" gives "\t\t}" below.
-				while (Char.IsWhiteSpace(stuffer.GetText(1)[0]))
+				if (!text_selection.IsEmpty)
+					text_selection.Delete(1);
+				// The caret sits at column 1 while the anchor is further right, as on a virtual-space
+				// blank line; padding with real whitespace first makes the pair land at the column the
+				// user sees.
+				if (edit_point.DisplayColumn == 1 && text_selection.AnchorColumn != 1)
 				{
-					stuff.Append(stuffer.GetText(1));
-					stuffer.CharRight();
+					text_selection.PadToColumn(text_selection.AnchorColumn);
+					text_selection.EndOfLine();
+					edit_point = text_selection.TopPoint.CreateEditPoint();
 				}
-				edit_point.Insert(Environment.NewLine + stuff);
-				// Moving the caret and the line edit fire events of their own; these entries make
-				// the next LineUp, LineEnd and line-change events pass through once without
-				// aborting the pending pairs.
-				data.ignore_commands.AddRange(new string[] { "Edit.LineUp", "Edit.LineEnd", "OnLineChanged" });
-				Globals.app.ExecuteCommand("Edit.LineUp", "");
-				Globals.app.ExecuteCommand("Edit.LineEnd", "");
+				// Insert leaves the point after the inserted text, so the closer goes in first and the
+				// point steps back over it before the opener is inserted, leaving the point between
+				// the two.
+				edit_point.Insert(close);
+				edit_point.CharLeft();
+				edit_point.Insert(open);
+				Data data = GetData();
+				if (open == "{" && new_line_curly)
+				{
+					StringBuilder stuff = new StringBuilder();
+					EditPoint stuffer = edit_point.CreateEditPoint();
+					stuffer.StartOfLine();
+					// Copies the leading whitespace of the current line so the closing curly on the
+					// new line gets the same indent, e.g. "\t\t{" gives "\t\t}" below.
+					while (Char.IsWhiteSpace(stuffer.GetText(1)[0]))
+					{
+						stuff.Append(stuffer.GetText(1));
+						stuffer.CharRight();
+					}
+					edit_point.Insert(Environment.NewLine + stuff);
+					// Moving the caret and the line edit fire events of their own; these entries make
+					// the next LineUp, LineEnd and line-change events pass through once without
+					// aborting the pending pairs.
+					data.ignore_commands.AddRange(new string[] { "Edit.LineUp", "Edit.LineEnd", "OnLineChanged" });
+					Globals.app.ExecuteCommand("Edit.LineUp", "");
+					Globals.app.ExecuteCommand("Edit.LineEnd", "");
+				}
+				else
+				{
+					if (space_after_brace && open == "(")
+						edit_point.Insert(" ");
+					data.ignore_commands.Add("Edit.CharLeft");
+					Globals.app.ExecuteCommand("Edit.CharLeft", "");
+				}
+				// Each entry is an {open, close} pair and the top is the innermost pending pair; skip,
+				// delete and move all check against the top only.
+				data.stack.Push(new string[] { open, close });
 			}
-			else
+			finally
 			{
-				if (space_after_brace && open == "(")
-					edit_point.Insert(" ");
-				data.ignore_commands.Add("Edit.CharLeft");
-				Globals.app.ExecuteCommand("Edit.CharLeft", "");
+				undo.End();
 			}
-			// Each entry is an {open, close} pair and the top is the innermost pending pair; skip,
-			// delete and move all check against the top only.
-			data.stack.Push(new string[] { open, close });
-			undo.End();
 			return true;			
 		}
 		bool SkipBrace(string close)

@@ -141,6 +141,7 @@ namespace SmartHelp3.AutoBracesExtension {
 			this.handle_round.Text = "&round braces";
 			this.tooltip.SetToolTip(this.handle_round, "Closing round brace will be inserted.");
 			this.handle_round.CheckedChanged += new System.EventHandler(this.Modified);
+			this.handle_round.CheckedChanged += new System.EventHandler(this.handle_round_CheckedChanged);
 			// 
 			// handle_square
 			// 
@@ -153,6 +154,7 @@ namespace SmartHelp3.AutoBracesExtension {
 			this.handle_square.Text = "s&quare braces";
 			this.tooltip.SetToolTip(this.handle_square, "Closing square brace will be inserted.");
 			this.handle_square.CheckedChanged += new System.EventHandler(this.Modified);
+			this.handle_square.CheckedChanged += new System.EventHandler(this.handle_square_CheckedChanged);
 			// 
 			// handle_curly
 			// 
@@ -165,6 +167,7 @@ namespace SmartHelp3.AutoBracesExtension {
 			this.handle_curly.Text = "&curly braces";
 			this.tooltip.SetToolTip(this.handle_curly, "Closing curly brace will be inserted.");
 			this.handle_curly.CheckedChanged += new System.EventHandler(this.Modified);
+			this.handle_curly.CheckedChanged += new System.EventHandler(this.handle_curly_CheckedChanged);
 			// 
 			// AutoBracesPage
 			// 

@@ -365,7 +365,7 @@ namespace SmartHelp3.FileLayoutExtension
 						if (tree2[i].Nodes.Count != 0 && !(Walker.IsEnum(tree2[i].ImageIndex) ^ tree2[i].IsExpanded))
 							expanded.Add(tree2[i].FullPath);
 
-						if (tree1[i].Text != tree2[i].Text || tree1[i].ImageIndex != tree2[i].ImageIndex) { equal = false; break; }
+						if (tree1[i].Text != tree2[i].Text || tree1[i].ImageIndex != tree2[i].ImageIndex) equal = false;
 					}
 				}
 			}

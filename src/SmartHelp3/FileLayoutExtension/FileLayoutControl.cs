@@ -204,7 +204,7 @@ namespace SmartHelp3.FileLayoutExtension
 		{
 			// Only mouse-driven selection navigates; keyboard arrow moves just change the
 			// highlight. Enter and the key handlers fake a ByMouse action to reach this path.
-			if((e.Action & TreeViewAction.ByMouse) != TreeViewAction.ByMouse)
+			if(e.Action != TreeViewAction.ByMouse)
 				return;
 
 			GotoNode((Walker.NodeData)e.Node.Tag);

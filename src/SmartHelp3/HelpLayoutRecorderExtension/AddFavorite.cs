@@ -261,6 +261,7 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 			this.file_ro.Size = new System.Drawing.Size(182, 20);
 			this.file_ro.TabIndex = 10;
 			this.file_ro.Text = "";
+			this.file_ro.TextChanged += new System.EventHandler(this.file_TextChanged);
 			// 
 			// expand
 			// 
@@ -599,9 +600,9 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 
 			if(type == URL.Types.MSDN)	// MSDN TYPE
 			{
-				// Each switch back to MSDN enables expand again, undoing any disable left by an
-				// earlier fetch.
-				expand.Enabled = true;
+				// Each switch back to MSDN (expand was hidden) enables expand again, undoing any
+				// disable left by an earlier fetch; other refreshes keep what the fetch set.
+				if(!expand.Visible) expand.Enabled = true;
 				expand.Visible = true;
 				file_ro.Visible = true;
 				file.Visible = false;

@@ -41,6 +41,9 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 		static extern int      TrackPopupMenu(int menu, int flags, int x, int y, 
 			int reserved, int hwnd, int reserved2);
 
+		[DllImport("user32.dll", EntryPoint="DestroyMenu")]
+		static extern bool     DestroyMenu(int menu);
+
 
 
 		HelpLayoutRecorder()
@@ -225,8 +228,11 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 			MSDN msdn = new MSDN(true);		// do not activate MSDN's main window!!!
 			// TPM_RETURNCMD makes the call return the chosen item's id instead of posting a
 			// command; 0 means nothing was chosen.
-			int selected_id = TrackPopupMenu(CreateMenu(fav.favourites, ht), TPM_RETURNCMD,
+			int menu = CreateMenu(fav.favourites, ht);
+			int selected_id = TrackPopupMenu(menu, TPM_RETURNCMD,
 				Utils.LOWORD(Win32.GetMessagePos()), Utils.HIWORD(Win32.GetMessagePos()), 0, (int)msdn.GetVCWindow(), 0);
+			// Destroying the menu destroys its submenus as well.
+			DestroyMenu(menu);
 
 			// show selected URL
 			object result;

@@ -110,14 +110,16 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 					Favourite fav = (Favourite)items[x];
 					if (fav.level == maxlevel)
 					{
-						// The prefix is stripped only after the level was read for the grouping
-						// test.
+						// Each item's prefix is stripped only after its level was read for the
+						// grouping test.
 						fav.url = fav.url.TrimStart('$');
 						int start = x + 1;
 						for (;  start < items.Count;  start++)
 						{
-							if (((Favourite)items[start]).level != maxlevel)
+							Favourite sibling = (Favourite)items[start];
+							if (sibling.level != maxlevel)
 								break;
+							sibling.url = sibling.url.TrimStart('$');
 						}
 						((Favourite)items[x-1]).children = items.GetRange(x, start-x).ToArray(typeof(Favourite)) as Favourite[];
 						// After removal, index x holds the item following the run, which is then
@@ -644,6 +646,7 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 					format.Trimming = StringTrimming.EllipsisCharacter;
 					format.FormatFlags |= StringFormatFlags.NoWrap;
 					e.Graphics.DrawString(text, font, brush, rect, format);
+					format.Dispose();
 				}
 			}
 		}
