@@ -169,9 +169,9 @@ namespace SmartHelp3 {
 			foreach ( IntStringPair obj in l )
 				str.AppendFormat( ".{0}:{1}", obj.first, StringToHex( obj.second ) );
 			
-			// On an empty layout there is nothing to strip; Remove(0,1) on an empty builder
-			// throws.
-			str.Remove( 0 , 1 );
+			// An empty layout has no leading dot to strip and gives "".
+			if ( str.Length > 0 )
+				str.Remove( 0 , 1 );
 
 			return str.ToString();
 		}
@@ -289,18 +289,10 @@ namespace SmartHelp3 {
 		/// <returns></returns>
 		public override int GetHashCode() {
 
-			int code = 0;
-
-			// Uses the same rule as Equals, text when present and position otherwise, so equal
-			// layouts hash alike whatever the level order.
-			foreach (IntStringPair i in l )  {
-				if ( i.second == null || i.second.Length == 0 )
-					code ^= i.first.GetHashCode();
-				else
-					code ^= i.second.GetHashCode();
-			}
-
-			return code;
+			// Equals matches a level by text, or by position when either text is empty, so a
+			// level equals levels at other positions (same text) and with other texts (through
+			// an empty one): only the number of levels is the same in all equal layouts.
+			return l.Count;
 		}
 
 	}

@@ -95,16 +95,16 @@ namespace SmartHelp3 {
 			internal object Read(SmartHelpExtension ext) {
 				FindField(ext.GetType());
 				if (info is FieldInfo)
-					return PerformOp(((FieldInfo)info).GetValue(ext));
-				return PerformOp(((PropertyInfo)info).GetValue(ext, null));
+					return PerformOp(((FieldInfo)info).GetValue(ext), false);
+				return PerformOp(((PropertyInfo)info).GetValue(ext, null), false);
 			}
 
 			internal void Write(SmartHelpExtension ext, object data) {
 				FindField(ext.GetType());
 				if (info is FieldInfo)
-					((FieldInfo)info).SetValue(ext, PerformOp(data));
+					((FieldInfo)info).SetValue(ext, PerformOp(data, true));
 				else
-					((PropertyInfo)info).SetValue(ext, PerformOp(data), null);
+					((PropertyInfo)info).SetValue(ext, PerformOp(data, true), null);
 			}
 
 			/// <summary>
@@ -117,11 +117,11 @@ namespace SmartHelp3 {
 			}
 
 			/// <summary>
-			/// The op is applied the same way when reading and writing. NEGATE undoes itself (true
-			/// to false to true, 5 to -5 to 5), but ADD_1 and SUB_1 do not. A value of 3 reads as 4
-			/// and is written back as 5, so a round trip through IN and OUT shifts it by 2.
+			/// The op is applied when reading and undone when writing. NEGATE undoes itself (true
+			/// to false to true, 5 to -5 to 5), and ADD_1 and SUB_1 turn their sign on writing, so
+			/// with ADD_1 a value of 3 reads as 4 and is written back as 3.
 			/// </summary>
-			private object PerformOp(object value) {
+			private object PerformOp(object value, bool write) {
 				switch (op) {
 					case OP.NOP:
 						return value;
@@ -130,9 +130,9 @@ namespace SmartHelp3 {
 						// non-bool value throws here.
 						return (value is int) ? (object)(-((int)value)) : !((bool)value);
 					case OP.ADD_1:
-						return ((int)value) + 1;
+						return ((int)value) + (write ? -1 : 1);
 					case OP.SUB_1:
-						return ((int)value) - 1;
+						return ((int)value) - (write ? -1 : 1);
 					case OP.TRIM:
 						return ((string)value).Trim();
 

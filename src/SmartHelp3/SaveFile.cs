@@ -57,8 +57,10 @@ public sealed class SaveFile : IDisposable {
 	}
     }
 
-    // finalizer -- dispose of unmanaged resources
+    // finalizer -- its thread holds neither the mutex nor the monitor that guard the file, so
+    // it releases nothing and writes nothing: a writable SaveFile never disposed is dropped
     ~SaveFile() {
+	read_only = true;
 	Dispose();
     }
     // IDesposable
@@ -74,6 +76,7 @@ public sealed class SaveFile : IDisposable {
 		// update the cache
 		cache[config_file] = new CacheEntry(File.GetLastWriteTime(config_file), root);
 	    } catch (Exception e) { MessageBox.Show("Writting configuration file '"+config_file+"' failed with following message:\n\n"+e.ToString()); }
+	    Monitor.Exit(mutex);
 	    mutex.ReleaseMutex();
 	    mutex.Close();
 	}
@@ -111,6 +114,7 @@ public sealed class SaveFile : IDisposable {
 	}
 	
 	if (read_only) {
+	    Monitor.Exit(mutex);
 	    mutex.ReleaseMutex();
 	    mutex.Close();
 	}

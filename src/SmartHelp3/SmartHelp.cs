@@ -174,7 +174,7 @@ namespace SmartHelp3
 									status = command.parent.OnQueryCommandStatus(command);
 							}
 							else
-								status = (vsCommandStatus)(ret == NULL_overridden ? null : ret);
+								status = ret == NULL_overridden ? vsCommandStatus.vsCommandStatusUnsupported : (vsCommandStatus)ret;
 
 							if(ah != null)
 								ah(command);
@@ -800,7 +800,8 @@ namespace SmartHelp3
 		private static void ReadGlobalConfig()
 		{
 			using(SaveFile f = new SaveFile(true))
-				f.GetChunk(typeof(SaveFile_GlobalConfig_1));
+				foreach(DictionaryEntry e in ((SaveFile_GlobalConfig_1)f.GetChunk(typeof(SaveFile_GlobalConfig_1))).save_files)
+					Globals.save_files[e.Key] = e.Value;
 		}
 
 		//-------------------------------------------

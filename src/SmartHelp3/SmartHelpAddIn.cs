@@ -166,7 +166,7 @@ namespace SmartHelp3
 		/// </summary>
 		public static readonly strings[] SCROLLBAR_VERTICAL = new strings[] { new strings(null, "ScrollBar", TFType.IS, true, false, 0x1, 0x1) };
 
-		public static readonly strings[] SCROLLBAR_HORIZONTAL = new strings[] { new strings(null, "ScrollBar", TFType.IS, true, false, 0x0, 0x0) };
+		public static readonly strings[] SCROLLBAR_HORIZONTAL = new strings[] { new strings(null, "ScrollBar", TFType.IS, true, false, 0x1, 0x0) };
 
 		/// <summary>
 		/// Matches windows whose text begins with this title, case-insensitive. Unlike most

@@ -64,9 +64,9 @@ namespace SmartHelp3
 
 		public InitPriorityAttribute(int priority) { this.priority = priority; }
 		public InitPriorityAttribute(RELATIVE relative, Type type) {
-			// Only extension types can anchor a relative priority; any other type raises
-			// ArgumentException.
-			if(!type.IsSubclassOf(typeof(SmartHelpExtension)))
+			// Only extension types can anchor a relative priority; any other type, or a name that
+			// resolves to none, raises ArgumentException.
+			if(type == null || !type.IsSubclassOf(typeof(SmartHelpExtension)))
 				throw new ArgumentException("SmartHelpExtension expected.", "type");
 			// This reads the anchor type's own attribute, so relative priorities chain: AFTER a
 			// type that is itself AFTER a TYPICAL type gives 256.

@@ -28,7 +28,8 @@ namespace SmartHelp3
 
 		public void End()
 		{
-			// Closes only a context this instance opened. Errors from Close are ignored.
+			// Closes only a context this instance opened, and forgets it, so a later Begin that
+			// finds another owner's context open leaves it alone. Errors from Close are ignored.
 			if (opened && Globals.app.UndoContext.IsOpen)
 				{
 					try
@@ -39,6 +40,7 @@ namespace SmartHelp3
 						{
 						}
 				}
+			opened = false;
 		}
 
 		private bool opened;

@@ -61,6 +61,16 @@ namespace SmartHelp3.Tests
 				Assert.Equal("replaced", ((NotesChunk)f.GetChunk(typeof(NotesChunk))).text);
 				Assert.Null(f.CheckIfChunkExists(typeof(Chunk)));
 			}
+
+			// One never disposed is finalized on the finalizer thread, which holds none of its
+			// locks, so it writes nothing.
+			string dropped = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".SmartHelp");
+			System.Threading.Thread thread = new System.Threading.Thread(() => new SaveFile(dropped));
+			thread.Start();
+			thread.Join();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.False(File.Exists(dropped));
 		}
 
 		[Fact]
@@ -79,8 +89,12 @@ namespace SmartHelp3.Tests
 
 			back[0].first = 5;          // same text elsewhere: still the same item
 			Assert.True(l.Equals(back));
+			back[0].first = 3; back[0].second = "";     // text on one side only: the position decides
+			Assert.True(l.Equals(back));
+			Assert.Equal(l.GetHashCode(), back.GetHashCode());
 			back[1].first = 1;          // no text: the position decides
 			Assert.False(l.Equals(back));
+			Assert.Equal("", new Layout().ToString());
 		}
 
 		[Fact]

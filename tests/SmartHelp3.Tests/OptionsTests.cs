@@ -91,6 +91,14 @@ namespace SmartHelp3.Tests
 					MapFields(page, "OUT");
 					Assert.False((bool)Get(cast, "always_available"));
 				}
+
+				// A MapTo that adds 1 shows the value one up and stores it back unchanged.
+				SmartHelpExtension autosave = Ext("AutoSave");
+				Options.MapToAttribute add_1 = new Options.MapToAttribute("autosave_period", Options.OP.ADD_1);
+				object period = Get(autosave, "autosave_period");
+				Assert.Equal((int)period + 1, Call(add_1, "Read", autosave));
+				Call(add_1, "Write", autosave, Call(add_1, "Read", autosave));
+				Assert.Equal(period, Get(autosave, "autosave_period"));
 			}
 			finally
 			{

@@ -72,11 +72,11 @@ namespace SmartHelp3.Setup
 									'"' + Path.Combine((string) rk.GetValue("sdkInstallRoot", ""), @"bin\gacutil.exe") + '"',
 									"/i " + '"' + main_dll + '"');
 								psi.WindowStyle = ProcessWindowStyle.Hidden;
-								Process process = Process.Start(psi);
 								// Polling blocks until the tool exits, so ngen runs only after the
 								// assembly is in the cache.
-								while(!process.HasExited)
-									Thread.Sleep(100);
+								using(Process process = Process.Start(psi))
+									while(!process.HasExited)
+										Thread.Sleep(100);
 							}
 						}
 						catch {}
@@ -94,9 +94,9 @@ namespace SmartHelp3.Setup
 								'"' + Path.Combine(sb.ToString(), "ngen.exe") + '"',
 								'"' + main_dll + '"');
 							psi.WindowStyle = ProcessWindowStyle.Hidden;
-							Process process = Process.Start(psi);
-							while(!process.HasExited)
-								Thread.Sleep(100);
+							using(Process process = Process.Start(psi))
+								while(!process.HasExited)
+									Thread.Sleep(100);
 						}
 						catch {}
 					}
@@ -148,9 +148,9 @@ namespace SmartHelp3.Setup
 							'"' + Path.Combine(sb.ToString(), "ngen.exe") + '"',
 							"/delete " + Path.GetFileNameWithoutExtension(main_dll));
 						psi.WindowStyle = ProcessWindowStyle.Hidden;
-						Process process = Process.Start(psi);
-						while(!process.HasExited)
-							Thread.Sleep(100);
+						using(Process process = Process.Start(psi))
+							while(!process.HasExited)
+								Thread.Sleep(100);
 					}
 					catch {}
 
@@ -162,9 +162,9 @@ namespace SmartHelp3.Setup
 								'"' + Path.Combine((string) rk.GetValue("sdkInstallRoot", ""), @"bin\gacutil.exe") + '"',
 								"/u " + Path.GetFileNameWithoutExtension(main_dll));
 							psi.WindowStyle = ProcessWindowStyle.Hidden;
-							Process process = Process.Start(psi);
-							while(!process.HasExited)
-								Thread.Sleep(100);
+							using(Process process = Process.Start(psi))
+								while(!process.HasExited)
+									Thread.Sleep(100);
 						}
 					}
 					catch {}

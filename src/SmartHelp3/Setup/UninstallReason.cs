@@ -238,8 +238,11 @@ namespace SmartHelp3.Setup
 			text = text.Replace("?", "<qm>");
 			// special characters
 			text = text.Replace("\t", "    ");
-			// Spaces and line breaks are percent-encoded by hand. "a b\r\n" becomes "a%20b%0D%0A".
-			// Tabs become four spaces first, so they end up as %20 too.
+			// Percent signs, hashes, spaces and line breaks are percent-encoded by hand, the percent
+			// signs first. "a b\r\n" becomes "a%20b%0D%0A". Tabs become four spaces first, so they
+			// end up as %20 too.
+			text = text.Replace("%", "%25");
+			text = text.Replace("#", "%23");
 			text = text.Replace(" ", "%20");
 			text = text.Replace("\x0D", "%0D");
 			text = text.Replace("\x0A", "%0A");
