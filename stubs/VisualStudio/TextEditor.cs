@@ -516,13 +516,14 @@ namespace VisualStudio
 		/// <summary>
 		/// Replaces each match of the pattern in the selection; with vsFindOptionsRegularExpression
 		/// the pattern is in Visual Studio's syntax, of whose shorthands the add-in sends :i (an
-		/// identifier). No tagged expressions are given back.
+		/// identifier), &lt; (a word's start) and ~(X) (no match where X follows). No tagged
+		/// expressions are given back.
 		/// </summary>
 		public bool ReplacePattern(string Pattern, string Replace, int vsFindOptionsValue, ref TextRanges Tags)
 		{
 			vsFindOptions options = (vsFindOptions)vsFindOptionsValue;
 			string pattern = (options & vsFindOptions.vsFindOptionsRegularExpression) != 0
-				? Pattern.Replace(":i", "[a-zA-Z_$][a-zA-Z0-9_$]*") : Regex.Escape(Pattern);
+				? Pattern.Replace(":i", "[a-zA-Z_$][a-zA-Z0-9_$]*").Replace("<", @"\b").Replace("~(", "(?!") : Regex.Escape(Pattern);
 			RegexOptions regex_options = (options & vsFindOptions.vsFindOptionsMatchCase) != 0 ? RegexOptions.None : RegexOptions.IgnoreCase;
 			int top = TopPoint.pos, bottom = BottomPoint.pos;
 			MatchCollection matches = Regex.Matches(Parent.GetText(top, bottom), pattern, regex_options);

@@ -233,7 +233,7 @@ namespace Shapes
 @"			return Math.PI * radius * radius;
 		}
 		public override string Describe(string prefix, int width) {
-			return ((Shape)this).Describe(prefix, width);
+			return base.Describe(prefix, width);
 		}
 	}", doc.Text);
 			}

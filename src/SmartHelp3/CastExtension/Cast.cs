@@ -116,10 +116,15 @@ namespace SmartHelp3.CastExtension
 					// The prefix goes in at the top and the suffix at the bottom edit point. The
 					// end point stays after the selected text when the prefix is inserted before
 					// it.
-					start.Insert(dialog.prefix);
-					end.Insert(dialog.suffix);
-
-					undo.End();
+					try
+					{
+						start.Insert(dialog.prefix);
+						end.Insert(dialog.suffix);
+					}
+					finally
+					{
+						undo.End();
+					}
 				}
 			}
 		}

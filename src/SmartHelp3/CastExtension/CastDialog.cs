@@ -435,6 +435,7 @@ namespace SmartHelp3.CastExtension
 			this.Name = "CastDialog";
 			this.ShowInTaskbar = false;
 			this.Text = "Cast";
+			this.Load += new System.EventHandler(this.CastDialog_Load);
 			this.ResumeLayout(false);
 		}
 		#endregion

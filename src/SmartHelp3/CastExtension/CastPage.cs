@@ -248,7 +248,8 @@ namespace SmartHelp3.CastExtension
 
 		private void casts_AfterLabelEdit(object sender, LabelEditEventArgs e)
 		{
-			e.CancelEdit = false;
+			// A blank name is refused; a null label means the text was left unchanged.
+			e.CancelEdit = e.Label != null && e.Label.Trim().Length == 0;
 			Modified();
 		}
 

@@ -174,6 +174,10 @@ namespace SmartHelp3.OverrideExtension
 									foreach ( string name in parent_element.FullName.Split(new char[] {'.', ':', '-', '>'}) ) {
 										if ( name.Length == 0 )
 											continue;
+										// The previous part was not found or has no members, so
+										// the path ends there.
+										if ( root_elements == null )
+											break;
 										CodeElements ces = root_elements;
 										root_elements = null;
 										foreach ( CodeElement el in ces ) {

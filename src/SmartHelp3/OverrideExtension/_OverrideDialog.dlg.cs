@@ -211,12 +211,12 @@ namespace SmartHelp3.OverrideExtension
 							EnvDTE.EditPoint ep = func.StartPoint.CreateEditPoint();
 
 							// virtual/override
-							bool cpp = (func.Language == "{B5E9BD34-6D3E-4B5D-925E-8A43B79820B4}");
+							bool cs = (func.Language == "{B5E9BD34-6D3E-4B5D-925E-8A43B79820B4}");
 							// The body line is indented one tab width past the column where the
 							// function starts.
 							int indent = ep.DisplayColumn + ((short)Globals.app.get_Properties("TextEditor", "PlainText").Item("TabSize").Value);
 							ep.WordRight();
-							ep.Insert(cpp == true ? "override " : "virtual ");
+							ep.Insert(cs == true ? "override " : "virtual ");
 
 							// <LF><indent>
 							ep.EndOfLine();
@@ -228,9 +228,9 @@ namespace SmartHelp3.OverrideExtension
 								ep.Insert("return ");
 							}
 
-							// Casts this to the base type so the call goes to the base version,
-							// for example "((Base)this)::Foo(a, b);".
-							ep.Insert("((" + (link.third as EnvDTE.CodeType).FullName + ")this)" + (cpp == true ? "." : "::") + f.Name + "(");
+							// Calls the base version without virtual dispatch, for example
+							// "base.Foo(a, b);" in C# and "Base::Foo(a, b);" in C++.
+							ep.Insert((cs == true ? "base." : (link.third as EnvDTE.CodeType).FullName + "::") + f.Name + "(");
 							for (int j = 1; j <= f.Parameters.Count; j++)
 							{
 								if (j > 1)
@@ -265,8 +265,8 @@ namespace SmartHelp3.OverrideExtension
 								ts.EndOfLine(true);
 								EnvDTE.TextRanges tr = null;
 								// Removes the namespace qualifiers over the two lines from the
-								// start of the method.
-								ts.ReplacePattern(@":i[.]", "", (int)EnvDTE.vsFindOptions.vsFindOptionsRegularExpression, ref tr);
+								// start of the method, but not the "base." of the call.
+								ts.ReplacePattern(@"<~(base[.]):i[.]", "", (int)EnvDTE.vsFindOptions.vsFindOptionsRegularExpression, ref tr);
 							}
 						}
 						finally
@@ -275,8 +275,11 @@ namespace SmartHelp3.OverrideExtension
 						}
 					}
 				}
-				catch
+				catch (System.Exception ex)
 				{
+					// Overrides already added stay, the failed one's partial edit is its own undo
+					// step, and the user is told why the rest were not added.
+					System.Windows.Forms.MessageBox.Show(this, ex.Message, Text);
 				}
 				finally
 				{

@@ -587,9 +587,17 @@ namespace SmartHelp3.SmallCommandsExtension
 		private void use_themes_CheckedChanged(object sender, System.EventArgs e)
 		{
 			// The argument is inverted: checking the box plants the manifest, unchecking removes
-			// it. The change only applies after a restart, hence the label.
+			// it. The change only applies after a restart, hence the label. When the manifest
+			// can't be written or removed, the box goes back to what is on disk and the label
+			// stays as it was.
+			bool label = use_themes_label.Visible;
 			PlantManifest(!use_themes.Checked);
 			use_themes_label.Visible = true;
+			if(use_themes.Checked != IsManifestPresent())
+			{
+				use_themes.Checked = !use_themes.Checked;
+				use_themes_label.Visible = label;
+			}
 		}
 
 		private static bool IsManifestPresent()

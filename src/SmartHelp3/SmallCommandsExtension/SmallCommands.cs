@@ -599,8 +599,9 @@ namespace SmartHelp3.SmallCommandsExtension {
 			TextDocument text = document.Object("TextDocument") as TextDocument;
 			if(text == null)
 				return;
-			// Generate the file's GUID-based protection code.
-			string code = (document.Name.Replace('.', '_') + "__" + Guid.NewGuid().ToString() + "__INCLUDED_").Replace('-', '_').ToUpper();
+			// Generate the file's GUID-based protection code; every character that can't be in a
+			// macro name (the dots, the GUID's hyphens, spaces in the file name) becomes '_'.
+			string code = System.Text.RegularExpressions.Regex.Replace(document.Name + "__" + Guid.NewGuid().ToString() + "__INCLUDED_", "[^A-Za-z0-9_]", "_").ToUpper();
 			Undo undo = new Undo().Begin("OneTimeInclude");
 			try {
 				EditPoint start = text.StartPoint.CreateEditPoint();

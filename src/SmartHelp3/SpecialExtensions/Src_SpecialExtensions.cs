@@ -60,8 +60,8 @@ namespace SmartHelp3.SpecialExtensions {
 		public CommandInvocations() {
 			base_stats = new Statistics();
 			eldanix.RegistryStore.Restore(base_stats);
-			// Restore can leave the array null when nothing is stored yet. The rest of the class
-			// reads stats.Length without checking.
+			// Restore keeps the empty array when nothing is stored yet, but sets null where "null"
+			// is stored. The rest of the class reads stats.Length without checking.
 			if (base_stats.stats == null) base_stats.stats = new Statistics.Stat[0];
 		}
 

@@ -571,7 +571,6 @@ namespace SmartHelp3.StartupExtension {
 					command.BackColor = textbox_back;
 					command.ForeColor = textbox_fore;
 				}
-				selected.command = command.Text;
 				UpdateCurrentItem();
 				Modified();
 			} else {

@@ -316,8 +316,9 @@ namespace SmartHelp3.SpecialExtensions.KeyBinderExtension
 						// Setting Bindings replaces every binding of the command with this single
 						// global one; a rejected key is ignored.
 						command.Bindings = "Global::" + i;
-						// Refreshes the boxes to show the new binding; the shared lookup cache is
-						// not rebuilt here.
+						// The shared lookup cache is dropped so that the boxes, refreshed here,
+						// show the new binding.
+						parent.parent.getkeybindings_cache = null;
 						hotkey_HotkeyChanged();
 					} catch {}
 				}

@@ -213,12 +213,13 @@ namespace SmartHelp3.SpecialExtensions.ReportBugsExtension {
 			//     '%'      '%25'           '%'            '\t'       '%09'          n/a
 			//     '='      '%3D'           '&eq'          ' '        '%20'          +/%20"
 
-			string str = MakeReport().Replace ("&","<amp>").Replace ("=","<eq>").Replace ("?","<qm>")
+			string str = MakeReport().Replace ("%","%25").Replace ("#","%23").Replace ("&","<amp>").Replace ("=","<eq>").Replace ("?","<qm>")
 				.Replace ("\t","    ").Replace (" ","%20").Replace ("\r","%0D").Replace ("\n","%0A");
 
-			// The body above is escaped in a fixed order. '&', '=' and '?' become placeholders so
-			// they cannot end the body or start a parameter. Tabs become four spaces before spaces
-			// become "%20", and line breaks become "%0D%0A".
+			// The body above is escaped in a fixed order. '%' and '#' are escaped first, so the
+			// escapes added after them stay intact and no '#' cuts the body off. '&', '=' and '?'
+			// become placeholders so they cannot end the body or start a parameter. Tabs become
+			// four spaces before spaces become "%20", and line breaks become "%0D%0A".
 			string url = "mailto:"
 				+ "support@helpdesk.example" + "?"
 				+ "subject=" + "bug-report-form%20form" + "&"
