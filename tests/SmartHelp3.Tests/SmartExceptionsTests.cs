@@ -107,12 +107,13 @@ namespace SmartHelp3.Tests
 				host.Dte.Solution.Open(sln);
 				host.Open(cs);
 				Assert.True(Throw(host.Dte.Debugger, cs, 4, io));
-				Assert.False(Throw(host.Dte.Debugger, cs, 6, "System.ArgumentException"));
+				// In a frame without a function name, with a description.
+				Assert.False(host.Dte.Debugger.ThrowException(cs, 6, "", "Common Language Runtime Exceptions", "System.ArgumentException", 0, "Bad", true));
 
 				VisualStudio.Window window = Show(host, "SmartHelp3.SHSmartExceptionsHistory", "SmartExceptions History");
 				ListView list = Find<ListView>(window, "list");
 				Assert.Equal(new[] { "1.|System.IO.IOException (Common Language Runtime Exceptions)|yes|continued|Program.Main|line 4 in document a.cs",
-					"2.|System.ArgumentException (Common Language Runtime Exceptions)|yes|broken|Program.Main|line 6 in document a.cs" },
+					"2.|System.ArgumentException (Common Language Runtime Exceptions)|yes|broken||line 6 in document a.cs" },
 					list.Items.Cast<ListViewItem>().Select(i => string.Join("|", new[] { 0, 1, 5, 6, 7, 8 }.Select(c => i.SubItems[c].Text))));
 
 				foreach (ListViewItem item in list.Items)
@@ -122,7 +123,7 @@ namespace SmartHelp3.Tests
 				Assert.Equal(5, table.Length);
 				Assert.StartsWith("+---", table[0]);
 				Assert.Matches(@"^\| 1\. +\| System\.IO\.IOException \(Common Language Runtime Exceptions\) +\| 0 +\|.*\| continued +\| Program\.Main +\| line 4 in document a\.cs +\|", table[1]);
-				Assert.Matches(@"^\| 2\. +\|.*\| broken +\|", table[3]);
+				Assert.Matches(@"^\| 2\. +\|.*\| broken +\| +\| line 6 in document a\.cs +\| Bad +\|$", table[3]);
 
 				// A double-click on a line jumps to its line: the caret at its start, the line selected.
 				list.SelectedItems.Clear();
@@ -146,7 +147,7 @@ namespace SmartHelp3.Tests
 			string dir = NewFolder();
 			string sln = Write(dir, "s.sln", "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"p\", \"p.csproj\", \"{6A1D4B2E-0000-0000-0000-000000000001}\"\nEndProject\n");
 			Write(dir, "p.csproj", "<VisualStudioProject>\n<CSHARP>\n<Files>\n<Include>\n<File RelPath = \"a.cs\" BuildAction = \"Compile\" />\n<File RelPath = \"b.cs\" BuildAction = \"Compile\" />\n</Include>\n</Files>\n</CSHARP>\n</VisualStudioProject>\n");
-			string a = Write(dir, "a.cs", "class Program\n{\n}\n"), b = Write(dir, "b.cs", "class Other\n{\n}\n");
+			string a = Write(dir, "a.cs", "namespace N\n{\nclass Program\n{\n}\n}\n"), b = Write(dir, "b.cs", "namespace N\n{\nclass Other\n{\n}\n}\n");
 			Host host = Host.Start(new Connect());
 			try
 			{
@@ -165,23 +166,30 @@ namespace SmartHelp3.Tests
 				tree.SelectedNode = Node(Node(clr.Nodes, "system.io").Nodes, io.ToLower());
 				Menu(tree.ContextMenu, "&Add ->").PerformClick();
 				Find<TextBox>(window, "exception_name").Text = io;
-				// The class chooser lists the classes of the project's files; choosing one fills the class box.
+				// The class chooser lists the classes of the project's files, with their icons, under the namespace
+				// they share; choosing one fills the class box.
 				Find<RadioButton>(window, "in_class").Checked = true;
 				Func<Exception> chosen = OnDialog("ChooseObject", form =>
 				{
 					TreeView classes = (TreeView)form.Controls.Find("tree", true).Single();
-					Assert.Equal(new[] { "Other", "Program" }, classes.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(n => n));
-					classes.SelectedNode = Node(classes.Nodes, "other");
+					Assert.Equal(80, classes.ImageList.Images.Count);
+					TreeNode n = Node(classes.Nodes, "n");
+					Assert.Equal(new[] { "Other", "Program" }, n.Nodes.Cast<TreeNode>().Select(c => c.Text).OrderBy(c => c));
+					classes.SelectedNode = Node(n.Nodes, "other");
 					((Button)form.Controls.Find("select", true).Single()).PerformClick();
 				});
 				Find<Button>(window, "choose_class").PerformClick();
 				Assert.Null(chosen());
-				Assert.Equal("Other", Find<TextBox>(window, "classname").Text);
+				Assert.Equal("N.Other", Find<TextBox>(window, "classname").Text);
 				Find<RadioButton>(window, "in_function").Checked = true;
 				Find<TextBox>(window, "functionname").Text = "Program.Read";
 				Find<ComboBox>(window, "break_or_continue").SelectedIndex = 0;
 				Find<Button>(window, "add_exception").PerformClick();
 				Find<RadioButton>(window, "in_file").Checked = true;
+				// The file chooser (a form with no name on Mono) opens while the rule names no file yet.
+				Func<Exception> browsed = OnDialog("", form => Assert.Equal("Select source file", form.Text));
+				Find<Button>(window, "choose_file").PerformClick();
+				Assert.Null(browsed());
 				Find<TextBox>(window, "filename").Text = a;
 				Find<ComboBox>(window, "break_or_continue").SelectedIndex = 1;
 				CheckedListBox rules = Find<CheckedListBox>(window, "exceptions_list");
@@ -202,6 +210,13 @@ namespace SmartHelp3.Tests
 				Assert.Equal(new[] { "continued", "broken", "broken" }, history.Items.Cast<ListViewItem>().Select(i => i.SubItems[6].Text));
 				Assert.True(Throw(debugger, a, 2, io));
 				Assert.False(ThrowIn(debugger, a, "Program.Read"));
+
+				// The file rule, turned off and selected, stays off when a file's block adds a selection rule.
+				rules.SelectedIndex = 1;
+				rules.SetItemChecked(1, false);
+				host.Open(Write(dir, "c.cs", "// #continue_on_exception System.ArgumentException\n// #end_exception System.ArgumentException\n"));
+				Assert.Equal(4, rules.Items.Count);
+				Assert.False(Throw(debugger, a, 2, io));
 			}
 			finally
 			{

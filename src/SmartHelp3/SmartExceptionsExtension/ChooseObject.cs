@@ -79,6 +79,8 @@ namespace SmartHelp3.SmartExceptionsExtension
 
 			RegistryStore.Restore(this);
 
+			InitializeComponent();
+
 			ImageListBugWorkaround.Fix(image_list, components,
 				new AssociatedImage(tree, "...FileLayoutIcons_00_Event.bmp"),
 				new AssociatedImage(null, "...FileLayoutIcons_01_Namespace.bmp"),
@@ -161,8 +163,6 @@ namespace SmartHelp3.SmartExceptionsExtension
 				new AssociatedImage(null, "...FileLayoutIcons_78_Union.bmp"),
 				new AssociatedImage(null, "...FileLayoutIcons_79_ProjectItem.bmp")
 			);
-
-			InitializeComponent();
 
 			layout.SelectedIndex = (int)tree_layout;
 
@@ -411,6 +411,9 @@ namespace SmartHelp3.SmartExceptionsExtension
 							TreeNode[] tmp2 = new TreeNode[s.Nodes.Count];
 							s.Nodes.CopyTo(tmp2, 0);
 							MergeNodes(ref tmp1, tmp2, name);
+							// tmp1 holds the existing children too, so they are taken out before
+							// the merged set goes back in.
+							((TreeNode) result[j]).Nodes.Clear();
 							((TreeNode) result[j]).Nodes.AddRange(tmp1);
 							to_add = false;
 						}

@@ -99,9 +99,9 @@ namespace SmartHelp3.SmartExceptionsExtension {
 
 			browser.Navigate(new HtmlBrowser.Guide(this, "...DebugExceptionsInfo.html"));
 
-			// The button gets focus after the browser is filled, so Enter and Esc close the note
-			// rather than acting in the page.
-			OKbutton.Focus();
+			// The button is the active control, so it has focus when the note shows and Enter and
+			// Esc close the note rather than acting in the page.
+			ActiveControl = OKbutton;
 		}
 
 		protected override void Dispose(bool disposing) {

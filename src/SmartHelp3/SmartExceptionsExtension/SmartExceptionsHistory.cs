@@ -47,14 +47,15 @@ namespace SmartHelp3.SmartExceptionsExtension {
 				if (left == null || right == null) { return 0; }
 				
 				switch (column) {
-				case 0: case 2: case 4:
+				case 0: case 2: case 3: case 4:
 					// Columns 0, 2 and 4 hold the number (e.g. "12."), the code and the thread id,
 					// so they compare numerically after the trailing dot is stripped; int.Parse
-					// throws if the text is not a plain integer.
-					return int.Parse(left.SubItems [column].Text.TrimEnd ('.')) - int.Parse(right.SubItems [column].Text.TrimEnd ('.'));
+					// throws if the text is not a plain integer. The time (3) compares by the
+					// number, which counts the lines in the order they came.
+					int c = column == 3 ? 0 : column;
+					return int.Parse(left.SubItems [c].Text.TrimEnd ('.')) - int.Parse(right.SubItems [c].Text.TrimEnd ('.'));
 				default:
-					// All other columns, including time, compare as case-insensitive text, so
-					// "9:05:01" sorts after "10:00:00".
+					// All other columns compare as case-insensitive text.
 					return CaseInsensitiveComparer.Default.Compare(left.SubItems [column].Text, right.SubItems [column].Text);
 				}
 			}
@@ -373,8 +374,8 @@ namespace SmartHelp3.SmartExceptionsExtension {
 					}
 				}
 			}
-			catch {
-				// Error writing to file
+			catch (Exception e) {
+				MessageBox.Show("Exporting the list failed with following message:\n\n" + e.Message);
 			}
 		}
 
@@ -444,11 +445,12 @@ namespace SmartHelp3.SmartExceptionsExtension {
 		}
 
 		internal ListViewItem AddItem (string exception, int code, int threadid, string handled, string action, string function, string filename, string description) {
+			DateTime now = DateTime.Now;
 			ListViewItem item = new ListViewItem (new string[] {
 				(++last_no).ToString () + ".",
 				exception,
 				code.ToString (),
-				DateTime.Now.ToLongTimeString () + "." + DateTime.Now.Millisecond.ToString ("d03"),
+				now.ToLongTimeString () + "." + now.Millisecond.ToString ("d03"),
 				threadid.ToString (),
 				handled,
 				action,
@@ -494,11 +496,12 @@ namespace SmartHelp3.SmartExceptionsExtension {
 			foreach (ListViewItem item in col) {
 				// replace spaces with actual text
 				string line = header_space;
+				int start = 0;
 				for (int i = 0; i < columns; i++) {
-					// Each cell replaces the first run of "| " plus enough blanks for its text, so
-					// cells fill left to right; it relies on every width exceeding the text length
-					// by at least 3.
-					int index = line.IndexOf ("| " + new string (' ', item.SubItems [i].Text.Length));
+					// Each cell replaces the "| " that starts its own column plus enough blanks for
+					// its text; it relies on every width exceeding the text length by at least 3.
+					int index = line.IndexOf ("| " + new string (' ', item.SubItems [i].Text.Length), start);
+					start += widths [i];
 					// A cell that no longer fits is skipped and leaves its space blank.
 					if (index != -1) {
 						line = line.Remove (index, item.SubItems [i].Text.Length + 2);

@@ -1129,25 +1129,22 @@ namespace SmartHelp3.SmartExceptionsExtension
 		//
 		private void exceptions_list_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
 		{
-			// This uses the selected item, not e.Index. A check change on an item other than the
-			// selected one would be applied to the selected rule.
-			if( exceptions_list.SelectedIndex != -1 )
-			{
-				ExceptionData2 data = exceptions_list.SelectedItem as ExceptionData2;
+			// The item whose check changes, which need not be the selected one (AddListItem checks
+			// a new selection rule without selecting it).
+			ExceptionData2 data = exceptions_list.Items[ e.Index ] as ExceptionData2;
 
-				if( data != null )
-				{
-					// Selection rules cannot be unchecked: the new value is forced back to
-					// Checked. The separator string is not an ExceptionData2, so it is forced to
-					// Unchecked.
-					if( data.scope != SCOPE.SELECTION )
-						data.enabled = e.NewValue != CheckState.Unchecked;
-					else
-						e.NewValue = CheckState.Checked;
-				}
+			if( data != null )
+			{
+				// Selection rules cannot be unchecked: the new value is forced back to
+				// Checked. The separator string is not an ExceptionData2, so it is forced to
+				// Unchecked.
+				if( data.scope != SCOPE.SELECTION )
+					data.enabled = e.NewValue != CheckState.Unchecked;
 				else
-					e.NewValue = CheckState.Unchecked;	// separator
+					e.NewValue = CheckState.Checked;
 			}
+			else
+				e.NewValue = CheckState.Unchecked;	// separator
 		}
 
 		// 'Set attributes' button event.
@@ -1457,9 +1454,9 @@ namespace SmartHelp3.SmartExceptionsExtension
 		{
 			if( current_exception != null )
 			{
-				// GetDirectoryName returns null for a root path or an empty string, which is why
-				// both results are checked.
-				string initial_dir_str = Path.GetDirectoryName( filename.Text );
+				// A blank box names no folder (GetDirectoryName throws for it), and GetDirectoryName
+				// returns null for a root path, which is why both results are checked.
+				string initial_dir_str = filename.Text.Trim().Length > 0 ? Path.GetDirectoryName( filename.Text ) : null;
 				string filename_str = Path.GetFileName( filename.Text );
 
 				using( OpenFileDialog ofd = new OpenFileDialog() )
@@ -1479,6 +1476,7 @@ namespace SmartHelp3.SmartExceptionsExtension
 
 					if( ofd.ShowDialog() == DialogResult.OK )
 						filename.Text = Path.Combine( ofd.InitialDirectory, ofd.FileName );
+					open_file_dialog_filter_index = ofd.FilterIndex;
 				}
 			}
 		}
@@ -2023,7 +2021,7 @@ namespace SmartHelp3.SmartExceptionsExtension
 				dont_log.Checked = false;
 
 				capture_vars.Enabled = false;
-				capture_vars.Enabled = false;
+				capture_vars.Checked = false;
 
 				break_or_continue.Enabled = false;
 				// Index 1 is "Continue in", matching the ExceptionData2 default state.
