@@ -26,6 +26,7 @@ namespace eldanix
             // The shapes depend on the client size, so any resize has to repaint the whole
             // control.
             this.Invalidate();
+            base.OnResize(e);
         }
 
         // Handles painting events on the control
@@ -119,15 +120,14 @@ namespace eldanix
 
                         case Primitive.SUNK_RECTANGLE:
                             ControlPaint.DrawBorder3D(pe.Graphics, r, Border3DStyle.Sunken);
-                            // The 3D border is two pixels wide, so this one-pixel inset leaves the
-                            // fill overlapping its inner edge.
-                            r.Inflate(-1, -1);
+                            // The 3D border is two pixels wide, so the fill is inset by two.
+                            r.Inflate(-2, -2);
                             pe.Graphics.FillRectangle(b_fill, r);
                             break;
 
                         case Primitive.ETCHED_RECTANGLE:
-                            ControlPaint.DrawBorder3D(pe.Graphics, r, Border3DStyle.Raised);
-                            r.Inflate(-1, -1);
+                            ControlPaint.DrawBorder3D(pe.Graphics, r, Border3DStyle.Etched);
+                            r.Inflate(-2, -2);
                             pe.Graphics.FillRectangle(b_fill, r);
                             break;
 
@@ -220,7 +220,7 @@ namespace eldanix
 
         [
         Category("Appearance"),
-        DefaultValue(typeof(Color), "255, 0, 0"),
+        DefaultValue(typeof(Color), "White"),
         Description("A color the primitive will be filled with.")
         ]
         public Color FillColor

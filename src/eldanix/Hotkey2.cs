@@ -202,10 +202,10 @@ namespace eldanix
 				default:
 					// Unsupported keys are not affected
 					object temp;
-					// Keys missing from this control's own keymappings copy are ignored, so
-					// removing an entry from it disables that key here without touching other
-					// instances.
-					if(!myHashtable.Get(keymappings, key, out temp))
+					// A read-only control ignores every key. Keys missing from this control's own
+					// keymappings copy are ignored, so removing an entry from it disables that key
+					// here without touching other instances.
+					if(box.ReadOnly || !myHashtable.Get(keymappings, key, out temp))
 						break;
 					string key_char = (string)temp;
 					
@@ -227,9 +227,9 @@ namespace eldanix
 					}
 
 					// Appends only when not overwriting and the caret is past the head. With two
-					// hotkeys and the caret at the very end, the second hotkey is replaced, so a
-					// sequence never grows past two entries; a caret at the head always starts
-					// over with one hotkey.
+					// hotkeys, a click on the second selects it and the key replaces it, while a
+					// caret at the very end or at the head starts over with one hotkey, so a
+					// sequence never grows past two entries.
 					if(!overwrite && box.SelectionStart != 0
 						&& (sequence.Length <= 1 || box.SelectionStart != value.Length)) // allows sequence = [key1][key2|]
 						sequence = new Hotkey[]{sequence[0], hotkey};
@@ -237,7 +237,7 @@ namespace eldanix
 						sequence = new Hotkey[]{hotkey};
 
 					// Leaving the caret at the end lets the next key press add a second hotkey, or
-					// replace the second one.
+					// start over after two.
 					Update(SelectionPosition.BACK);
 					OnHotkeyChanged();
 
@@ -569,10 +569,9 @@ namespace eldanix
 			}
 			set{
 				Parse(value);
-				// The box shows the caller's text as given, not the text rebuilt from the parsed
-				// sequence, so the box and value can differ when the text was only partly
-				// understood.
-				box.Text = value;
+				// The box shows the text rebuilt from the parsed sequence, so text that was only
+				// partly understood shows as the hotkeys that were kept.
+				box.Text = this.value;
 				OnHotkeyChanged();
 			}
 		}

@@ -352,8 +352,9 @@ namespace eldanix
 
 		public MultiSet( MultiSet parent )
 		{
-			// Copies the table, so the new set can change without touching the parent.
-			map = new Hashtable( parent.map );
+			// Copies the table with its hash provider and comparer, so the new set can change
+			// without touching the parent.
+			map = ( Hashtable )parent.map.Clone( );
 			count = parent.count;
 			count_unique = parent.count_unique;
 		}
@@ -364,12 +365,21 @@ namespace eldanix
 		{
 			MultiSet a = obj as MultiSet;
 
-			return a != null && map.Equals( a.map );
+			if( a == null || a.count_unique != count_unique )
+				return false;
+
+			// As many keys in both, and each of these held as many times in the other.
+			foreach( DictionaryEntry de in map )
+				if( a.HowMany( de.Key ) != ( int )de.Value )
+					return false;
+
+			return true;
 		}
 
 		public override int GetHashCode( )
 		{
-			return map.GetHashCode( );
+			// Equal sets hold the same total, whatever their tables.
+			return count;
 		}
 
 		#endregion
@@ -417,8 +427,8 @@ namespace eldanix
 				throw new ArgumentOutOfRangeException( "index" );
 			if( array.Rank != 1 )
 				throw new ArgumentException( "Array is multidimensional.", "array" );
-			if( index >= array.Length )
-				throw new ArgumentException( "Index is equal to or greater than the length of array.", "index" );
+			if( index > array.Length )
+				throw new ArgumentException( "Index is greater than the length of array.", "index" );
 			// Uses the total count, or the number of distinct keys for a unique copy, e.g. {a:2,
 			// b:1} needs 3 or 2 slots.
 			if( index + ( unique ? count_unique : count ) > array.Length )
@@ -672,7 +682,9 @@ namespace eldanix
 				Swap( ref left, ref right );
 			}
 
-			MultiSet ret = new MultiSet( );
+			// An emptied copy keeps the left set's hash provider and comparer.
+			MultiSet ret = new MultiSet( left );
+			ret.Clear( );
 
 			foreach( DictionaryEntry de in left.map )
 			{
@@ -698,7 +710,9 @@ namespace eldanix
 				Swap( ref left, ref right );
 			}
 
-			MultiSet ret = new MultiSet( );
+			// An emptied copy keeps the left set's hash provider and comparer.
+			MultiSet ret = new MultiSet( left );
+			ret.Clear( );
 
 			foreach( DictionaryEntry de in left.map )
 				if( right.Contains( de.Key ) )

@@ -24,7 +24,8 @@ namespace eldanix {
 	public sealed class RegistryPathAttribute : System.Attribute {
 		/// <summary>
 		/// INCOMPLETE builds on the declaring type or the default root. SUCK_TARGET_NAME ends the
-		/// path with the type's name. APPEND_NAMESPACES inserts the namespace for top-level types.
+		/// path with the type's name. APPEND_NAMESPACES inserts the namespace after the hive of a
+		/// full path, or after the default root for top-level types.
 		/// </summary>
 		[FlagsAttribute]
 		enum Type { INCOMPLETE=1, SUCK_TARGET_NAME=2, APPEND_NAMESPACES=4 }
@@ -111,8 +112,11 @@ namespace eldanix {
 						str_arr[0] += @"\" + type.Namespace.Replace('.', '\\');
 				}
 			}
-			else // if not, form path and append to it
+			else { // if not, form path and append to it
 				str_arr = new String[] { hive.ToString() };
+				if ((this.type & Type.APPEND_NAMESPACES) != 0 && type.Namespace != null && type.Namespace != "")
+					str_arr[0] += @"\" + type.Namespace.Replace('.', '\\');
+			}
 
 			string real_path = (this.type & Type.SUCK_TARGET_NAME) != 0 ? type.Name : path;
 			// if retry attributes exist
@@ -130,7 +134,7 @@ namespace eldanix {
 			for(int i = 0 ; i < str_arr.Length ; i++)
 				str_arr[i] += @"\" + real_path;
 			// Keyed by full name; the paths are computed once per type.
-			cache[type.FullName] = str_arr;
+			lock (cache) cache[type.FullName] = str_arr;
 			return str_arr;
 		}
 	}
@@ -185,7 +189,7 @@ namespace eldanix {
 					arr.Add(attr);
 				}
 			}
-			cache[type] = arr;
+			lock (cache) cache[type] = arr;
 			return arr;
 		}
 

@@ -125,8 +125,9 @@ namespace eldanix
 					{
 						// Wider and floating types are saved as text written with the current
 						// culture, and the restore side parses them with the current culture too,
-						// so a culture change between runs can cause a FormatException.
-						regkey.SetValue(value_name, value.ToString());
+						// so a culture change between runs can cause a FormatException. Floats and
+						// doubles use the round-trip format, so they read back unchanged.
+						regkey.SetValue(value_name, value is float || value is double ? ((IFormattable)value).ToString("R", null) : value.ToString());
 						break;
 					}
 					case "System.String":

@@ -530,7 +530,7 @@ namespace eldanix
 		public override bool PreProcessMessage(ref Message m)
 		{
 			w32md.PreProcessMessageHandler(ref m);
-			return true;			
+			return base.PreProcessMessage(ref m);
 		}
 	} // class WMForm
 
@@ -540,7 +540,7 @@ namespace eldanix
 
 	/// <summary>
 	/// Routes messages to methods marked with Win32Msg. A type's methods are scanned once per type
-	/// name and shared through a static cache, unless the type carries DontCache.
+	/// and shared through a static cache, unless the type carries DontCache.
 	/// </summary>
 	[ComVisible(false)]
 	public class Win32MsgDispatcher
@@ -595,13 +595,14 @@ namespace eldanix
 									throw new Win32MsgException("Unacceptable parameters in method '" + mi.Name + "'.");
 
 								     // Each parameter type becomes one letter: w for WPARAM, l for
-								     // LPARAM, m for ushort, h for IntPtr and x for anything else.
-								     // No key in the map contains x, so such a handler fails the
-								     // lookup.
+								     // LPARAM, m for ushort, h for IntPtr, r for Message and x for
+								     // anything else. No key in the map contains x, so such a
+								     // handler fails the lookup.
 								     if(pi.ParameterType.Equals(typeof(WPARAM)))		params_ += 'w';
 								else if(pi.ParameterType.Equals(typeof(LPARAM)))		params_ += 'l';
 								else if(pi.ParameterType.Equals(typeof(ushort)))		params_ += 'm';
 								else if(pi.ParameterType.Equals(typeof(IntPtr)))		params_ += 'h';
+								else if(pi.ParameterType.Equals(typeof(Message)))		params_ += 'r';
 								else													params_ += 'x';
 							}
 							// The StringDictionary indexer returns null for an unknown key, and
@@ -653,14 +654,14 @@ namespace eldanix
 			// using cache
 
 			if(!dont_cache)
-				ce = cache[type.Name] as CacheEntry;
+				ce = cache[type] as CacheEntry;
 
-			// The cache is keyed by the short type name, not the full name.
+			// The cache is keyed by the type, not by its name.
 			if(ce == null)
 			{
 				ce = new CacheEntry(type);
 				if(!dont_cache)
-					cache[type.Name] = ce;
+					cache[type] = ce;
 			}
 		}
 

@@ -800,15 +800,15 @@ namespace eldanix
 		/// <summary>
 		/// Does nothing.
 		/// </summary>		
-		public static void UnaryNop() {}
+		public static void UnaryNop(Object param1) {}
 		/// <summary>
 		/// Does nothing.
 		/// </summary>		
-		public static void BinaryNop() {}
+		public static void BinaryNop(Object param1, Object param2) {}
 		/// <summary>
 		/// Does nothing.
 		/// </summary>		
-		public static void TernaryNop() {}
+		public static void TernaryNop(Object param1, Object param2, Object param3) {}
 		
 
 		#endregion
@@ -924,9 +924,10 @@ namespace eldanix
 				throw new ArgumentNullException("list_end");
 			if(list_begin == null)
 				throw new ArgumentNullException("list_start");
-			if(!Utils.Between(0, starting_index, strings.Length - 1))
+			// An empty source, or a count of zero, gives list_begin followed by list_end.
+			if(!Utils.Between(0, starting_index, strings.Length))
 				throw new ArgumentException("Out of range.", "starting_index");
-			if(!Utils.Between(0, starting_index + count - 1, strings.Length - 1))
+			if(!Utils.Between(starting_index, starting_index + count, strings.Length))
 				throw new ArgumentException("Out of range.", "count");
 
 			// The capacity is only a size hint and does not limit the output.

@@ -68,12 +68,14 @@ namespace eldanix {
 		}
 
 		protected override void OnSplitterMoving(SplitterEventArgs sevent) {
+			base.OnSplitterMoving(sevent);
+
 			if ((object)this.Parent != null) {
 				switch (this.Dock) {
 					case DockStyle.Left:
 					case DockStyle.Right:
-						// The ratio is taken before the base class handles the move, so later
-						// parent resizes keep this proportion.
+						// The ratio is taken after the base class has moved SplitPosition along
+						// with the drag, so later parent resizes keep this proportion.
 						this.splitter_factor = (float)this.SplitPosition / (float)this.Parent.ClientSize.Width;
 						break;
 					case DockStyle.Bottom:
@@ -82,8 +84,6 @@ namespace eldanix {
 						break;
 				}
 			}
-
-			base.OnSplitterMoving(sevent);
 		}
 
 		[CategoryAttribute("Appearance"), DescriptionAttribute("Set relative dimension of docked control in 0.0-1.0 range.")]

@@ -23,8 +23,10 @@ namespace eldanix {
 		public Object bottom {
 			get {
 				IEnumerator en = this.GetEnumerator();
-				en.MoveNext();
-				// On an empty stack, Current throws InvalidOperationException.
+				// Enumeration starts at the top, so the bottom is the last item. On an empty
+				// stack, Current throws InvalidOperationException.
+				for (int i = 0; i < this.Count; i++)
+					en.MoveNext();
 				return en.Current;
 			}
 		}

@@ -144,6 +144,19 @@ namespace Shapes
 		}
 
 		[Fact]
+		public void FileLayout_TreeKeepsItsOwnMessageHandlers_AndAHandlerMayTakeTheWholeMessage()
+		{
+			// FileLayout's tree is scanned first; a tree of the same short name keeps its own handler.
+			((Control)Activator.CreateInstance(typeof(Connect).Assembly.GetType("SmartHelp3.FileLayoutExtension.TreeView2"), true)).Dispose();
+			using (Menus.TreeView2 tree = new Menus.TreeView2())
+			{
+				Message m = Message.Create(IntPtr.Zero, eldanix.Windows.WM_ENTERMENULOOP, IntPtr.Zero, IntPtr.Zero);
+				new eldanix.Win32MsgDispatcher(tree).WndProcHandler(ref m);
+				Assert.Equal(m, tree.got);
+			}
+		}
+
+		[Fact]
 		public void GotoMember_SelectsTheCaretsMemberAndJumpsToTheChosenOne()
 		{
 			string path = Path.Combine(NewFolder(), "Shapes.cs");
@@ -242,5 +255,17 @@ namespace Shapes
 				host.DisconnectAddIn();
 			}
 		}
+	}
+}
+
+namespace SmartHelp3.Tests.Menus
+{
+	/// <summary>A tree with the short name of FileLayout's, whose menu-loop handler takes the whole message.</summary>
+	class TreeView2 : TreeView
+	{
+		public Message got;
+
+		[eldanix.Win32Msg(eldanix.Windows.WM_ENTERMENULOOP)]
+		void OnEnterMenuLoop(Message m) { got = m; }
 	}
 }

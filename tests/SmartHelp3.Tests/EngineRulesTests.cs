@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using eldanix;
+using Microsoft.Win32;
 using SmartHelp3;
 using Xunit;
 
@@ -17,6 +18,9 @@ namespace SmartHelp3.Tests
 		[SaveInRegistry] public bool flag = false;
 		public int not_stored = 1;
 	}
+
+	[RegistryPath(RegistryHive.CurrentUser, true)]
+	public class FullPathSettings { [SaveInRegistry] public int count = 1; }
 
 	[Serializable] public class NotesChunk : Chunk { public string text = "empty"; }
 
@@ -41,6 +45,15 @@ namespace SmartHelp3.Tests
 			Assert.Equal(Side.Right, r.side);
 			Assert.True(r.flag);
 			Assert.Equal(1, r.not_stored);
+		}
+
+		[Fact]
+		public void RegistryStore_AFullPathTakesTheNamespaceWhenAsked()
+		{
+			RegistryStore.Store(new FullPathSettings());
+			using(RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SmartHelp3\Tests\FullPathSettings"))
+				Assert.NotNull(key);
+			Registry.CurrentUser.DeleteSubKeyTree("SmartHelp3");
 		}
 
 		[Fact]

@@ -216,7 +216,12 @@ namespace SmartHelp3.Tests
 				using(Options page = Page(binder))
 				{
 					binder.PostUserNotify(Options.MSG_OPTIONS_PAGE_BEFORE_SELECTED, null, page);
-					((eldanix.Hotkey2)Get(Row(page, "SmartHelp3.SHSortLines"), "hotkey")).value = "Ctrl+Q";
+					eldanix.Hotkey2 hotkey = (eldanix.Hotkey2)Get(Row(page, "SmartHelp3.SHSortLines"), "hotkey");
+					hotkey.value = "Ctrl+Q";
+					// A read-only box ignores typed keys.
+					hotkey.ReadOnly = true;
+					Call(hotkey, "box_KeyDown", null, new KeyEventArgs(Keys.Control | Keys.W));
+					Assert.Equal("Ctrl+Q", hotkey.value);
 					Call(page, "Cleanup", false);
 				}
 				using(Options page = Page(binder))
