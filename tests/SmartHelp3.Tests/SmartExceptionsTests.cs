@@ -211,7 +211,9 @@ namespace SmartHelp3.Tests
 				Assert.True(Throw(debugger, a, 2, io));
 				Assert.False(ThrowIn(debugger, a, "Program.Read"));
 
-				// The file rule, turned off and selected, stays off when a file's block adds a selection rule.
+				// The file rule, turned off and selected, stays off when a file's block adds a selection rule
+				// (rules are saved when a run starts).
+				host.Dte.ExecuteCommand("Debug.StopDebugging", "");
 				rules.SelectedIndex = 1;
 				rules.SetItemChecked(1, false);
 				host.Open(Write(dir, "c.cs", "// #continue_on_exception System.ArgumentException\n// #end_exception System.ArgumentException\n"));
