@@ -6,7 +6,7 @@ namespace eldanix
 {
 	/// <summary>
 	/// The Win32 API as the add-in uses it: handles are 32-bit ints, as they are in the Visual
-	/// Studio .NET process the add-in runs in. The delegates are declared in SmartHelp3.cs.
+	/// Studio .NET process the add-in runs in. The delegates are declared in Win32Wrappers.cs.
 	/// </summary>
 	public partial class Win32
 	{
