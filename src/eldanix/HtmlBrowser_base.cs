@@ -28,25 +28,25 @@ namespace eldanix
 
 		#region BeforeNavigate
 
-		private BrowserNavigateEventHandler ad;
+		private BrowserNavigateEventHandler before_navigate;
 		public event BrowserNavigateEventHandler BeforeNavigate
 		{
 			[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-			add { ad += value; }
+			add { before_navigate += value; }
 			[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-			remove { ad -= value; }
+			remove { before_navigate -= value; }
 		}
 
 		#endregion
 		#region NavigateComplete
 
-		private BrowserNavigateEventHandler ae;
+		private BrowserNavigateEventHandler navigate_complete;
 		public event BrowserNavigateEventHandler NavigateComplete
 		{
 			[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-			add { ae += value; }
+			add { navigate_complete += value; }
 			[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-			remove { ae -= value; }
+			remove { navigate_complete -= value; }
 		}
 
 		#endregion
@@ -223,8 +223,8 @@ namespace eldanix
 			// Handlers may set Cancel, which is passed back to the control to stop the navigation.
 			BrowserNavigateEventArgs e = new BrowserNavigateEventArgs( url, false );
 
-			if( this.ad != null )
-				this.ad( this, e );
+			if( this.before_navigate != null )
+				this.before_navigate( this, e );
 
 			cancel = e.Cancel;
 		}
@@ -233,8 +233,8 @@ namespace eldanix
 		{
 			BrowserNavigateEventArgs e = new BrowserNavigateEventArgs( url, false );
 
-			if( this.ae != null )
-				this.ae( this, e );
+			if( this.navigate_complete != null )
+				this.navigate_complete( this, e );
 		}
 
 		#endregion
