@@ -541,9 +541,9 @@ namespace eldanix
 				throw new ArgumentException("Array slice's lenght is odd.", "start, end");			
 
 			// For example, bytes 2..8 give 3 chars.
-			int lenght = (end - start)/2;			
-			char[] result = new char[lenght];
-			Buffer.BlockCopy(array, start, result, 0, lenght*2);
+			int length = (end - start)/2;			
+			char[] result = new char[length];
+			Buffer.BlockCopy(array, start, result, 0, length*2);
 
 			return result;
 		}
@@ -581,14 +581,14 @@ namespace eldanix
 		public static int strlen(byte[] array) {
 			if(array == null)
 				throw new ArgumentNullException("array");
-			int lenght = 0;
+			int length = 0;
 			// If no zero byte is present, the result is the full array length.
-			for(; lenght < array.Length; lenght++) {
-				if(array[lenght] == 0)
+			for(; length < array.Length; length++) {
+				if(array[length] == 0)
 					break;
 			}
 
-			return lenght;
+			return length;
 		}
 		
 		/// <summary>
@@ -599,13 +599,13 @@ namespace eldanix
 		public static int strlen(char[] array) {
 			if(array == null)
 				throw new ArgumentNullException("array");
-			int lenght = 0;
-			for(; lenght < array.Length; lenght++) {
-				if(array[lenght] == '\0')
+			int length = 0;
+			for(; length < array.Length; length++) {
+				if(array[length] == '\0')
 					break;
 			}
 
-			return lenght;
+			return length;
 		}
 
 		/// <summary>
@@ -616,11 +616,11 @@ namespace eldanix
 		public static unsafe int strlen(byte* array) {
 			if(array == null)
 				throw new ArgumentNullException("array");
-			int lenght = 0;
+			int length = 0;
 			// There is no upper bound, so the memory must contain a zero terminator.
 			while(true) {
-				if(array[lenght] == '\0') return lenght;
-				else lenght++;
+				if(array[length] == '\0') return length;
+				else length++;
 			}
 		}
 
@@ -632,11 +632,11 @@ namespace eldanix
 		public static unsafe int strlen(char* array) {
 			if(array == null)
 				throw new ArgumentNullException("array");
-			int lenght = 0;
+			int length = 0;
 			// The scan reads 16-bit units until a zero char, so the memory must be terminated.
 			while(true) {
-				if(array[lenght] == '\0') return lenght;
-				else lenght++;
+				if(array[length] == '\0') return length;
+				else length++;
 			}
 		}
 
