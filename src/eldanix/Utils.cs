@@ -1454,23 +1454,23 @@ namespace eldanix
 		}
 
 		/// <summary>Retrieves low byte of word.</summary>
-		public static int LOBYTE(int _byte) {
-			return _byte & 0xFF;
+		public static int LOBYTE(int word) {
+			return word & 0xFF;
 		}
 
 		/// <summary>Retrieves low byte of word.</summary>
-		public static uint LOBYTE(uint _byte) {
-			return (uint)(_byte & 0xFF);
+		public static uint LOBYTE(uint word) {
+			return (uint)(word & 0xFF);
 		}
 
 		/// <summary>Retrieves high byte of word.</summary>
-		public static int HIBYTE(int _byte) {
-			return (_byte >> 8) & 0xFF;
+		public static int HIBYTE(int word) {
+			return (word >> 8) & 0xFF;
 		}
 
 		/// <summary>Retrieves high byte of word.</summary>
-		public static uint HIBYTE(uint _byte) {
-			return (_byte >> 8) & 0xFF;
+		public static uint HIBYTE(uint word) {
+			return (word >> 8) & 0xFF;
 		}		
 
 		#endregion
