@@ -223,7 +223,7 @@ namespace eldanix
 
 		public bool empty { get { return hwnd == 0; } }
 
-		public bool IsWindow { get { return global::eldanix.Win32.IsWindow(hwnd); } }
+		public bool IsWindow { get { return Win32.IsWindow(hwnd); } }
 
 		/// <summary>
 		/// The true and false operators let a handle be tested directly in if, &amp;&amp; and ||. A
@@ -239,21 +239,21 @@ namespace eldanix
 			set { hwnd = value; }
 		}
 
-		public void PostMessage(uint msg) { global::eldanix.Win32.PostMessage(hwnd, msg, 0U, 0U); }
-		public void PostMessage(uint msg, uint wparam) { global::eldanix.Win32.PostMessage(hwnd, msg, wparam, 0U); }
-		public void PostMessage(uint msg, int wparam) { global::eldanix.Win32.PostMessage(hwnd, msg, wparam, 0U); }
-		public void PostMessage(uint msg, uint wparam, uint lparam) { global::eldanix.Win32.PostMessage(hwnd, msg, wparam, lparam); }
-		public void PostMessage(uint msg, uint wparam, int lparam) { global::eldanix.Win32.PostMessage(hwnd, msg, wparam, lparam); }
-		public void PostMessage(uint msg, int wparam, uint lparam) { global::eldanix.Win32.PostMessage(hwnd, msg, wparam, lparam); }
-		public void PostMessage(uint msg, int wparam, int lparam) { global::eldanix.Win32.PostMessage(hwnd, msg, wparam, lparam); }
+		public void PostMessage(uint msg) { Win32.PostMessage(hwnd, msg, 0U, 0U); }
+		public void PostMessage(uint msg, uint wparam) { Win32.PostMessage(hwnd, msg, wparam, 0U); }
+		public void PostMessage(uint msg, int wparam) { Win32.PostMessage(hwnd, msg, wparam, 0U); }
+		public void PostMessage(uint msg, uint wparam, uint lparam) { Win32.PostMessage(hwnd, msg, wparam, lparam); }
+		public void PostMessage(uint msg, uint wparam, int lparam) { Win32.PostMessage(hwnd, msg, wparam, lparam); }
+		public void PostMessage(uint msg, int wparam, uint lparam) { Win32.PostMessage(hwnd, msg, wparam, lparam); }
+		public void PostMessage(uint msg, int wparam, int lparam) { Win32.PostMessage(hwnd, msg, wparam, lparam); }
 
-		public int SendMessage(uint msg) { return global::eldanix.Win32.SendMessage(hwnd, msg, 0U, 0U); }
-		public int SendMessage(uint msg, uint wparam) { return global::eldanix.Win32.SendMessage(hwnd, msg, wparam, 0U); }
-		public int SendMessage(uint msg, int wparam) { return global::eldanix.Win32.SendMessage(hwnd, msg, wparam, 0U); }
-		public int SendMessage(uint msg, uint wparam, uint lparam) { return global::eldanix.Win32.SendMessage(hwnd, msg, wparam, lparam); }
-		public int SendMessage(uint msg, uint wparam, int lparam) { return global::eldanix.Win32.SendMessage(hwnd, msg, wparam, lparam); }
-		public int SendMessage(uint msg, int wparam, uint lparam) { return global::eldanix.Win32.SendMessage(hwnd, msg, wparam, lparam); }
-		public int SendMessage(uint msg, int wparam, int lparam) { return global::eldanix.Win32.SendMessage(hwnd, msg, wparam, lparam); }
+		public int SendMessage(uint msg) { return Win32.SendMessage(hwnd, msg, 0U, 0U); }
+		public int SendMessage(uint msg, uint wparam) { return Win32.SendMessage(hwnd, msg, wparam, 0U); }
+		public int SendMessage(uint msg, int wparam) { return Win32.SendMessage(hwnd, msg, wparam, 0U); }
+		public int SendMessage(uint msg, uint wparam, uint lparam) { return Win32.SendMessage(hwnd, msg, wparam, lparam); }
+		public int SendMessage(uint msg, uint wparam, int lparam) { return Win32.SendMessage(hwnd, msg, wparam, lparam); }
+		public int SendMessage(uint msg, int wparam, uint lparam) { return Win32.SendMessage(hwnd, msg, wparam, lparam); }
+		public int SendMessage(uint msg, int wparam, int lparam) { return Win32.SendMessage(hwnd, msg, wparam, lparam); }
 
 		public override string ToString()
 		{
