@@ -56,7 +56,7 @@ namespace eldanix {
 
 		public override bool Equals(Object obj) {
 			Set col = obj as Set;
-			if ((object)col == null || this.Count != col.Count)
+			if (col == null || this.Count != col.Count)
 				return false;
 			IEnumerator enr = col.GetEnumerator();
 			enr.MoveNext();

@@ -868,8 +868,7 @@ namespace eldanix
 		/// </summary>
 		public static implicit operator Point(LPARAM lparam)
 		{
-			Point pt = new Point((int) lparam.value);
-			return pt;
+			return new Point((int) lparam.value);
 		}
 
 		public uint value

@@ -87,16 +87,16 @@ namespace eldanix {
 		}
 
 		public bool Get(Object key, out Object value) {
-			return Get((IDictionary)this, key, out value);
+			return Get(this, key, out value);
 		}
 
 		public bool GetTransparent(Object key, ref Object value) {
-			return GetTransparent((IDictionary)this, key, ref value);
+			return GetTransparent(this, key, ref value);
 		}
 
 		// static members
 		public static void Rehash(IDictionary col) {
-			if ((object)col == null) {
+			if (col == null) {
 				throw new ArgumentNullException("col");
 			}
 

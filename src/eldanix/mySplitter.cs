@@ -32,7 +32,7 @@ namespace eldanix {
 			// Parent already points at the new control here, so the old one is reached through
 			// last_parent to unhook it.
 			this.CleanupParent();
-			if ((object)this.Parent != null)
+			if (this.Parent != null)
 				this.Parent.Resize += new EventHandler(this.OnParentResized);
 			this.last_parent = base.Parent;
 
@@ -40,7 +40,7 @@ namespace eldanix {
 		}
 
 		private void CleanupParent() {
-			if ((object)this.last_parent != null) {
+			if (this.last_parent != null) {
 				this.last_parent.Resize -= new EventHandler(this.OnParentResized);
 				this.last_parent = null;
 			}
@@ -51,7 +51,7 @@ namespace eldanix {
 		}
 
 		protected virtual void MoveSplitter() {
-			if ((object)this.Parent != null) {
+			if (this.Parent != null) {
 				switch (this.Dock) {
 					case DockStyle.Left:
 					case DockStyle.Right:
@@ -70,7 +70,7 @@ namespace eldanix {
 		protected override void OnSplitterMoving(SplitterEventArgs sevent) {
 			base.OnSplitterMoving(sevent);
 
-			if ((object)this.Parent != null) {
+			if (this.Parent != null) {
 				switch (this.Dock) {
 					case DockStyle.Left:
 					case DockStyle.Right:
