@@ -60,7 +60,7 @@ namespace eldanix
 				{
 					// At -1 no inner enumerator exists yet, so one is taken from the first
 					// collection before any MoveNext is called on it.
-					if( ( this.i == -1 || !this.current.MoveNext( ) ) && ( ( this.i = unchecked( this.i + 1 ) ) < this.cols.Length ) )
+					if( ( this.i == -1 || !this.current.MoveNext( ) ) && ( ++this.i < this.cols.Length ) )
 						this.current = this.cols[this.i].GetEnumerator( );
 					else if( this.i >= this.cols.Length )
 						return false;
@@ -301,7 +301,7 @@ namespace eldanix
 
 						// Yields the key once for each copy, e.g. a key stored with 3 gives pos 0,
 						// 1, 2 before moving to the next key.
-						if( unchecked( ++this.pos ) >= ( int )( ( DictionaryEntry )this.enumerator.Current ).Value )
+						if( ++this.pos >= ( int )( ( DictionaryEntry )this.enumerator.Current ).Value )
 							goto case -1;
 
 						return true;
