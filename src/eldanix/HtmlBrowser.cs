@@ -263,7 +263,7 @@ namespace eldanix
 
 		#endregion
 
-		#region CopyResource( Assembly assembly, string source, out byte[] _buffer )
+		#region CopyResource( Assembly assembly, string source, out byte[] contents )
 
 		/// <summary>
 		/// Copies a file from the distribution to a local file.
@@ -285,7 +285,7 @@ namespace eldanix
 		/// <param name="assembly">The <see cref="System.Reflection.Assembly"/> from which to retrieve the file.</param>
 		/// <param name="source">The path of the file to copy.</param>
 		/// <returns>The path of the local file.</returns>
-		private string CopyResource( System.Reflection.Assembly assembly, string source, out byte[] _buffer )
+		private string CopyResource( System.Reflection.Assembly assembly, string source, out byte[] contents )
 		{
 			// A null assembly falls back to the assembly that contains this code.
 			if( assembly == null )
@@ -307,7 +307,7 @@ namespace eldanix
 				using( System.IO.FileStream fout = new System.IO.FileStream( filename, System.IO.FileMode.OpenOrCreate ) )
 					fout.Write( buffer, 0, buffer.Length );
 
-				_buffer = buffer;
+				contents = buffer;
 				return filename;
 			}
 		}
@@ -380,10 +380,10 @@ namespace eldanix
 				/// Non-Guide or null values sort before any Guide; Guides compare by their parent's
 				/// text, ignoring case.
 				/// </summary>
-				public int Compare( object _x, object _y )
+				public int Compare( object first, object second )
 				{
-					Guide x = _x as Guide;
-					Guide y = _y as Guide;
+					Guide x = first as Guide;
+					Guide y = second as Guide;
 
 					if( x == null && y == null )
 						return 0;
