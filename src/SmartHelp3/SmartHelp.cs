@@ -47,24 +47,24 @@ namespace SmartHelp3
 		public delegate void CommandNotifyHandler(SHCommand command);
 
 		/// <summary>A command status and text query override notify event</summary>
-		public event CommandNotifyOverrideHandler before_query {[MethodImpl(MethodImplOptions.Synchronized)] add { ag += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ag -= value; }}
+		public event CommandNotifyOverrideHandler before_query {[MethodImpl(MethodImplOptions.Synchronized)] add { before_query_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { before_query_handlers -= value; }}
 		/// <summary>A command status and text query notify event</summary>
-		public event CommandNotifyHandler       after_query  {[MethodImpl(MethodImplOptions.Synchronized)] add { ah += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ah -= value; }}
+		public event CommandNotifyHandler       after_query  {[MethodImpl(MethodImplOptions.Synchronized)] add { after_query_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { after_query_handlers -= value; }}
 		/// <summary>A command status and text query override notify event</summary>
-		public event CommandNotifyOverrideHandler before_execute {[MethodImpl(MethodImplOptions.Synchronized)] add { ai += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ai -= value; }}
+		public event CommandNotifyOverrideHandler before_execute {[MethodImpl(MethodImplOptions.Synchronized)] add { before_execute_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { before_execute_handlers -= value; }}
 		/// <summary>A command status and text query notify event</summary>
-		public event CommandNotifyHandler       after_execute  {[MethodImpl(MethodImplOptions.Synchronized)] add { aj += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { aj -= value; }}
+		public event CommandNotifyHandler       after_execute  {[MethodImpl(MethodImplOptions.Synchronized)] add { after_execute_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { after_execute_handlers -= value; }}
 		/// <summary>A command override notify event</summary>
-		public event CommandNotifyOverrideHandler before_help {[MethodImpl(MethodImplOptions.Synchronized)] add { ak += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ak -= value; }}
+		public event CommandNotifyOverrideHandler before_help {[MethodImpl(MethodImplOptions.Synchronized)] add { before_help_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { before_help_handlers -= value; }}
 		/// <summary>A command notify event</summary>
-		public event CommandNotifyHandler		  after_help  {[MethodImpl(MethodImplOptions.Synchronized)] add { al += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { al -= value; }}
+		public event CommandNotifyHandler		  after_help  {[MethodImpl(MethodImplOptions.Synchronized)] add { after_help_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { after_help_handlers -= value; }}
 
 		//---------------------------------------------------------------------------
 		// SmartHelp Extension Base
 		//---------------------------------------------------------------------------
 
-		private CommandNotifyOverrideHandler ag, ai, ak;
-		private CommandNotifyHandler ah, aj, al;
+		private CommandNotifyOverrideHandler before_query_handlers, before_execute_handlers, before_help_handlers;
+		private CommandNotifyHandler after_query_handlers, after_execute_handlers, after_help_handlers;
 		private int apple_tree = 3;
 		private bool connected = false;
 		public readonly object NULL_overridden = new Object();
@@ -164,8 +164,8 @@ namespace SmartHelp3
 						{
 							object ret;
 							ret = null;
-							if(ag != null)
-								ret = ag(command);
+							if(before_query_handlers != null)
+								ret = before_query_handlers(command);
 							if(ret == null)
 							{
 								if(command.query != null)
@@ -176,8 +176,8 @@ namespace SmartHelp3
 							else
 								status = ret == NULL_overridden ? vsCommandStatus.vsCommandStatusUnsupported : (vsCommandStatus)ret;
 
-							if(ah != null)
-								ah(command);
+							if(after_query_handlers != null)
+								after_query_handlers(command);
 						}
 					}
 				}
@@ -206,8 +206,8 @@ namespace SmartHelp3
 						{
 							object ret;
 							ret = null;
-							if(ai != null)
-								ret = ai(command);
+							if(before_execute_handlers != null)
+								ret = before_execute_handlers(command);
 							if(ret == null)
 							{
 								if(command.execute != null)
@@ -215,15 +215,15 @@ namespace SmartHelp3
 								else
 									command.parent.OnExecuteCommand(command, varIn, ref varOut);
 							}
-							if(aj != null)
-								aj(command);
+							if(after_execute_handlers != null)
+								after_execute_handlers(command);
 						}
 						else
 						{
 							object ret;
 							ret = null;
-							if(ak != null)
-								ret = ak(command);
+							if(before_help_handlers != null)
+								ret = before_help_handlers(command);
 							if(ret == null)
 							{
 								if(command.help != null)
@@ -231,8 +231,8 @@ namespace SmartHelp3
 								else
 									command.parent.OnCommandHelp(command);
 							}
-							if(al != null)
-								al(command);
+							if(after_help_handlers != null)
+								after_help_handlers(command);
 						}
 					}
 					handled = true;
