@@ -65,7 +65,7 @@ namespace SmartHelp3
 
 		private CommandNotifyOverrideHandler before_query_handlers, before_execute_handlers, before_help_handlers;
 		private CommandNotifyHandler after_query_handlers, after_execute_handlers, after_help_handlers;
-		private int apple_tree = 3;
+		private int run_state = 3;
 		private bool connected = false;
 		public readonly object NULL_overridden = new Object();
 		private SolutionEvents solution_events;
@@ -151,7 +151,7 @@ namespace SmartHelp3
 		/// <summary>Hook command status request</summary>
 		public void QueryStatus(string commandName, vsCommandStatusTextWanted neededText, ref vsCommandStatus status, ref object commandText)
 		{
-			if(apple_tree != 3)
+			if(run_state != 3)
 			try
 			{
 				status = vsCommandStatus.vsCommandStatusInvisible;
@@ -193,7 +193,7 @@ namespace SmartHelp3
 		/// <summary>Hook command keypress and menu command</summary>
 		public void Exec(string commandName, vsCommandExecOption executeOption, ref object varIn, ref object varOut, ref bool handled)
 		{
-			if(apple_tree != 3)
+			if(run_state != 3)
 			try
 			{
 				handled = false;
@@ -326,7 +326,7 @@ namespace SmartHelp3
 		/// <summary>Load the extensions, register their commands, build the command bar and connect them</summary>
 		public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
 		{
-			// SmartHelp stays inactive in a command line build (apple_tree stays 3).
+			// SmartHelp stays inactive in a command line build (run_state stays 3).
 			if(connected || connectMode == ext_ConnectMode.ext_cm_CommandLine)
 				return;
 			connected = true;
@@ -531,7 +531,7 @@ namespace SmartHelp3
 
 			solution_events = Globals.app.Events.SolutionEvents;
 			solution_events.Renamed += new _dispSolutionEvents_RenamedEventHandler(OnSolutionRenamed);
-			apple_tree = 0;
+			run_state = 0;
 			SmartHelpExtension.BroadcastUserNotificationSt(MSG_STARTUP_FINISHED);
 		}
 
@@ -540,7 +540,7 @@ namespace SmartHelp3
 		{
 			if(!connected)
 				return;
-			apple_tree = 3;
+			run_state = 3;
 			SmartHelpExtension.BroadcastUserNotificationSt(MSG_SHUTDOWN_BEGAN);
 			if(solution_events != null)
 				solution_events.Renamed -= new _dispSolutionEvents_RenamedEventHandler(OnSolutionRenamed);
