@@ -889,30 +889,30 @@ namespace SmartHelp3 {
 			if ( substring.Length > main.Length )
 				return false;
 
-			IComparer uppercase = case_sensitive
+			IComparer comparer = case_sensitive
 				? (IComparer) Comparer.Default
 				: (IComparer) CaseInsensitiveComparer.Default;
 
 			int i;
 			switch ( type ) {
 				case Globals.TFType.BEGINS:
-					if ( uppercase.Compare( main.Substring( 0, substring.Length ), substring ) == 0 )
+					if ( comparer.Compare( main.Substring( 0, substring.Length ), substring ) == 0 )
 						return true;
 					break;
 
 				case Globals.TFType.ENDS:
-					if ( uppercase.Compare( main.Substring( main.Length - substring.Length ), substring ) == 0 )
+					if ( comparer.Compare( main.Substring( main.Length - substring.Length ), substring ) == 0 )
 						return true;
 					break;
 
 				case Globals.TFType.CONTAINS:
 					for ( i=0; i<=(main.Length - substring.Length); i++ )
-						if ( uppercase.Compare( main.Substring( i, substring.Length ), substring ) == 0 )
+						if ( comparer.Compare( main.Substring( i, substring.Length ), substring ) == 0 )
 							return true;
 					break;
 
 				case Globals.TFType.IS:
-					if ( uppercase.Compare( main, substring ) == 0 )
+					if ( comparer.Compare( main, substring ) == 0 )
 						return true;
 					break;
 			}
