@@ -182,11 +182,11 @@ namespace SmartHelp3.SpecialExtensions.VAssistCompatibilityExtension {
 				if (Attribute.IsDefined(ext.GetType(), typeof(SpecialVisualAssistHandlingAttribute)))
 					list.Items.Add(ext);
 
-			VAssistCompatibility ext2 = (VAssistCompatibility)parent;
+			VAssistCompatibility compatibility = (VAssistCompatibility)parent;
 			// There are three states: VAssistNET.dll not loaded, loaded without the patch flag, or
 			// fully detected. Only the last leaves panel1 enabled.
-			if (ext2.vassistnet != 0) {
-				if (ext2.VisualAssist_detected)
+			if (compatibility.vassistnet != 0) {
+				if (compatibility.VisualAssist_detected)
 					vassist_detected.Text = "   Visual Assist.NET detected.\r\n\r\n   You shouldn't really alter options below until asked to do so by the SmartHelp's support. However, if you do so anyway, restart Visual Studio for changes to take the effect and make sure you have both the Visual Assist and the SmartHelp add-ins set to load at the Visual Studio's startup.";
 				else {
 					vassist_detected.Text = "Visual Assist.NET detected, but SmartHelp support is not found - be sure you downloaded at least 5.0.0.1038 version of VA.NET!";

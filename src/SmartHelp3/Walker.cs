@@ -145,11 +145,11 @@ namespace SmartHelp3
 
 					case EnvDTE.vsCMElement.vsCMElementProperty:
 						EnvDTE.CodeProperty p = (EnvDTE.CodeProperty)element;
-						NodeIcons icon3 = NodeIcons.PROPERTY;
+						NodeIcons property_icon = NodeIcons.PROPERTY;
 						// If reading Getter throws, the node is marked set-only. If Getter
 						// succeeds but reading Setter throws, it is marked get-only.
-						try { object getter = p.Getter; try { object setter = p.Setter; } catch(Exception) { icon3 = NodeIcons.PROPERTY_GET; } } catch(Exception) { icon3 = NodeIcons.PROPERTY_SET; }
-						nodes.Add(MakeTreeNode(element, icon3, p.Access));
+						try { object getter = p.Getter; try { object setter = p.Setter; } catch(Exception) { property_icon = NodeIcons.PROPERTY_GET; } } catch(Exception) { property_icon = NodeIcons.PROPERTY_SET; }
+						nodes.Add(MakeTreeNode(element, property_icon, p.Access));
 						break;
 
 					case EnvDTE.vsCMElement.vsCMElementFunction:
