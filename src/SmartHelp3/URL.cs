@@ -207,7 +207,7 @@ namespace SmartHelp3
 				break;
 			}
 			case Types.HTMLHELP:
-				Win32.ShellExecute(0, "open", "hh", this.GetPath(), null, 3);
+				Win32.ShellExecute(0, "open", "hh", this.GetPath(), null, Win32.SW_MAXIMIZE);
 				break;
 			case Types.WINHELP:
 				Win32.ShellExecute(0, "open", "winhlp32", this.GetPath(), null, 1);

@@ -248,7 +248,7 @@ namespace SmartHelp3.Setup
 			text = text.Replace("\x0A", "%0A");
 			// let's do it
 			string query = @"mailto:support@helpdesk.example?subject=uninstall-reason%20form&body=" + text;
-			Win32.ShellExecute(0, "open", query, null, null, 5); // SW_SHOW
+			Win32.ShellExecute(0, "open", query, null, null, (int) Win32.ShowState.SW_SHOW);
 			Close();
 		}
 
