@@ -236,7 +236,7 @@ namespace SmartHelp3
 					cur_dir = System.IO.Path.GetDirectoryName(cmd).TrimEnd(
 						System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
 				}
-				Win32.ShellExecute(0, "open", cmd, null, cur_dir != null ? cur_dir : null, 1);
+				Win32.ShellExecute(0, "open", cmd, null, cur_dir, 1);
 				break;
 			}
 			case Types.SEPARATOR:

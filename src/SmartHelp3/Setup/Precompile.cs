@@ -206,7 +206,7 @@ namespace SmartHelp3.Setup
 		public PrecompileDialog()
 		{
 			InitializeComponent();
-			((Bitmap) picture.Image).MakeTransparent(global::eldanix.Utils.ColorFromRGB(global::eldanix.Utils.RGB(0,255,0)));	
+			((Bitmap) picture.Image).MakeTransparent(Utils.ColorFromRGB(Utils.RGB(0,255,0)));	
 		}
 
 		protected override void Dispose(bool disposing)
