@@ -116,7 +116,7 @@ namespace SmartHelp3
 																		   new strings(null, "MDIClient", TFType.IS, true)
 																	   };
 
-		public static readonly strings[] VC_MDI_CONTAINTER = new strings[] {
+		public static readonly strings[] VC_MDI_CONTAINER = new strings[] {
 																			   new strings(null, "EzMdiContainer", TFType.IS, true)
 																		   };
 

@@ -528,7 +528,7 @@ namespace SmartHelp3.SmallCommandsExtension {
 			HWND mdiclient = MSDN.FindChildWindow(msdn.GetVCWindow(), Globals.VC_MDI_CLIENT);
 			if(mdiclient.empty)
 				return;
-			HWND parent = MSDN.FindChildWindow(mdiclient, Globals.VC_MDI_CONTAINTER);
+			HWND parent = MSDN.FindChildWindow(mdiclient, Globals.VC_MDI_CONTAINER);
 			if(parent.empty)
 				return;
 
