@@ -47,25 +47,25 @@ namespace SmartHelp3
 		public delegate void CommandNotifyHandler(SHCommand command);
 
 		/// <summary>A command status and text query override notify event</summary>
-		public event CommandNotifyOverrideHandler before_query {[MethodImpl(MethodImplOptions.Synchronized)] add { ag += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ag -= value; }}
+		public event CommandNotifyOverrideHandler before_query {[MethodImpl(MethodImplOptions.Synchronized)] add { before_query_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { before_query_handlers -= value; }}
 		/// <summary>A command status and text query notify event</summary>
-		public event CommandNotifyHandler       after_query  {[MethodImpl(MethodImplOptions.Synchronized)] add { ah += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ah -= value; }}
+		public event CommandNotifyHandler       after_query  {[MethodImpl(MethodImplOptions.Synchronized)] add { after_query_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { after_query_handlers -= value; }}
 		/// <summary>A command status and text query override notify event</summary>
-		public event CommandNotifyOverrideHandler before_execute {[MethodImpl(MethodImplOptions.Synchronized)] add { ai += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ai -= value; }}
+		public event CommandNotifyOverrideHandler before_execute {[MethodImpl(MethodImplOptions.Synchronized)] add { before_execute_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { before_execute_handlers -= value; }}
 		/// <summary>A command status and text query notify event</summary>
-		public event CommandNotifyHandler       after_execute  {[MethodImpl(MethodImplOptions.Synchronized)] add { aj += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { aj -= value; }}
+		public event CommandNotifyHandler       after_execute  {[MethodImpl(MethodImplOptions.Synchronized)] add { after_execute_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { after_execute_handlers -= value; }}
 		/// <summary>A command override notify event</summary>
-		public event CommandNotifyOverrideHandler before_help {[MethodImpl(MethodImplOptions.Synchronized)] add { ak += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { ak -= value; }}
+		public event CommandNotifyOverrideHandler before_help {[MethodImpl(MethodImplOptions.Synchronized)] add { before_help_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { before_help_handlers -= value; }}
 		/// <summary>A command notify event</summary>
-		public event CommandNotifyHandler		  after_help  {[MethodImpl(MethodImplOptions.Synchronized)] add { al += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { al -= value; }}
+		public event CommandNotifyHandler		  after_help  {[MethodImpl(MethodImplOptions.Synchronized)] add { after_help_handlers += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { after_help_handlers -= value; }}
 
 		//---------------------------------------------------------------------------
 		// SmartHelp Extension Base
 		//---------------------------------------------------------------------------
 
-		private CommandNotifyOverrideHandler ag, ai, ak;
-		private CommandNotifyHandler ah, aj, al;
-		private int apple_tree = 3;
+		private CommandNotifyOverrideHandler before_query_handlers, before_execute_handlers, before_help_handlers;
+		private CommandNotifyHandler after_query_handlers, after_execute_handlers, after_help_handlers;
+		private int run_state = 3;
 		private bool connected = false;
 		public readonly object NULL_overridden = new Object();
 		private SolutionEvents solution_events;
@@ -151,7 +151,7 @@ namespace SmartHelp3
 		/// <summary>Hook command status request</summary>
 		public void QueryStatus(string commandName, vsCommandStatusTextWanted neededText, ref vsCommandStatus status, ref object commandText)
 		{
-			if(apple_tree != 3)
+			if(run_state != 3)
 			try
 			{
 				status = vsCommandStatus.vsCommandStatusInvisible;
@@ -164,8 +164,8 @@ namespace SmartHelp3
 						{
 							object ret;
 							ret = null;
-							if(ag != null)
-								ret = ag(command);
+							if(before_query_handlers != null)
+								ret = before_query_handlers(command);
 							if(ret == null)
 							{
 								if(command.query != null)
@@ -176,8 +176,8 @@ namespace SmartHelp3
 							else
 								status = ret == NULL_overridden ? vsCommandStatus.vsCommandStatusUnsupported : (vsCommandStatus)ret;
 
-							if(ah != null)
-								ah(command);
+							if(after_query_handlers != null)
+								after_query_handlers(command);
 						}
 					}
 				}
@@ -193,7 +193,7 @@ namespace SmartHelp3
 		/// <summary>Hook command keypress and menu command</summary>
 		public void Exec(string commandName, vsCommandExecOption executeOption, ref object varIn, ref object varOut, ref bool handled)
 		{
-			if(apple_tree != 3)
+			if(run_state != 3)
 			try
 			{
 				handled = false;
@@ -206,8 +206,8 @@ namespace SmartHelp3
 						{
 							object ret;
 							ret = null;
-							if(ai != null)
-								ret = ai(command);
+							if(before_execute_handlers != null)
+								ret = before_execute_handlers(command);
 							if(ret == null)
 							{
 								if(command.execute != null)
@@ -215,15 +215,15 @@ namespace SmartHelp3
 								else
 									command.parent.OnExecuteCommand(command, varIn, ref varOut);
 							}
-							if(aj != null)
-								aj(command);
+							if(after_execute_handlers != null)
+								after_execute_handlers(command);
 						}
 						else
 						{
 							object ret;
 							ret = null;
-							if(ak != null)
-								ret = ak(command);
+							if(before_help_handlers != null)
+								ret = before_help_handlers(command);
 							if(ret == null)
 							{
 								if(command.help != null)
@@ -231,8 +231,8 @@ namespace SmartHelp3
 								else
 									command.parent.OnCommandHelp(command);
 							}
-							if(al != null)
-								al(command);
+							if(after_help_handlers != null)
+								after_help_handlers(command);
 						}
 					}
 					handled = true;
@@ -326,7 +326,7 @@ namespace SmartHelp3
 		/// <summary>Load the extensions, register their commands, build the command bar and connect them</summary>
 		public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
 		{
-			// SmartHelp stays inactive in a command line build (apple_tree stays 3).
+			// SmartHelp stays inactive in a command line build (run_state stays 3).
 			if(connected || connectMode == ext_ConnectMode.ext_cm_CommandLine)
 				return;
 			connected = true;
@@ -531,7 +531,7 @@ namespace SmartHelp3
 
 			solution_events = Globals.app.Events.SolutionEvents;
 			solution_events.Renamed += new _dispSolutionEvents_RenamedEventHandler(OnSolutionRenamed);
-			apple_tree = 0;
+			run_state = 0;
 			SmartHelpExtension.BroadcastUserNotificationSt(MSG_STARTUP_FINISHED);
 		}
 
@@ -540,7 +540,7 @@ namespace SmartHelp3
 		{
 			if(!connected)
 				return;
-			apple_tree = 3;
+			run_state = 3;
 			SmartHelpExtension.BroadcastUserNotificationSt(MSG_SHUTDOWN_BEGAN);
 			if(solution_events != null)
 				solution_events.Renamed -= new _dispSolutionEvents_RenamedEventHandler(OnSolutionRenamed);
