@@ -42,7 +42,7 @@ namespace SmartHelp3.AutoCompleteOnTabExtension
 		{
             // The chain must exist before the hook is installed, because the hook is given the
             // chain's HookFn address.
-            chain = new Chain(new PatchFunction(MessageHook), Win32.WH_GETMESSAGE);
+            chain = new Chain(new PatchFunction(MessageHook), 3);
             hook = Win32.SetWindowsHookEx(Win32.WH_GETMESSAGE, (int)chain.HookFn, 0, Win32.GetCurrentThreadId());
 		}
 
