@@ -106,7 +106,7 @@ namespace SmartHelp3.AutoCompleteOnTabExtension
 					);
 
 				case "SHAutoCompleteOnTab":
-					return VisualAssist_detected ? EnvDTE.vsCommandStatus.vsCommandStatusUnsupported : (EnvDTE.vsCommandStatus)(EnvDTE.vsCommandStatus.vsCommandStatusEnabled|EnvDTE.vsCommandStatus.vsCommandStatusSupported);
+					return VisualAssist_detected ? EnvDTE.vsCommandStatus.vsCommandStatusUnsupported : EnvDTE.vsCommandStatus.vsCommandStatusEnabled|EnvDTE.vsCommandStatus.vsCommandStatusSupported;
 
 				case "MsgTroubleshooter_GetProblems":
 					if(enabled && VisualAssist_detected)
@@ -123,7 +123,7 @@ namespace SmartHelp3.AutoCompleteOnTabExtension
 			switch(command.name)
 			{
 				case "SHAutoCompleteOnTab":
-					return VisualAssist_detected ? EnvDTE.vsCommandStatus.vsCommandStatusUnsupported : (EnvDTE.vsCommandStatus)(EnvDTE.vsCommandStatus.vsCommandStatusEnabled|EnvDTE.vsCommandStatus.vsCommandStatusSupported);
+					return VisualAssist_detected ? EnvDTE.vsCommandStatus.vsCommandStatusUnsupported : EnvDTE.vsCommandStatus.vsCommandStatusEnabled|EnvDTE.vsCommandStatus.vsCommandStatusSupported;
 			}
 			return base.OnQueryCommandStatus(command);
 		}
