@@ -527,19 +527,19 @@ namespace SmartHelp3.AutoBracesExtension
 					edit_pointier2.WordRight(1);
 				else
 					edit_pointier2.CharRight(1);
-			int selection_leth = edit_pointier2.AbsoluteCharOffset - edit_pointier.AbsoluteCharOffset;
+			int selection_length = edit_pointier2.AbsoluteCharOffset - edit_pointier.AbsoluteCharOffset;
 			// An empty or reversed span, e.g. at the start or end of the document, changes
 			// nothing.
-			if (selection_leth <= 0)
+			if (selection_length <= 0)
 				return ;
 			// Stepping one character over the pending closer clears that pair; moving over any
 			// other brace drops all pairs, since the stack no longer matches the text.
-			if (selection_leth == 1 && edit_pointier.GetText(selection_leth) == (data.stack.Peek() as string[])[1])
+			if (selection_length == 1 && edit_pointier.GetText(selection_length) == (data.stack.Peek() as string[])[1])
 			{
 				data.stack.Pop();
 				return ;
 			}
-			if (edit_pointier.GetText(selection_leth).IndexOfAny(new char[] { '(', ')', '{', '}', '[', ']' }) != -1)
+			if (edit_pointier.GetText(selection_length).IndexOfAny(new char[] { '(', ')', '{', '}', '[', ']' }) != -1)
 			{
 				ExecuteAction(Action.ABORT);
 				return ;
