@@ -692,7 +692,7 @@ namespace SmartHelp3.AutoBracesExtension
 			using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(typeof(SmartHelp), resource_name))
 			{
 				ImageToIPictureDispConverter axhost = new ImageToIPictureDispConverter();
-				return axhost.GetIPictureDispFromImage((System.Drawing.Image) bmp);
+				return axhost.GetIPictureDispFromImage(bmp);
 			}
 		}
 		#region Image -> IpictureDisp
