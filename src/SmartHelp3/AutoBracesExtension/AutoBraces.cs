@@ -233,7 +233,7 @@ namespace SmartHelp3.AutoBracesExtension
 							{
 								// Escape only flushes pending braces while no completion window is
 								// open, so dismissing a completion list keeps the pairs.
-								if (flush_on_esc && message->wparam == '\x1B' && !MSDN.FindTopLevelWindow(Globals.VC_COMPLETOR))
+								if (flush_on_esc && message->wparam == eldanix.Win32.VK_ESCAPE && !MSDN.FindTopLevelWindow(Globals.VC_COMPLETOR))
 									ExecuteAction(Action.ABORT);
 							}
 							else
