@@ -28,7 +28,7 @@ namespace SmartHelp3.AutoSaveExtension
 
 		EnvDTE.SolutionEvents solution_events;
 		Thread thread;
-		volatile Thread thread2;
+		volatile Thread clear_statusbar_thread;
 		string statusbar_text;
 
 		AutoSave()
@@ -174,12 +174,12 @@ namespace SmartHelp3.AutoSaveExtension
 
 							// Only one clear timer runs; a new save restarts the 6-second
 							// countdown.
-							if(thread2 != null)
-								thread2.Abort();
+							if(clear_statusbar_thread != null)
+								clear_statusbar_thread.Abort();
 
-							thread2 = new Thread(new ThreadStart(ClearStatusBar_thread));
-							thread2.Name = "SmartHelpExtension_AutoSave_ClearStatusBar";
-							thread2.Start();
+							clear_statusbar_thread = new Thread(new ThreadStart(ClearStatusBar_thread));
+							clear_statusbar_thread.Name = "SmartHelpExtension_AutoSave_ClearStatusBar";
+							clear_statusbar_thread.Start();
 						}
 
 						BroadcastUserNotification(MSG_AUTOSAVE_AFTER);
@@ -196,7 +196,7 @@ namespace SmartHelp3.AutoSaveExtension
 			if(statusbar_text == Globals.app.StatusBar.Text)	// if there is another text already, don't remove it!
 				Globals.app.StatusBar.Text = "";
 
-			thread2 = null;
+			clear_statusbar_thread = null;
 		}
 	}
 
