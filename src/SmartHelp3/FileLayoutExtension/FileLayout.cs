@@ -399,14 +399,14 @@ namespace SmartHelp3.FileLayoutExtension
 		/// skipped. The callback receives the deepest node only when every segment matched. An
 		/// entry with no segments leaves n null and is ignored.
 		/// </summary>
-		private static void FindMatchingNodes(System.Windows.Forms.TreeNodeCollection _tree, System.Collections.Specialized.StringCollection nodes, string separator, FindMatchingNodesCallback callback)
+		private static void FindMatchingNodes(System.Windows.Forms.TreeNodeCollection tree, System.Collections.Specialized.StringCollection nodes, string separator, FindMatchingNodesCallback callback)
 		{
-			foreach (string _node in nodes)
+			foreach (string path in nodes)
 			{
-				System.Windows.Forms.TreeNodeCollection		c = _tree;
+				System.Windows.Forms.TreeNodeCollection		c = tree;
 				System.Windows.Forms.TreeNode				n = null;
 				bool										found = true;
-				foreach (string node in _node.Split(separator[0]))
+				foreach (string node in path.Split(separator[0]))
 				{
 					if (node.Length == 0) continue;
 					found = false;
