@@ -58,23 +58,23 @@ namespace SmartHelp3.VerticalScrollbarExtension
                 MSDN.MS_param_stack.Push(MS_param);
 
                 if (!MSDN.MatchStrings(hwnd, 0)) {
-                    HWND p2;
+                    HWND window;
 
-                    p2 = (HWND)MS_param[1];
+                    window = (HWND)MS_param[1];
                     // Walks four levels up from the matched window to reach the window used as the
                     // key in windows.
                     for(int z = 0; z < 4; z++)
-                        p2 = (HWND)Win32.GetParent((int)p2);
+                        window = (HWND)Win32.GetParent((int)window);
                     // A window with no such ancestor is skipped, and enumeration continues.
-                    if (p2.empty)
+                    if (window.empty)
                         return true; // abandoned window
 
                     // A known window gets the current generation; a new one starts at generation
                     // 0.
-                    if (windows.ContainsKey(p2))
-                        (windows[p2] as HelpWindow).generation = generation;
+                    if (windows.ContainsKey(window))
+                        (windows[window] as HelpWindow).generation = generation;
                     else
-                        windows.Add(p2, new HelpWindow());
+                        windows.Add(window, new HelpWindow());
                 }
             } finally {
                 MSDN.MS_param_stack.Pop();
