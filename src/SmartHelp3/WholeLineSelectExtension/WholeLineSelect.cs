@@ -65,7 +65,7 @@ namespace SmartHelp3.WholeLineSelectExtension
         {
             // A negative code means the hook must pass the message on untouched, so only code 0 is
             // inspected.
-            if (code == 0)
+            if (code == Win32.HC_ACTION)
             lock (this) {
                 MOUSEHOOKSTRUCT* p = (MOUSEHOOKSTRUCT*)(UIntPtr)lparam;
                 switch (wparam) {
