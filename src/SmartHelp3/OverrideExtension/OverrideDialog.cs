@@ -45,7 +45,7 @@ namespace SmartHelp3.OverrideExtension
 			list_SelectedIndexChanged(null, null);
 			// Index 2 is "after last class function"; the item order must match the
 			// OverridePosition values cast in _override_Click.
-			override_position.SelectedIndex = 2;
+			override_position.SelectedIndex = (int)Override.override_position;
 			strip_namespaces.Checked = parent.strip_namespaces;
 		}
 		protected override void Dispose(bool disposing)
@@ -97,7 +97,7 @@ namespace SmartHelp3.OverrideExtension
 		}
 		private void OverrideDialog_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if (e.KeyValue == 27)
+			if (e.KeyValue == (int)System.Windows.Forms.Keys.Escape)
 			{
 				// Escape
 				Close();
