@@ -185,7 +185,7 @@ namespace SmartHelp3.OverrideExtension
 									// Walks back from the last member to the last function or
 									// property. If none exists it reaches 0, the same as the class
 									// beginning.
-									member = (int)c._class.Members.Count;
+									member = c._class.Members.Count;
 									for (; member >= 1; member--)
 									{
 										EnvDTE.CodeElement ce = c._class.Members.Item(member);
