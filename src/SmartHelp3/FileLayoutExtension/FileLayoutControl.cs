@@ -265,7 +265,7 @@ namespace SmartHelp3.FileLayoutExtension
 		{
 			// Virtual key 13 is Enter; it navigates to the selected node just as a mouse click
 			// would.
-			if((uint)wparam == 13 && tree.SelectedNode != null)
+			if((uint)wparam == (uint)Keys.Enter && tree.SelectedNode != null)
 				tree_AfterSelect(tree, new TreeViewEventArgs(tree.SelectedNode, TreeViewAction.ByMouse));
 		}
 
