@@ -237,7 +237,7 @@ namespace SmartHelp3.FileLayoutExtension
 			base.WndProc(ref m);
 		}
 
-		/// <remarks>The value for this constant was taken from 'winuser.h' and apparently apparently these values are not part of .NET API.</remarks>        
+		/// <remarks>The value for this constant was taken from 'winuser.h' and apparently these values are not part of .NET API.</remarks>        
 		private const ushort WM_FORWARD_MSG = 0x037F;
 
 
