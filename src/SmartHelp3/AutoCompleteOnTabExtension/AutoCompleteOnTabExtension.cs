@@ -42,7 +42,7 @@ namespace SmartHelp3.AutoCompleteOnTabExtension
 		{
             // The chain must exist before the hook is installed, because the hook is given the
             // chain's HookFn address.
-            chain = new Chain(new PatchFunction(MessageHook), Win32.WH_GETMESSAGE);
+            chain = new Chain(new PatchFunction(MessageHook), 3);
             hook = Win32.SetWindowsHookEx(Win32.WH_GETMESSAGE, (int)chain.HookFn, 0, Win32.GetCurrentThreadId());
 		}
 
@@ -106,7 +106,7 @@ namespace SmartHelp3.AutoCompleteOnTabExtension
 					);
 
 				case "SHAutoCompleteOnTab":
-					return VisualAssist_detected ? EnvDTE.vsCommandStatus.vsCommandStatusUnsupported : (EnvDTE.vsCommandStatus)(EnvDTE.vsCommandStatus.vsCommandStatusEnabled|EnvDTE.vsCommandStatus.vsCommandStatusSupported);
+					return VisualAssist_detected ? EnvDTE.vsCommandStatus.vsCommandStatusUnsupported : EnvDTE.vsCommandStatus.vsCommandStatusEnabled|EnvDTE.vsCommandStatus.vsCommandStatusSupported;
 
 				case "MsgTroubleshooter_GetProblems":
 					if(enabled && VisualAssist_detected)
@@ -123,7 +123,7 @@ namespace SmartHelp3.AutoCompleteOnTabExtension
 			switch(command.name)
 			{
 				case "SHAutoCompleteOnTab":
-					return VisualAssist_detected ? EnvDTE.vsCommandStatus.vsCommandStatusUnsupported : (EnvDTE.vsCommandStatus)(EnvDTE.vsCommandStatus.vsCommandStatusEnabled|EnvDTE.vsCommandStatus.vsCommandStatusSupported);
+					return VisualAssist_detected ? EnvDTE.vsCommandStatus.vsCommandStatusUnsupported : EnvDTE.vsCommandStatus.vsCommandStatusEnabled|EnvDTE.vsCommandStatus.vsCommandStatusSupported;
 			}
 			return base.OnQueryCommandStatus(command);
 		}

@@ -237,7 +237,7 @@ namespace SmartHelp3.FileLayoutExtension
 			base.WndProc(ref m);
 		}
 
-		/// <remarks>The value for this constant was taken from 'winuser.h' and apparently apparently these values are not part of .NET API.</remarks>        
+		/// <remarks>The value for this constant was taken from 'winuser.h' and apparently these values are not part of .NET API.</remarks>        
 		private const ushort WM_FORWARD_MSG = 0x037F;
 
 
@@ -265,7 +265,7 @@ namespace SmartHelp3.FileLayoutExtension
 		{
 			// Virtual key 13 is Enter; it navigates to the selected node just as a mouse click
 			// would.
-			if((uint)wparam == 13 && tree.SelectedNode != null)
+			if((uint)wparam == (uint)Keys.Enter && tree.SelectedNode != null)
 				tree_AfterSelect(tree, new TreeViewEventArgs(tree.SelectedNode, TreeViewAction.ByMouse));
 		}
 
