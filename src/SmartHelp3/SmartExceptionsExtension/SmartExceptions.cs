@@ -845,20 +845,20 @@ namespace SmartHelp3.SmartExceptionsExtension {
 		/// contiguous run. For example, "*.IO.*" matches "System.IO.IOException", and
 		/// "*.IOException" matches it too.
 		/// </summary>
-		private static bool IsPatternMatched(string _path, string _pattern) {
-			if (_pattern == "*")
+		private static bool IsPatternMatched(string name, string wildcard) {
+			if (wildcard == "*")
 				return true;
 
-			bool any_prefix= _pattern.StartsWith("*.");
-			bool any_suffix= _pattern.EndsWith(".*");
+			bool any_prefix= wildcard.StartsWith("*.");
+			bool any_suffix= wildcard.EndsWith(".*");
 
 			if (any_prefix)
-				_pattern= _pattern.Substring(2);
+				wildcard= wildcard.Substring(2);
 			if (any_suffix)
-				_pattern= _pattern.Substring(0, _pattern.Length - 2);
+				wildcard= wildcard.Substring(0, wildcard.Length - 2);
 
-			string[] path= _path.Split('.');
-			string[] pattern= _pattern.Split('.');
+			string[] path= name.Split('.');
+			string[] pattern= wildcard.Split('.');
 
 			// The selector is 1 for a leading "*." and 2 for a trailing ".*", so 3 means both.
 			switch((any_prefix? 1: 0) + (any_suffix? 2: 0)) {
