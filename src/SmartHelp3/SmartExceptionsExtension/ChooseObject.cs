@@ -406,15 +406,15 @@ namespace SmartHelp3.SmartExceptionsExtension
 						if (s.Text == dest[j].Text && s.Nodes != null && s.Nodes.Count > 0) {
 							// result[j] is the same node as dest[j], because result starts as a
 							// copy of dest.
-							TreeNode[] tmp1 = new TreeNode[((TreeNode) result[j]).Nodes.Count];
-							((TreeNode) result[j]).Nodes.CopyTo(tmp1, 0);
-							TreeNode[] tmp2 = new TreeNode[s.Nodes.Count];
-							s.Nodes.CopyTo(tmp2, 0);
-							MergeNodes(ref tmp1, tmp2, name);
-							// tmp1 holds the existing children too, so they are taken out before
+							TreeNode[] merged = new TreeNode[((TreeNode) result[j]).Nodes.Count];
+							((TreeNode) result[j]).Nodes.CopyTo(merged, 0);
+							TreeNode[] src_children = new TreeNode[s.Nodes.Count];
+							s.Nodes.CopyTo(src_children, 0);
+							MergeNodes(ref merged, src_children, name);
+							// merged holds the existing children too, so they are taken out before
 							// the merged set goes back in.
 							((TreeNode) result[j]).Nodes.Clear();
-							((TreeNode) result[j]).Nodes.AddRange(tmp1);
+							((TreeNode) result[j]).Nodes.AddRange(merged);
 							to_add = false;
 						}
 					}
