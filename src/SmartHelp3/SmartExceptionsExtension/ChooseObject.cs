@@ -425,9 +425,9 @@ namespace SmartHelp3.SmartExceptionsExtension
 				// Files whose walk produced no nodes get no root node.
 				if (src.Length > 0) {
 					TreeNode root = new TreeNode(name);
-					// 79 is the ProjectItem image, the last one in the list passed to
+					// The ProjectItem image (79) is the last one in the list passed to
 					// ImageListBugWorkaround.Fix.
-					root.ImageIndex = root.SelectedImageIndex = 79;
+					root.ImageIndex = root.SelectedImageIndex = (int)Walker.NodeIcons.PROJECT_ITEM;
 					root.Nodes.AddRange(src);
 					root.Expand();
 					result.Add(root);
