@@ -224,7 +224,7 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 			this.get_from_MSDN.Size = new System.Drawing.Size(103, 45);
 			this.get_from_MSDN.TabIndex = 9;
 			this.get_from_MSDN.Text = "&Get from the MSDN page";
-			this.get_from_MSDN.Click += new System.EventHandler(this.button1_Click);
+			this.get_from_MSDN.Click += new System.EventHandler(this.get_from_MSDN_Click);
 			// 
 			// label1
 			// 
@@ -431,7 +431,7 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 		/// The one button either fetches the current MSDN article or opens a file browser,
 		/// depending on the selected type.
 		/// </summary>
-		private void button1_Click(object sender, System.EventArgs e)
+		private void get_from_MSDN_Click(object sender, System.EventArgs e)
 		{
 			String defExt=null;
 			String filter=null;
