@@ -788,7 +788,7 @@ namespace SmartHelp3.HelpLayoutRecorderExtension
 		/// </summary>
 		private void SetLevel(int pos, int level)
 		{
-			this.favorites.Items[pos] = new string((char)'$', level) + this.RemoveLevels(pos);
+			this.favorites.Items[pos] = new string('$', level) + this.RemoveLevels(pos);
 			UpdateGUI();
 			Modified();
 		}
