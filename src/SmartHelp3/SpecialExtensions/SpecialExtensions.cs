@@ -75,8 +75,8 @@ namespace SmartHelp3.SpecialExtensions {
 			FlushStats();
 		}
 
-		protected override object OnUserNotify(string _name, SmartHelpExtension _source, object param) {
-			switch (_name) {
+		protected override object OnUserNotify(string name, SmartHelpExtension source, object param) {
+			switch (name) {
 				case "StartupFinished":
 					// Locks are always taken in the order commands then data. Keep that order so
 					// this cannot deadlock with other holders of both.
@@ -84,18 +84,18 @@ namespace SmartHelp3.SpecialExtensions {
 					try {
 						Monitor.Enter(data);
 						try {
-							Hashtable /* string => int */ local_stuff = new Hashtable(base_stats.stats.Length);
+							Hashtable /* string => int */ stored_counts = new Hashtable(base_stats.stats.Length);
 							foreach (Statistics.Stat ss in base_stats.stats)
-								local_stuff[ss.extension_name + "$" + ss.command_name] = ss.count;
+								stored_counts[ss.extension_name + "$" + ss.command_name] = ss.count;
 							// Rebuilds data so that it holds exactly the current commands, each
 							// starting from its stored count or 0. Stored entries for commands
 							// that no longer exist are dropped here.
 							data.Clear();
 							foreach (SHCommand command in SmartHelpExtension.commands) {
-								object local_count = 0;
-								string local_name = command.parent.Name + "$" + command.name;
-								myHashtable.GetTransparent(local_stuff, local_name, ref local_count);
-								data[local_name] = local_count;
+								object stored_count = 0;
+								string key = command.parent.Name + "$" + command.name;
+								myHashtable.GetTransparent(stored_counts, key, ref stored_count);
+								data[key] = stored_count;
 							}
 						} finally {
 							Monitor.Exit(data);
@@ -184,29 +184,29 @@ namespace SmartHelp3.SpecialExtensions {
 		private void FlushStats() {
 			Monitor.Enter(data);
 			try {
-				Hashtable local_stuff = new Hashtable(base_stats.stats.Length);
+				Hashtable stored_counts = new Hashtable(base_stats.stats.Length);
 				foreach (Statistics.Stat ss in base_stats.stats)
-					local_stuff[ss.extension_name + "$" + ss.command_name] = ss.count;
+					stored_counts[ss.extension_name + "$" + ss.command_name] = ss.count;
 
 				Statistics new_from_registry = new Statistics();
 				RegistryStore.Restore(new_from_registry);
-				Hashtable new_stuff = new Hashtable(new_from_registry.stats.Length);
+				Hashtable registry_counts = new Hashtable(new_from_registry.stats.Length);
 				foreach (Statistics.Stat ss in new_from_registry.stats)
-					new_stuff[ss.extension_name + "$" + ss.command_name] = ss.count;
+					registry_counts[ss.extension_name + "$" + ss.command_name] = ss.count;
 
 				// Built as a copy because data cannot be modified while it is being enumerated.
-				Hashtable new_data_0 = new Hashtable(data);
+				Hashtable new_data = new Hashtable(data);
 				foreach (DictionaryEntry de in data) {
-					object local_count = 0;
-					myHashtable.GetTransparent(local_stuff, de.Key, ref local_count);
-					object new_count = 0;
-					myHashtable.GetTransparent(new_stuff, de.Key, ref new_count);
+					object stored_count = 0;
+					myHashtable.GetTransparent(stored_counts, de.Key, ref stored_count);
+					object registry_count = 0;
+					myHashtable.GetTransparent(registry_counts, de.Key, ref registry_count);
 
-					new_data_0[de.Key] = (int)de.Value - (int)local_count + (int)new_count;
+					new_data[de.Key] = (int)de.Value - (int)stored_count + (int)registry_count;
 				}
 				data.Clear();
 				ArrayList al = new ArrayList();
-				foreach (DictionaryEntry de in new_data_0) {
+				foreach (DictionaryEntry de in new_data) {
 					data[de.Key] = de.Value;
 					// Zero counts stay in memory but are not written, which keeps the registry
 					// list short.
