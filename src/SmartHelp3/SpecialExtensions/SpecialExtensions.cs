@@ -311,16 +311,16 @@ namespace SmartHelp3.SpecialExtensions {
 						ArrayList list = new ArrayList();
 						long sum = 0;
 						foreach (DictionaryEntry de2 in (Hashtable)de.Value) {
-							long tiks = (long)((Tuple2)de2.Value).first;
+							long ticks = (long)((Tuple2)de2.Value).first;
 							// DateTime ticks are 100 ns, so dividing by 10000 gives milliseconds.
 							// Example: 25000 ticks shows as 2ms.
-							list.Add(new TreeNode(de2.Key.ToString() + ": " + (tiks / 10000).ToString() + "ms"));
-							sum += tiks;
+							list.Add(new TreeNode(de2.Key.ToString() + ": " + (ticks / 10000).ToString() + "ms"));
+							sum += ticks;
 						}
 						list.Sort(new TreeNodeComparer());
-						TreeNode nnod = new TreeNode(((SmartHelpExtension)de.Key).Name + ": " + (sum / 10000).ToString() + "ms");
-						nnod.Nodes.AddRange((TreeNode[])list.ToArray(typeof(TreeNode)));
-						extension_nodes.Add(nnod);
+						TreeNode extension_node = new TreeNode(((SmartHelpExtension)de.Key).Name + ": " + (sum / 10000).ToString() + "ms");
+						extension_node.Nodes.AddRange((TreeNode[])list.ToArray(typeof(TreeNode)));
+						extension_nodes.Add(extension_node);
 					}
 					extension_nodes.Sort(new TreeNodeComparer());
 					root.Nodes.AddRange((TreeNode[])extension_nodes.ToArray(typeof(TreeNode)));
@@ -360,12 +360,12 @@ namespace SmartHelp3.SpecialExtensions {
 				if (myHashtable.Get(data, command.parent, out command_dict)) {
 					command_dict_ = (Hashtable)command_dict;
 					if (myHashtable.Get(command_dict_, command.name, out command_info)) {
-						Tuple2 tiks = (Tuple2)command_info;
+						Tuple2 ticks = (Tuple2)command_info;
 						// Skips an after-query with no matching before-query, so no time is
 						// counted twice.
-						if ((long)tiks.second != 0) {
-							tiks.first = (long)tiks.first + DateTime.Now.Ticks - (long)tiks.second;
-							tiks.second = 0L;
+						if ((long)ticks.second != 0) {
+							ticks.first = (long)ticks.first + DateTime.Now.Ticks - (long)ticks.second;
+							ticks.second = 0L;
 						}
 					}
 				}
@@ -473,9 +473,9 @@ namespace SmartHelp3.SpecialExtensions {
 							content = new byte[checked((uint)str.Length)];
 							str.Read(content, 0, (int)str.Length);
 						}
-						string str2 = Utils.StringFromByteArray(content);
-						if (!(current is string) || str2 != (string)current) {
-							key.SetValue("AboutBoxDetails", str2);
+						string details = Utils.StringFromByteArray(content);
+						if (!(current is string) || details != (string)current) {
+							key.SetValue("AboutBoxDetails", details);
 						}
 					}
 				} catch { }
