@@ -159,34 +159,33 @@ namespace SmartHelp3.SpecialExtensions.SupportedLanguagesExtension {
 
 			lock (Globals.extensions) lock (Globals.inactive_extensions) {
 				// ----- Secondly, get the extensions and sort them by name
-				ArrayList ls2 = new ArrayList();
+				ArrayList extensions = new ArrayList();
 				foreach (SmartHelpExtension ext in Globals.all_extensions)
 					if (!(ext is SmartHelpSpecialExtension))
-						ls2.Add (ext);
-				ls2.Sort (new SmartHelpExtension.Comparer());
+						extensions.Add (ext);
+				extensions.Sort (new SmartHelpExtension.Comparer());
 
 				used_columns = new bool[types.Length];
-				used_rows = new bool[ls2.Count];
-				string[,] ret = new string[ls2.Count, types.Length + 1];
-				// Despite its name, col indexes the rows of ret.
-				int col = 0;
-				foreach (SmartHelpExtension ext in ls2) {
+				used_rows = new bool[extensions.Count];
+				string[,] ret = new string[extensions.Count, types.Length + 1];
+				int row = 0;
+				foreach (SmartHelpExtension ext in extensions) {
 					System.Type type = ext.GetType();
-					bool murl = Attribute.IsDefined (type, typeof (MostlyLanguageIndependentAttribute));
-					ret[col, 0] = ext.ToString();
+					bool mostly_independent = Attribute.IsDefined (type, typeof (MostlyLanguageIndependentAttribute));
+					ret[row, 0] = ext.ToString();
 					for (int i = 0; i < types.Length; i++) {
-						bool urls = Attribute.IsDefined (type, types[i]);
+						bool supported = Attribute.IsDefined (type, types[i]);
 						// Only "+" marks a row and column as used. An extension with
 						// MostlyLanguageIndependent and no language attributes gets all "+/-", so
 						// its row stays unused and shows as "language independent".
-						ret[col, i+1] = urls? "+": (murl? "+/-": "-");
-						if (urls) {
+						ret[row, i+1] = supported? "+": (mostly_independent? "+/-": "-");
+						if (supported) {
 							used_columns[i] = true;
-							used_rows[col] = true;
+							used_rows[row] = true;
 						}
 					}
 
-					col++;
+					row++;
 				}
 
 				return ret;
