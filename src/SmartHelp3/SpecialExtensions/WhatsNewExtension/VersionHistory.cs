@@ -29,8 +29,8 @@ namespace SmartHelp3.SpecialExtensions.WhatsNewExtension {
 				SmartHelpExtension src = null;
 				// The feature name is resolved on each read from the extensions that are loaded.
 				// It shows "?" when ext matches no loaded extension.
-				foreach (SmartHelpExtension sss in Globals.all_extensions) {
-					if (sss.GetType() == ext) { src = sss; break; }
+				foreach (SmartHelpExtension extension in Globals.all_extensions) {
+					if (extension.GetType() == ext) { src = extension; break; }
 				}
 				string name = src != null ? src.Name : "?";
 				switch (type) {
