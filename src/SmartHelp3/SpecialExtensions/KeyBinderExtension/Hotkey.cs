@@ -120,16 +120,16 @@ namespace SmartHelp3.SpecialExtensions.KeyBinderExtension
 		{
 			set
 			{
-				int  q = 0;
+				int  modifiers = 0;
 				if ((((int) value) & 0x40000) != 0)
-					q |= eldanix.Win32.HOTKEYF_ALT;
+					modifiers |= eldanix.Win32.HOTKEYF_ALT;
 				if ((((int) value) & 0x20000) != 0)
-					q |= eldanix.Win32.HOTKEYF_CONTROL;
+					modifiers |= eldanix.Win32.HOTKEYF_CONTROL;
 				if ((((int) value) & 0x10000) != 0)
-					q |= eldanix.Win32.HOTKEYF_SHIFT;
+					modifiers |= eldanix.Win32.HOTKEYF_SHIFT;
 
 				// Kept so that get returns the last set value while no window exists.
-				postponed_hotkey_set = Utils.MAKEWORD(((int) value) & 0xff, q);
+				postponed_hotkey_set = Utils.MAKEWORD(((int) value) & 0xff, modifiers);
 
 				if (hotkey != 0)
 					eldanix.Win32.SendMessage(hotkey, eldanix.Win32.HKM_SETHOTKEY, postponed_hotkey_set, 0);
