@@ -121,11 +121,11 @@ namespace SmartHelp3.SpecialExtensions.KeyBinderExtension
 			set
 			{
 				int  modifiers = 0;
-				if ((((int) value) & 0x40000) != 0)
+				if ((((int) value) & (int) Keys.Alt) != 0)
 					modifiers |= eldanix.Win32.HOTKEYF_ALT;
-				if ((((int) value) & 0x20000) != 0)
+				if ((((int) value) & (int) Keys.Control) != 0)
 					modifiers |= eldanix.Win32.HOTKEYF_CONTROL;
-				if ((((int) value) & 0x10000) != 0)
+				if ((((int) value) & (int) Keys.Shift) != 0)
 					modifiers |= eldanix.Win32.HOTKEYF_SHIFT;
 
 				// Kept so that get returns the last set value while no window exists.
