@@ -355,7 +355,7 @@ namespace SmartHelp3.SpecialExtensions.KeyBinderExtension
 		{
 			keyboard_scheme_error.SetError(
 				error_placeholder,
-				!KeyBinder.IsCustomKeyboardMappingScheme() ? "You won't be able to bind SmartHelp's commands to hotkeys since the current keyboard mapping scheme is set to default. If you'd like to resolve this, select 'Options...' from the Tools menu, go to the 'Keyboard' page and select an another scheme from the uppermost combo, or create a new scheme by clicking on the 'Save As...' button." : "");
+				!KeyBinder.IsCustomKeyboardMappingScheme() ? KeyBinder.MAPPING_SCHEME_PROBLEM : "");
 		}
 
 		private void combo_SelectedIndexChanged(object sender, System.EventArgs e)
