@@ -48,14 +48,14 @@ namespace SmartHelp3.SpecialExtensions.KeyBinderExtension
 								ArrayList key_bind_groups = new ArrayList();
 								ArrayList key_binds = new ArrayList();
 								foreach (SmartHelpExtension ext in Globals.all_extensions) {
-									ExtensionKeys ws = ext.PostUserNotify(MSG_GET_KEYBINDINGS, this) as ExtensionKeys;
-									if (ws != null && ws.bindings != null) {
+									ExtensionKeys extension_keys = ext.PostUserNotify(MSG_GET_KEYBINDINGS, this) as ExtensionKeys;
+									if (extension_keys != null && extension_keys.bindings != null) {
 										// One list is reused for each extension; ToArray copies it
 										// before the next Clear.
 										key_binds.Clear();
-										foreach (KeyBindings i in ws.bindings) key_binds.Add(new KeyBindData(i.initially_enabled, i.command, i.key, i.description));
+										foreach (KeyBindings i in extension_keys.bindings) key_binds.Add(new KeyBindData(i.initially_enabled, i.command, i.key, i.description));
 										// Extensions that return no keys get no group on the page.
-										if (key_binds.Count > 0) key_bind_groups.Add(new KeyBindExtensionData(ext, ws.initially_enabled, ext.Name, key_binds.ToArray(typeof(KeyBindData)) as KeyBindData[]));
+										if (key_binds.Count > 0) key_bind_groups.Add(new KeyBindExtensionData(ext, extension_keys.initially_enabled, ext.Name, key_binds.ToArray(typeof(KeyBindData)) as KeyBindData[]));
 									}
 								}
 								((KeyBinderPage) param).Init(key_bind_groups.ToArray(typeof(KeyBindExtensionData)) as KeyBindExtensionData[]);
