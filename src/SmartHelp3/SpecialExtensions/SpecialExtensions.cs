@@ -75,8 +75,8 @@ namespace SmartHelp3.SpecialExtensions {
 			FlushStats();
 		}
 
-		protected override object OnUserNotify(string _name, SmartHelpExtension _source, object param) {
-			switch (_name) {
+		protected override object OnUserNotify(string name, SmartHelpExtension source, object param) {
+			switch (name) {
 				case "StartupFinished":
 					// Locks are always taken in the order commands then data. Keep that order so
 					// this cannot deadlock with other holders of both.
@@ -84,18 +84,18 @@ namespace SmartHelp3.SpecialExtensions {
 					try {
 						Monitor.Enter(data);
 						try {
-							Hashtable /* string => int */ local_stuff = new Hashtable(base_stats.stats.Length);
+							Hashtable /* string => int */ stored_counts = new Hashtable(base_stats.stats.Length);
 							foreach (Statistics.Stat ss in base_stats.stats)
-								local_stuff[ss.extension_name + "$" + ss.command_name] = ss.count;
+								stored_counts[ss.extension_name + "$" + ss.command_name] = ss.count;
 							// Rebuilds data so that it holds exactly the current commands, each
 							// starting from its stored count or 0. Stored entries for commands
 							// that no longer exist are dropped here.
 							data.Clear();
 							foreach (SHCommand command in SmartHelpExtension.commands) {
-								object local_count = 0;
-								string local_name = command.parent.Name + "$" + command.name;
-								myHashtable.GetTransparent(local_stuff, local_name, ref local_count);
-								data[local_name] = local_count;
+								object stored_count = 0;
+								string key = command.parent.Name + "$" + command.name;
+								myHashtable.GetTransparent(stored_counts, key, ref stored_count);
+								data[key] = stored_count;
 							}
 						} finally {
 							Monitor.Exit(data);
@@ -184,29 +184,29 @@ namespace SmartHelp3.SpecialExtensions {
 		private void FlushStats() {
 			Monitor.Enter(data);
 			try {
-				Hashtable local_stuff = new Hashtable(base_stats.stats.Length);
+				Hashtable stored_counts = new Hashtable(base_stats.stats.Length);
 				foreach (Statistics.Stat ss in base_stats.stats)
-					local_stuff[ss.extension_name + "$" + ss.command_name] = ss.count;
+					stored_counts[ss.extension_name + "$" + ss.command_name] = ss.count;
 
 				Statistics new_from_registry = new Statistics();
 				RegistryStore.Restore(new_from_registry);
-				Hashtable new_stuff = new Hashtable(new_from_registry.stats.Length);
+				Hashtable registry_counts = new Hashtable(new_from_registry.stats.Length);
 				foreach (Statistics.Stat ss in new_from_registry.stats)
-					new_stuff[ss.extension_name + "$" + ss.command_name] = ss.count;
+					registry_counts[ss.extension_name + "$" + ss.command_name] = ss.count;
 
 				// Built as a copy because data cannot be modified while it is being enumerated.
-				Hashtable new_data_0 = new Hashtable(data);
+				Hashtable new_data = new Hashtable(data);
 				foreach (DictionaryEntry de in data) {
-					object local_count = 0;
-					myHashtable.GetTransparent(local_stuff, de.Key, ref local_count);
-					object new_count = 0;
-					myHashtable.GetTransparent(new_stuff, de.Key, ref new_count);
+					object stored_count = 0;
+					myHashtable.GetTransparent(stored_counts, de.Key, ref stored_count);
+					object registry_count = 0;
+					myHashtable.GetTransparent(registry_counts, de.Key, ref registry_count);
 
-					new_data_0[de.Key] = (int)de.Value - (int)local_count + (int)new_count;
+					new_data[de.Key] = (int)de.Value - (int)stored_count + (int)registry_count;
 				}
 				data.Clear();
 				ArrayList al = new ArrayList();
-				foreach (DictionaryEntry de in new_data_0) {
+				foreach (DictionaryEntry de in new_data) {
 					data[de.Key] = de.Value;
 					// Zero counts stay in memory but are not written, which keeps the registry
 					// list short.
@@ -311,16 +311,16 @@ namespace SmartHelp3.SpecialExtensions {
 						ArrayList list = new ArrayList();
 						long sum = 0;
 						foreach (DictionaryEntry de2 in (Hashtable)de.Value) {
-							long tiks = (long)((Tuple2)de2.Value).first;
+							long ticks = (long)((Tuple2)de2.Value).first;
 							// DateTime ticks are 100 ns, so dividing by 10000 gives milliseconds.
 							// Example: 25000 ticks shows as 2ms.
-							list.Add(new TreeNode(de2.Key.ToString() + ": " + (tiks / 10000).ToString() + "ms"));
-							sum += tiks;
+							list.Add(new TreeNode(de2.Key.ToString() + ": " + (ticks / 10000).ToString() + "ms"));
+							sum += ticks;
 						}
 						list.Sort(new TreeNodeComparer());
-						TreeNode nnod = new TreeNode(((SmartHelpExtension)de.Key).Name + ": " + (sum / 10000).ToString() + "ms");
-						nnod.Nodes.AddRange((TreeNode[])list.ToArray(typeof(TreeNode)));
-						extension_nodes.Add(nnod);
+						TreeNode extension_node = new TreeNode(((SmartHelpExtension)de.Key).Name + ": " + (sum / 10000).ToString() + "ms");
+						extension_node.Nodes.AddRange((TreeNode[])list.ToArray(typeof(TreeNode)));
+						extension_nodes.Add(extension_node);
 					}
 					extension_nodes.Sort(new TreeNodeComparer());
 					root.Nodes.AddRange((TreeNode[])extension_nodes.ToArray(typeof(TreeNode)));
@@ -360,12 +360,12 @@ namespace SmartHelp3.SpecialExtensions {
 				if (myHashtable.Get(data, command.parent, out command_dict)) {
 					command_dict_ = (Hashtable)command_dict;
 					if (myHashtable.Get(command_dict_, command.name, out command_info)) {
-						Tuple2 tiks = (Tuple2)command_info;
+						Tuple2 ticks = (Tuple2)command_info;
 						// Skips an after-query with no matching before-query, so no time is
 						// counted twice.
-						if ((long)tiks.second != 0) {
-							tiks.first = (long)tiks.first + DateTime.Now.Ticks - (long)tiks.second;
-							tiks.second = 0L;
+						if ((long)ticks.second != 0) {
+							ticks.first = (long)ticks.first + DateTime.Now.Ticks - (long)ticks.second;
+							ticks.second = 0L;
 						}
 					}
 				}
@@ -473,9 +473,9 @@ namespace SmartHelp3.SpecialExtensions {
 							content = new byte[checked((uint)str.Length)];
 							str.Read(content, 0, (int)str.Length);
 						}
-						string str2 = Utils.StringFromByteArray(content);
-						if (!(current is string) || str2 != (string)current) {
-							key.SetValue("AboutBoxDetails", str2);
+						string details = Utils.StringFromByteArray(content);
+						if (!(current is string) || details != (string)current) {
+							key.SetValue("AboutBoxDetails", details);
 						}
 					}
 				} catch { }
