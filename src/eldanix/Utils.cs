@@ -1513,7 +1513,7 @@ namespace eldanix
 		/// <param name="first">First array.</param>
 		/// <param name="second">Second array.</param>
 		/// <returns>True if equal, false otherwise.</returns>
-		public static bool AreArrayesEqual(Array first, Array second) {
+		public static bool AreArraysEqual(Array first, Array second) {
 			if(first == null && second == null)
 				return true;
 

@@ -623,7 +623,7 @@ namespace SmartHelp3.SmallCommandsExtension
 								rstream.Read(rdata, 0, (int) rstream.Length);
 								
 								// lets compare 'em...
-								if(eldanix.Utils.AreArrayesEqual(fdata, rdata))
+								if(eldanix.Utils.AreArraysEqual(fdata, rdata))
 									return true;
 							}
 						}			

@@ -459,7 +459,7 @@ namespace SmartHelp3.SpecialExtensions {
 						}
 						if (
 							!(current is byte[])
-							|| !Utils.AreArrayesEqual(content, (byte[])current)
+							|| !Utils.AreArraysEqual(content, (byte[])current)
 							) {
 							key.SetValue("AboutBoxIcon", content);
 						}
